@@ -1,0 +1,696 @@
+using System;
+using System.Collections;
+using StructNxLib;
+using MetaQuotes.MT5CommonAPI;
+using MetaQuotes.MT5ManagerAPI;
+using LoggerNxLib;
+
+
+namespace MT5ManagerAPI
+{
+    public partial class MT5ManagerAPI
+    {
+        /// <summary>
+        /// Sets a group's margin and trading options and makes its symbol list match the request.
+        /// Symbols not requested are removed, new ones are added and existing ones are updated.
+        /// Returns false if the group cannot be read, the list is null or empty, or the update is
+        /// rejected.
+        /// </summary>
+        public Ret_BOOL ADD_EDIT_ADM_GROUP_SYMBOLS(MTM_GRP_SYMBOL_ADD symbolAdd)
+        {
+            Ret_BOOL oRet = new Ret_BOOL();
+            oRet.Result = false;
+
+            try
+            {
+                CIMTConGroup cgrp = m_Admin.GroupCreate();
+                MTRetCode res = m_Admin.GroupGet(symbolAdd.Group, cgrp);
+                if (res == MTRetCode.MT_RET_OK)
+                {
+                    if (symbolAdd.lstSymbols != null)
+                    {
+                        oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS: Symbol #" + symbolAdd.lstSymbols.Count.ToString(), LogItemSeverity.Standard);
+                        // An empty symbol list skips everything, including the margin settings and
+                        // the group update, so the result stays false.
+                        if (symbolAdd.lstSymbols.Count > 0)
+                        {
+
+                            cgrp.MarginMode(symbolAdd.MarginMode);
+                            cgrp.MarginSOMode(symbolAdd.SoMode);
+                            cgrp.MarginCall(symbolAdd.Margin);
+                            cgrp.MarginStopOut(symbolAdd.StopOut);
+
+                            // These checks are not exclusive, and each TradeFlags call sets the
+                            // whole flag value rather than adding to it. The last matching branch
+                            // decides the result, so with all three options enabled the group ends
+                            // up with NETTING and NEGBALANCE, not ALL. When none match, the
+                            // group's existing flags stay as they were.
+                            if (symbolAdd.WD_CREDIT == ENABLE_DISABLE.Enabled && symbolAdd.CO_NEG_BALANCE == ENABLE_DISABLE.Enabled && symbolAdd.SO_HEDGED == ENABLE_DISABLE.Enabled)
+                            {
+                                cgrp.TradeFlags(CIMTConGroup.EnTradeFlags.TRADEFLAG_ALL);
+                            }
+
+                            if (symbolAdd.WD_CREDIT == ENABLE_DISABLE.Enabled  && symbolAdd.SO_HEDGED == ENABLE_DISABLE.Enabled)
+                            {
+                                cgrp.TradeFlags(CIMTConGroup.EnTradeFlags.TRADEFLAG_WITHOUT_TRANSFERS);
+                            }
+
+                            if ( symbolAdd.CO_NEG_BALANCE == ENABLE_DISABLE.Enabled)
+                            {
+                                cgrp.TradeFlags(CIMTConGroup.EnTradeFlags.TRADEFLAG_NEGBALANCE);
+                            }
+
+                            if (symbolAdd.CO_NEG_BALANCE == ENABLE_DISABLE.Enabled && symbolAdd.SO_HEDGED == ENABLE_DISABLE.Enabled)
+                            {
+                                cgrp.TradeFlags(CIMTConGroup.EnTradeFlags.TRADEFLAG_NETTING | CIMTConGroup.EnTradeFlags.TRADEFLAG_NEGBALANCE);
+
+                            }
+
+                       
+                            cgrp.MarginFreeMode(symbolAdd.oMarginFreeMode);
+                            cgrp.MarginFreeProfitMode((uint)symbolAdd.oMarginFreeModePL);
+
+                            Hashtable htbl = new Hashtable();
+
+                            for (int i = 0; i < symbolAdd.lstSymbols.Count; i++)
+                            {
+                                MTM_GRP_SYMBOL_INFO oInf = symbolAdd.lstSymbols[i];
+                                // A symbol listed more than once keeps the settings of its last
+                                // occurrence, because a later entry overwrites the earlier one in
+                                // the table.
+                                if (!htbl.Contains(oInf.Symbol))
+                                    htbl.Add(oInf.Symbol, oInf);
+                                else
+                                    htbl[oInf.Symbol] = oInf;
+                                oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS:  Added " + oInf.Symbol.ToString(), LogItemSeverity.Standard);
+
+                            }
+
+
+                            ArrayList al = new ArrayList();
+                            Hashtable htbl2 = new Hashtable();
+
+
+
+
+                            uint l = cgrp.SymbolTotal();
+                            for (uint i = 0; i < l; i++)
+                            {
+                                CIMTConGroupSymbol od = m_Admin.GroupSymbolCreate();
+                                MTRetCode r = cgrp.SymbolNext(i, od);
+                                string Sym = od.Path();
+                                oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS:  Added 2 " + Sym.ToString(), LogItemSeverity.Standard);
+                                // Any entry already in the group whose path is not among the
+                                // requested symbols is queued for removal. After this call the
+                                // group holds only the requested symbols.
+                                if (!htbl.Contains(Sym))
+                                    al.Add(i);
+                            }
+
+                            oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS: Total Sym " + l.ToString() + ", Remove " + al.Count.ToString(), LogItemSeverity.Standard);
+
+                            // Indices are removed from the highest down because deleting a symbol
+                            // shifts every later entry one place lower. With indices 1 and 3
+                            // queued, deleting 3 first leaves 1 still pointing at the right entry,
+                            // while deleting 1 first would make the old entry 3 sit at 2.
+                            for (int i = al.Count - 1; i >= 0; i--)
+                            {
+                                uint j = (uint)al[i];
+                                cgrp.SymbolDelete(j);
+                                oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS: deleted ", LogItemSeverity.Standard);
+
+                            }
+
+
+
+                            // The index map is built only after the removals, so the positions it
+                            // holds match the group as it now stands. Positions read before the
+                            // deletes would point past or beside the intended entries.
+                            l = cgrp.SymbolTotal();
+                            for (uint i = 0; i < l; i++)
+                            {
+                                CIMTConGroupSymbol od = m_Admin.GroupSymbolCreate();
+                                MTRetCode r = cgrp.SymbolNext(i, od);
+                                string Sym = od.Path();
+                                if (!htbl2.Contains(Sym))
+                                    htbl2.Add(Sym, i);
+                            }
+
+
+
+
+                            foreach (DictionaryEntry d in htbl)
+                            {
+                                uint ind = 0;
+                                string Sym = (string)d.Key;
+                                MTM_GRP_SYMBOL_INFO in1 = (MTM_GRP_SYMBOL_INFO)d.Value;
+                                CIMTConGroupSymbol od = m_Admin.GroupSymbolCreate();
+                                bool IsUpdate = false;
+                                MTRetCode r = cgrp.SymbolGet(Sym, od);
+                                // A non-zero code from SymbolGet means the symbol is not yet
+                                // configured in the group. In that case a fresh entry is built and
+                                // its path is set here. The index stays 0, but it is only used for
+                                // updates.
+                                if ((uint)r != 0)
+                                {
+                                    od.Path(Sym);
+                                    oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS: Add " + Sym + " @ " + ind.ToString(), LogItemSeverity.Standard);
+                                }
+                                else
+                                {
+                                    // An existing entry is updated in place at the position
+                                    // recorded after the removals. If the path were somehow
+                                    // missing from that map, the index would stay 0.
+                                    if (htbl2.Contains(Sym))
+                                        ind = (uint)htbl2[Sym];
+                                    IsUpdate = true;
+                                    oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS: Modify " + r.ToString(), LogItemSeverity.Standard);
+                                }
+
+
+
+                                od.BookDepthLimit(5);
+                                od.ExecMode(in1.ExecMode);
+                                od.MarginRateInitial(0, in1.MarginRateInitial);
+                                od.MarginRateLiquidity(in1.MarginRateLiquidity);
+                                od.MarginHedged(in1.MarginHedged);
+                                od.MarginInitial(in1.MarginInitial);
+                                od.MarginMaintenance(in1.MarginMaintenance);
+                                od.MarginRateCurrency(in1.MarginRateCurrency);
+                                od.MarginRateInitial(0, in1.MarginRateInitial);
+                                od.FreezeLevel(in1.FreezeLevel);
+                                od.SpreadDiff(in1.SpreadDiff);
+                                od.SpreadDiffBalance(in1.SpreadDiffBal);
+                                od.TradeMode(in1.TradeMode);
+
+                                od.MarginLimit(in1.MarginLmt);
+                                od.VolumeLimit((ulong)in1.VolLimit);
+                                od.VolumeMax((ulong)in1.VolMax);
+                                od.VolumeMin((ulong)in1.VolMin);
+                                od.VolumeStep((ulong)in1.VolStep);
+                                od.SwapMode(in1.SwapMode);
+                                od.SwapLong(in1.Swap_Long);
+                                od.SwapShort(in1.Swap_Short);
+                                od.SwapRateMonday(in1.Swap_Monday);
+                                od.SwapRateTuesday(in1.Swap_Tuesday);
+                                od.SwapRateWednesday(in1.Swap_Wednesday);
+                                od.SwapRateThursday(in1.Swap_Thursday);
+                                od.SwapRateFriday(in1.Swap_Friday);
+                                od.SwapRateSunday(in1.Swap_Sunday);
+                                od.SwapRateSaturday(in1.Swap_Saturday);
+
+                                od.StopsLevel(in1.StopsLevel);
+
+                                od.PermissionsFlags();
+                                od.REFlagsDefault();
+                                od.RETimeoutDefault();
+                                od.Swap3DayDefault();
+                                od.SwapYearDaysDefault();
+
+
+
+                                // Each flag list is summed into a single bitmask. This only gives
+                                // the intended mask when every listed value is a distinct single
+                                // bit and none is repeated. For example, flags 1 and 2 sum to 3,
+                                // but listing 2 twice gives 4, which is a different flag.
+                                int q = 0;
+
+                                for (int i = 0; i < in1.fillFlag.Count; i++)
+                                {
+                                    int fill = (int)in1.fillFlag[i];
+                                    q = q + fill;
+
+                                }
+
+
+                                od.FillFlags((CIMTConSymbol.EnFillingFlags)q);
+
+                                q = 0;
+
+                                for (int i = 0; i < in1.expireFlags.Count; i++)
+                                {
+                                    int exp1 = (int)in1.expireFlags[i];
+                                    q = q + exp1;
+
+                                }
+
+
+
+                                od.ExpirFlags((CIMTConSymbol.EnExpirationFlags)q);
+
+                                q = 0;
+                                for (int i = 0; i < in1.ordFlag.Count; i++)
+                                {
+                                    int ord = (int)in1.ordFlag[i];
+                                    q = q + ord;
+
+                                }
+
+                                od.OrderFlags((CIMTConSymbol.EnOrderFlags)q);
+
+                                // The eight initial margin rates are written by index in a fixed
+                                // order: market buy and sell, limit, stop-limit, then stop. These
+                                // values replace the single rate written to index 0 earlier.
+                                od.MarginRateInitial(0, in1.INITIAL_MK_B);
+                                od.MarginRateInitial(1, in1.INITIAL_MK_S);
+                                od.MarginRateInitial(2, in1.INITIAL_LM_B);
+                                od.MarginRateInitial(3, in1.INITIAL_LM_S);
+                                od.MarginRateInitial(4, in1.INITIAL_SL_B);
+                                od.MarginRateInitial(5, in1.INITIAL_SL_S);
+                                od.MarginRateInitial(6, in1.INITIAL_ST_B);
+                                od.MarginRateInitial(7, in1.INITIAL_ST_S);
+
+                                od.MarginRateMaintenance(0, in1.MAINTAIN_MK_B);
+                                od.MarginRateMaintenance(1, in1.MAINTAIN_MK_S);
+                                od.MarginRateMaintenance(2, in1.MAINTAIN_LM_B);
+                                od.MarginRateMaintenance(3, in1.MAINTAIN_LM_S);
+                                od.MarginRateMaintenance(4, in1.MAINTAIN_SL_B);
+                                od.MarginRateMaintenance(5, in1.MAINTAIN_SL_S);
+                                od.MarginRateMaintenance(6, in1.MAINTAIN_ST_B);
+                                od.MarginRateMaintenance(7, in1.MAINTAIN_ST_S);
+
+                                // Liquidity and currency rates are written a second time from
+                                // separate fields. These later values override the ones set
+                                // further up.
+                                od.MarginRateLiquidity(in1.Liquidity_M);
+                                od.MarginRateCurrency(in1.Currency_M);
+
+
+
+
+
+
+
+                                MTRetCode oret = MTRetCode.MT_RET_OK;
+
+                                if (IsUpdate == false)
+                                    oret = cgrp.SymbolAdd(od);
+                                else
+                                    oret = cgrp.SymbolUpdate(ind, od);
+
+                                if (oret != MTRetCode.MT_RET_OK)
+                                    oLogMsg.logMsg("Failed to configure group symbol " + oret.ToString(), LogItemSeverity.Error);
+                                else
+                                    oLogMsg.logMsg("Configured group symbol " + Sym.ToString(), LogItemSeverity.Standard);
+
+
+                            }
+
+                            uint ed212 = cgrp.SymbolTotal();
+
+                            // Nothing reaches the server until GroupUpdate runs, because all
+                            // symbol and flag changes are made on the local group object. The
+                            // method reports success only when this call returns OK.
+                            MTRetCode anet = m_Admin.GroupUpdate(cgrp);
+                            if (anet == MTRetCode.MT_RET_OK)
+                            {
+                                oLogMsg.logMsg("Group Updated successfully ", LogItemSeverity.Standard);
+                                oRet.Result = true;
+
+                            }
+                            else
+                            {
+                                oLogMsg.logMsg("Failed to update group #" + anet.ToString(), LogItemSeverity.Error);
+
+                            }
+
+                        }
+                    }
+
+                }
+                else
+                    oLogMsg.logMsg("Failed to get group #" + symbolAdd.Group.ToString(), LogItemSeverity.Error);
+
+            }
+            catch (Exception ex)
+            {
+                oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: " + ex.Message.ToString(), LogItemSeverity.Error);
+            }
+
+
+
+
+            return oRet;
+
+        }
+
+        /// <summary>
+        /// Removes the named commission from a group and saves the group. If the group cannot be
+        /// read, nothing is logged and the result is false.
+        /// </summary>
+        public Ret_BOOL DEL_ADM_GROUP_COMMISSION(MTM_GRP_COMMISSION_DEL oCommGrp)
+        {
+            Ret_BOOL oRet = new Ret_BOOL();
+            oRet.Result = false;
+
+            try
+            {
+                CIMTConGroup cgrp = m_Admin.GroupCreate();
+                MTRetCode res = m_Admin.GroupGet(oCommGrp.Group, cgrp);
+                if (res == MTRetCode.MT_RET_OK)
+                {
+                    CIMTConCommission con = m_Admin.GroupCommissionCreate();
+
+                    uint l = cgrp.CommissionTotal();
+
+                    // Every commission whose name matches, ignoring case, is deleted by its index
+                    // during a forward scan. This loop still runs to the original total after a
+                    // delete. A delete shifts the later entries down, so the entry that moves into
+                    // the deleted slot is not checked.
+                    for (uint i = 0; i < l; i++)
+                    {
+
+                        MTRetCode com = cgrp.CommissionNext(i, con);
+                        if (com == MTRetCode.MT_RET_OK)
+                        {
+                            string name = con.Name();
+                            if (name.ToUpper() == oCommGrp.Comm.ToUpper())
+                                cgrp.CommissionDelete(i);
+                        }
+                        else
+                        {
+                            oLogMsg.logMsg("DEL_ADM_GROUP_COMMISSION: Commisssion failed " + com.ToString(), LogItemSeverity.Error);
+
+                        }
+                    }
+
+
+                    MTRetCode anet = m_Admin.GroupUpdate(cgrp);
+                    if (anet == MTRetCode.MT_RET_OK)
+                    {
+                        oLogMsg.logMsg("Group Updated successfully ", LogItemSeverity.Standard);
+                        oRet.Result = true;
+
+                    }
+                    else
+                    {
+                        oLogMsg.logMsg("Failed to update group #" + anet.ToString(), LogItemSeverity.Error);
+
+                    }
+
+                }
+              
+
+
+
+            }
+            catch (Exception ex)
+            {
+                oLogMsg.logMsg("DEL_ADM_GROUP_COMMISSION: " + ex.Message.ToString(), LogItemSeverity.Error);
+            }
+
+
+
+
+            return oRet;
+        }
+
+
+
+        /// <summary>
+        /// Edit_Add 1 builds a new commission, and Edit_Add 2 edits an existing commission found by
+        /// its name. Any other value leaves Up false, so the group is not updated.
+        /// </summary>
+        public Ret_BOOL ADD_EDIT_ADM_GROUP_COMMISSION(MTM_GRP_COMMISSION_ADD grpAdd)
+        {
+            Ret_BOOL oRet = new Ret_BOOL();
+            oRet.Result = false;
+
+            try
+            {
+
+                oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: 1 " + grpAdd.oGrpComm.lstCommTier.Count.ToString() + " " + grpAdd.Group, LogItemSeverity.Error);
+                CIMTConGroup cgrp = m_Admin.GroupCreate();
+                MTRetCode res = m_Admin.GroupGet(grpAdd.Group, cgrp);
+                if (res == MTRetCode.MT_RET_OK)
+                {
+                    CIMTConCommission con = m_Admin.GroupCommissionCreate();
+
+                    bool Up = false;
+                    if (grpAdd.Edit_Add == 2)
+                    {
+                        uint l = cgrp.CommissionTotal();
+
+                        oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Commission total " + l.ToString(), LogItemSeverity.Error);
+                        for (uint i = 0; i < l; i++)
+                        {
+
+                            MTRetCode com = cgrp.CommissionNext(i, con);
+                            if (com == MTRetCode.MT_RET_OK)
+                            {
+                                string name = con.Name();
+                                oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Commname " + name.ToString(), LogItemSeverity.Error);
+                            }
+                            else {
+                                oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Commname Failed", LogItemSeverity.Error);
+                            }
+                        }
+                        // An edit only goes ahead when the named commission exists. If it does
+                        // not, Up stays false and the method returns false without saving
+                        // anything.
+                        MTRetCode com1 = cgrp.CommissionGet(grpAdd.oGrpComm.Name, con);
+                        if (com1 == MTRetCode.MT_RET_OK)
+                            Up = true;
+
+                    }
+                    if (grpAdd.Edit_Add == 1)
+                    {
+                        con.Name(grpAdd.oGrpComm.Name);
+                        con.Description(grpAdd.oGrpComm.Desc);
+                        con.Path(grpAdd.oGrpComm.Symbol);
+                        Up = true;
+
+                    }
+
+                    oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: 2 " + grpAdd.oGrpComm.lstCommTier.Count.ToString(), LogItemSeverity.Error);
+
+                    if (Up == true)
+                    {
+                        oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: 3 " + grpAdd.oGrpComm.lstCommTier.Count.ToString(), LogItemSeverity.Error);
+                        con.RangeMode(grpAdd.oGrpComm.Range);
+                        con.ActionMode(grpAdd.oGrpComm.Mode_Action);
+                        con.ProfitMode(grpAdd.oGrpComm.Mode_Profit);
+                        con.EntryMode(grpAdd.oGrpComm.Mode_Entry);
+                        con.TurnoverCurrency(grpAdd.oGrpComm.TurnoverCurr);
+                        con.Mode(grpAdd.oGrpComm.CommType);
+                        uint l = con.TierTotal();
+                        oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: 3.1 " + l.ToString(), LogItemSeverity.Error);
+                        // The tier at index 0 is deleted on each pass, once per original tier.
+                        // Because the list shrinks with every delete, this clears all existing
+                        // tiers before the requested ones are added.
+                        for (uint i = 0; i < l; i++)
+                        {
+                            MTRetCode res1 = con.TierDelete(0);
+                            if (res1 == MTRetCode.MT_RET_OK)
+                                oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Tier deleted " + i.ToString(), LogItemSeverity.Error);
+                            else
+                                oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: 3.1.1 " + i.ToString() + "," + res1.ToString(), LogItemSeverity.Error);
+
+                        }
+
+                        oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Commision req " + grpAdd.oGrpComm.lstCommTier.Count.ToString(), LogItemSeverity.Error);
+                      
+
+                        // Tiers are added in the order given by the request. An empty tier list
+                        // leaves the commission with no tiers.
+                        for (int i = 0; i < grpAdd.oGrpComm.lstCommTier.Count; i++)
+                        {
+                            CIMTConCommTier iOpt = m_Admin.GroupTierCreate();
+                            MTM_GRP_COMM_TIER oCommTier = grpAdd.oGrpComm.lstCommTier[i];
+
+                            iOpt.RangeFrom(oCommTier.From);
+                            iOpt.RangeTo(oCommTier.To);
+                            iOpt.Maximal(oCommTier.Max);
+                            iOpt.Minimal(oCommTier.Min);
+                            iOpt.Value(oCommTier.Commisison);
+                            iOpt.Mode(oCommTier.Mode);
+                            iOpt.Type(oCommTier.Type);
+                            iOpt.Currency(oCommTier.Currency);
+
+                            MTRetCode res2 = con.TierAdd(iOpt);
+
+                            if (res2 == MTRetCode.MT_RET_OK)
+                                oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Tier added ", LogItemSeverity.Error);
+
+
+                            uint l1 = con.TierTotal();
+                        }
+                        // For a new commission the result of CommissionAdd is logged only when it
+                        // succeeds. The group update further down still runs either way.
+                        if (grpAdd.Edit_Add == 1)
+                        {
+                            MTRetCode res3 = cgrp.CommissionAdd(con);
+                            if (res3 == MTRetCode.MT_RET_OK)
+                            {
+                                oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Commission added", LogItemSeverity.Error);
+                            }
+                        }
+
+                        if (grpAdd.Edit_Add == 2)
+                        {
+
+
+                            uint add2 = cgrp.CommissionTotal();
+                            // The modified commission is written back over every entry whose name
+                            // matches, ignoring case, at that entry's own index.
+                            for (int i = 0; i < (long)add2; i++)
+                            {
+
+                                CIMTConCommission od = m_Admin.GroupCommissionCreate();
+                                MTRetCode res3 = cgrp.CommissionNext((uint)i, od);
+                                if (res3 == MTRetCode.MT_RET_OK)
+                                {
+                                    string G1 = od.Name().ToUpper();
+                                    string G2 = grpAdd.oGrpComm.Name.ToUpper();
+
+                                    if (G1 == G2)
+                                    {
+
+                                        uint res4 = con.TierTotal();
+
+                                        MTRetCode anet1 = cgrp.CommissionUpdate((uint)i, con);
+                                        if (anet1 == MTRetCode.MT_RET_OK)
+                                        {
+                                            oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Commission Updated for " + G1, LogItemSeverity.Error);
+                                        }
+
+
+                                    }
+                                }
+                            }
+                        }
+
+
+                     
+
+
+                        MTRetCode anet = m_Admin.GroupUpdate(cgrp);
+                        if (anet == MTRetCode.MT_RET_OK)
+                        {
+                            oLogMsg.logMsg("Group Updated successfully ", LogItemSeverity.Standard);
+                            oRet.Result = true;
+
+                        }
+                        else
+                        {
+                            oLogMsg.logMsg("Failed to update group #" + anet.ToString(), LogItemSeverity.Error);
+
+                        }
+
+                    }
+                    else
+                        oLogMsg.logMsg("Failed to update group 11 #", LogItemSeverity.Error);
+
+                }
+                else
+                    oLogMsg.logMsg("Failed to update group 13333 ", LogItemSeverity.Error);
+
+
+
+            }
+            catch (Exception ex)
+            {
+                oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: " + ex.Message.ToString(), LogItemSeverity.Error);
+            }
+
+
+
+            return oRet;
+
+        }
+
+        /// <summary>
+        /// Deletes the whole group, but only when it can be read first. The result is true as soon
+        /// as GroupDelete is called, and that call's own return code is not checked.
+        /// </summary>
+        public Ret_BOOL DEL_ADM_GROUP(string Group)
+        {
+            Ret_BOOL oRet = new Ret_BOOL();
+            oRet.Result = false;
+            try
+            {
+
+                CIMTConGroup cgrp = m_Admin.GroupCreate();
+                MTRetCode res = m_Admin.GroupGet(Group, cgrp);
+                if (res == MTRetCode.MT_RET_OK)
+                {
+                    m_Admin.GroupDelete(Group);
+                    oRet.Result = true;
+                }
+                }
+                catch (Exception ex)
+            {
+                oLogMsg.logMsg("DEL_ADM_GROUPS: " + ex.Message.ToString(), LogItemSeverity.Error);
+            }
+
+            return oRet;
+
+
+        }
+
+
+        /// <summary>
+        /// Removes one symbol, matched by its exact path, from a group and saves the group straight
+        /// away. The Security parameter holds that path.
+        /// </summary>
+        public Ret_BOOL DEL_ADM_GROUPS(string Group, string Security, int ManagerIndex)
+        {
+            Ret_BOOL oRet = new Ret_BOOL();
+            oRet.Result = false;
+            try
+            {
+                CIMTConGroup cgrp = m_Admin.GroupCreate();
+                MTRetCode res = m_Admin.GroupGet(Group, cgrp);
+                if (res == MTRetCode.MT_RET_OK)
+                {
+                    uint tol = cgrp.SymbolTotal();
+                    for (uint i = 0; i < tol; i++)
+                    {
+                        CIMTConGroupSymbol od = m_Admin.GroupSymbolCreate();
+                        MTRetCode r = cgrp.SymbolNext(i, od);
+                        if (r == MTRetCode.MT_RET_OK)
+                        {
+                            string path = od.Path();
+
+                            // The path comparison is case-sensitive. After a delete the loop
+                            // carries on with the indices it started with, so the next entry moves
+                            // into this slot and is skipped.
+                            if (Security == path)
+                            {
+                                cgrp.SymbolDelete(i);
+                                MTRetCode anet = m_Admin.GroupUpdate(cgrp);
+                                if (anet == MTRetCode.MT_RET_OK)
+                                {
+                                    oRet.Result = true;
+                                    oRet.MSG_USER = "Symbol deleted from group successfully ";
+
+                                }
+
+                            }
+                        }
+                       
+                    }
+
+                }
+                else
+                {
+
+                    oLogMsg.logMsg("DEL_ADM_GROUPS: " + res.ToString(), LogItemSeverity.Error);
+
+                }
+
+            }
+            catch (Exception ex)
+            {
+                oLogMsg.logMsg("DEL_ADM_GROUPS: " + ex.Message.ToString(), LogItemSeverity.Error);
+            }
+
+
+
+            return oRet;
+        }
+
+
+
+    }
+}
