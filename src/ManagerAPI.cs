@@ -12,14 +12,9 @@ namespace MT5ManagerAPI
     /// transfer objects. Every public method catches its own exceptions, logs them and returns
     /// whatever it has built so far, so callers never see an exception from here.
     /// </summary>
-    public class MT5ManagerAPI
+    public partial class MT5ManagerAPI
     {
         #region MT5 Admin
-
-        private LoggerNxLib.LoggerNxLib oLogMsg;
-        private DateTime dtConstant;
-
-        private MetaQuotes.MT5ManagerAPI.CIMTAdminAPI m_Admin;
 
         /// <summary>
         /// Lists routes whose name ends in "_" followed by the requested manager ID. The result is

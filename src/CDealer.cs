@@ -1,0 +1,6 @@
+namespace MT5ManagerAPI
+{
+    internal class CDealer
+    {
+    }
+}
