@@ -52,10 +52,11 @@ namespace MT5ManagerAPI
                                 oLogMsg.logMsg("VERIFY_CONNECTION_Ver2: " + ulManager.ToString() + " " + AdminBalance.ToString(), LogItemSeverity.ERROR);
                             }
                             // A connection counts as healthy only if the account request succeeds
-                            // and returns a positive balance. A failed request, or a balance of
-                            // zero or less, sends the connection straight to Disconnect without
-                            // checking the server time.
-                            if (AdminBalance > 0)
+                            // and returns a positive balance, or no account to probe was configured
+                            // (VerifyConnect 0). A failed request, or a balance of zero or less,
+                            // sends the connection straight to Disconnect without checking the
+                            // server time.
+                            if (AdminBalance > 0 || VerifyConnect == 0)
                             {
                                 long lRes = oManagerAPI.TimeServer();
                                 if (lRes > 0)

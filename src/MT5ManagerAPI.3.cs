@@ -112,6 +112,24 @@ namespace MT5ManagerAPI
 
 
                     oLogMsg.logMsg("CONNECT: Manager Initialized done " + htConnection_Object.Count.ToString() + "," + htMgrIndex_Manager_Index.Count.ToString(), LogItemSeverity.Information);
+
+                    // The admin connection is opened with the first session, on the same server
+                    // and login, and again only when it has dropped.
+                    if (m_Admin == null || m_Admin.TimeServer() <= 0)
+                    {
+                        CIMTAdminAPI Admin = SMTManagerAPIFactory.CreateAdmin(dwAPIVersion, out oMTRetCode);
+                        if (Admin != null && Admin.Connect(oManagerObj.ServerConfig, (ulong)oManagerObj.ManagerID, oManagerObj.Password, null, 0, MT5_CONNECT_TIMEOUT) == MTRetCode.MT_RET_OK)
+                        {
+                            m_Admin = Admin;
+                            _ServerIP = oManagerObj.ServerConfig;
+                            CIMTConServer oServer = m_Admin.NetServerCreate();
+                            for (uint i = 0; i < m_Admin.NetServerTotal(); i++)
+                                if (m_Admin.NetServerNext(i, oServer) == MTRetCode.MT_RET_OK && oServer.Name() == "Main Trade Server")
+                                    _MainServID = oServer.Id();
+                        }
+                        else
+                            oLogMsg.logMsg("CONNECT: MT5 Admin Connect Failed ", LogItemSeverity.Error);
+                    }
                 }
             }
 

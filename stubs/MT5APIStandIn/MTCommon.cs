@@ -45,6 +45,7 @@ namespace MetaQuotes.MT5ManagerAPI
         internal static readonly List<MTSession> Sessions = new List<MTSession>();
         internal static readonly List<CIMTDealSink> DealSinks = new List<CIMTDealSink>();
         internal static readonly List<CIMTTickSink> TickSinks = new List<CIMTTickSink>();
+        internal static readonly List<CIMTOrderSink> OrderSinks = new List<CIMTOrderSink>();
 
         /// <summary>Stores a copy of an account; a login of 0 gets the next free one, written back into user.</summary>
         public static MTRetCode AddUser(CIMTUser user, string mainPassword, string investorPassword)
@@ -85,6 +86,16 @@ namespace MetaQuotes.MT5ManagerAPI
             }
             foreach (CIMTDealSink sink in sinks)
                 sink.OnDealAdd(stored.Clone<CIMTDeal>());
+        }
+
+        /// <summary>Tells the order sinks of an order just booked; call it outside the lock.</summary>
+        internal static void OrderAdded(CIMTOrder order)
+        {
+            CIMTOrderSink[] sinks;
+            lock (Sync)
+                sinks = OrderSinks.ToArray();
+            foreach (CIMTOrderSink sink in sinks)
+                sink.OnOrderAdd(order.Clone<CIMTOrder>());
         }
 
         /// <summary>
@@ -245,6 +256,20 @@ namespace MetaQuotes.MT5ManagerAPI
         }
 
         public virtual void OnDealAdd(CIMTDeal deal) { }
+    }
+
+    /// <summary>Told of every order the store books, once registered.</summary>
+    public class CIMTOrderSink
+    {
+        public MTRetCode RegisterSink()
+        {
+            lock (StandInServer.Sync)
+                if (!StandInServer.OrderSinks.Contains(this))
+                    StandInServer.OrderSinks.Add(this);
+            return MTRetCode.MT_RET_OK;
+        }
+
+        public virtual void OnOrderAdd(CIMTOrder order) { }
     }
 
     /// <summary>Told of every tick the store adds, once registered.</summary>
