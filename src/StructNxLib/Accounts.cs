@@ -18,6 +18,11 @@ namespace StructNxLib
 
     public class MQ_MGR_ACCOUNT_INFO
     {
+        public double Profit;
+        public double Balance;
+        public double Credit;
+        public double Deposit;
+        public double Withdraw;
     }
 
     public class MT_EXPOSURE

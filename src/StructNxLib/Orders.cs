@@ -6,6 +6,16 @@ namespace StructNxLib
 {
     public class MQ_ADM_ORD
     {
+        public long L;
+        public long Ord;
+        public string Sy;
+        public int BS;
+        public ulong V;
+        public double P;
+        public double SL;
+        public double TP;
+        public string Cm;
+        public string TmS;
     }
 
     public class MQ_ADM_ORD_PARAM

@@ -43,6 +43,7 @@ namespace MetaQuotes.MT5CommonAPI
         public ulong VolumeInitial() => Get<ulong>();
         public ulong VolumeCurrent() => Get<ulong>();
         public double PriceOrder() => Get<double>();
+        public MTRetCode PriceOrder(double value) => Set(value);
         public double PriceCurrent() => Get<double>();
         public double PriceSL() => Get<double>();
         public double PriceTP() => Get<double>();
