@@ -177,9 +177,11 @@ namespace MetaQuotes.MT5ManagerAPI
         bool m_connected;
         readonly List<CIMTManagerSink> m_sinks = new List<CIMTManagerSink>();
 
-        /// <summary>Succeeds only for a stored login with that main password; any server string is accepted.</summary>
+        /// <summary>Succeeds only for a stored login with that main password; any server string but an empty one is accepted.</summary>
         public MTRetCode Connect(string server, ulong login, string password, string password_cert, ulong pump_mode, uint timeout)
         {
+            if (string.IsNullOrEmpty(server))
+                return MTRetCode.MT_RET_ERR_PARAMS;
             lock (StandInServer.Sync)
             {
                 string[] passwords;
