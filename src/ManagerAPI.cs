@@ -180,7 +180,7 @@ namespace MT5ManagerAPI
                                         if (iValue == CIMTConCondition.EnConditionType.ROUTE_OPERAND_TYPE_TIME)
                                         {
                                             uint value = cCond.ValueTime();
-                                            cTmp.Value = "";
+                                            cTmp.Value = value.ToString();
                                         }
 
                                         if (iValue == CIMTConCondition.EnConditionType.ROUTE_OPERAND_TYPE_BOOL)
@@ -386,7 +386,7 @@ namespace MT5ManagerAPI
                             if (iValue == CIMTConCondition.EnConditionType.ROUTE_OPERAND_TYPE_TIME)
                             {
                                 uint value = cCond.ValueTime();
-                                cTmp.Value = "";
+                                cTmp.Value = value.ToString();
                             }
 
                             if (iValue == CIMTConCondition.EnConditionType.ROUTE_OPERAND_TYPE_BOOL)

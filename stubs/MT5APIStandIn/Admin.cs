@@ -585,13 +585,19 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>
         /// Copies of the stored records with from &lt;= datetime &lt;= to whose message contains
         /// filter (any message when filter is empty), oldest first as stored. The store keeps one
-        /// log for the process, so server, mode and type do not narrow the result. Never null.
+        /// log for the process, so mode and type do not narrow the result; a server Id that is
+        /// not a network server gives not found and no records. Never null.
         /// </summary>
         public MTLogRecord[] LoggerServerRequest(ulong server, EnMTLogRequestMode mode, EnMTLogType type, long from, long to, string filter, out MTRetCode res)
         {
             List<MTLogRecord> found = new List<MTLogRecord>();
             lock (StandInServer.Sync)
             {
+                if (StandInServer.FindNetServer(server) == null)
+                {
+                    res = MTRetCode.MT_RET_ERR_NOTFOUND;
+                    return found.ToArray();
+                }
                 foreach (MTLogRecord record in StandInServer.Logs)
                 {
                     if (record.datetime < from || record.datetime > to)
