@@ -357,6 +357,7 @@ namespace MT5ManagerAPI
 
 			                oWithdraw.Account = oInternalTransfer.uSource_Account;
 			                oWithdraw.Comment = "#Reversal - " + oWithDrawal.Ticket + " for " + oInternalTransfer.uAmount;
+			                MAKE_DEPOIST(oWithdraw);
 
 			                oTransferResult.MSG_USER = "Failed to make internal transfer";
 			            }

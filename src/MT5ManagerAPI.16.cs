@@ -57,7 +57,6 @@ namespace MT5ManagerAPI
                                     _RetBOOL.MSG_USER = "Deal updated successfully ";
                                     _RetBOOL.Result = true;
                                 }
-                                _RetBOOL.Result = true;
                             }
                         }
                     }
@@ -214,10 +213,6 @@ namespace MT5ManagerAPI
                     _RetBOOL.ERR_DEV = "Invalid Manager Index ";
                     oLogMsg.logMsg("VERIFY_ACCOUNT " + _RetBOOL.ERR_DEV, LogItemSeverity.ERROR);
                 }
-                // This line runs on every path that throws no exception, including the
-                // failed-fetch and invalid-index branches above. To tell those cases apart, check
-                // MSG_USER and ERR_DEV rather than Result.
-                _RetBOOL.Result = true;
             }
             catch (Exception ex)
             {

@@ -131,10 +131,13 @@ namespace MetaQuotes.MT5ManagerAPI
             }
         }
 
-        /// <summary>Replaces the stored deal that has this deal's ticket; MT_RET_ERR_NOTFOUND when there is none.</summary>
+        /// <summary>
+        /// Replaces the stored deal that has this deal's ticket; MT_RET_ERR_NOTFOUND when there is
+        /// none, MT_RET_ERR_PARAMS for a time before 1970 (not a server time).
+        /// </summary>
         public MTRetCode DealUpdate(CIMTDeal deal)
         {
-            if (deal == null)
+            if (deal == null || deal.V<long>("Time") < 0)
                 return MTRetCode.MT_RET_ERR_PARAMS;
             lock (StandInServer.Sync)
             {
