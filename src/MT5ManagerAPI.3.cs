@@ -608,7 +608,6 @@ namespace MT5ManagerAPI
                     oReturnValue.ERR_DEV = "Failed to update account: Manager Index not found ";
                     oLogMsg.logMsg("ENABLE_TRADING: " + oReturnValue.ERR_DEV, LogItemSeverity.Error);
                 }
-                oReturnValue.Result = true;
             }
             catch (Exception e)
             {

@@ -400,7 +400,7 @@ namespace MT5ManagerAPI
         }
 
         /// <summary>
-        /// Gathers the contact and account details of users in the groups counted for this manager.
+        /// Gathers the contact and account details of users in the groups of this manager.
         /// Groups whose user request fails are logged and skipped, and the users from other groups
         /// are still returned.
         /// </summary>
@@ -418,11 +418,9 @@ namespace MT5ManagerAPI
 
                     for (uint i = 0; i < _count; i++)
                     {
-                        MetaQuotes.MT5CommonAPI.CIMTConGroup oGrp = m_Admin.GroupCreate();
-                        MetaQuotes.MT5CommonAPI.MTRetCode _op_g = m_Admin.GroupNext(i, oGrp);
-                        if (_op_g == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
+                        string _groups = oManager.GroupNext(i);
+                        if (_groups != null)
                         {
-                            string _groups = oGrp.Group();
 
                             MetaQuotes.MT5CommonAPI.CIMTUserArray oUser = m_Admin.UserCreateArray();
 

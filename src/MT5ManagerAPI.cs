@@ -568,8 +568,7 @@ namespace MT5ManagerAPI
         }
         /// <summary>
         /// The Account argument is not used. Every mail message that the connection reports is
-        /// deleted. Result is never set to true, so callers always see false even when deletion
-        /// succeeded.
+        /// deleted. Result is true once a message was deleted, and stays false for an empty mailbox.
         /// </summary>
         public Ret_BOOL DELETE_MESSAGE(Int64 Account, int ManagerIndex)
         {
@@ -581,12 +580,12 @@ namespace MT5ManagerAPI
                 {
                     CIMTManagerAPI oMgr = (CIMTManagerAPI)htConnection_Object[ManagerIndex];
                     uint Total = oMgr.MailTotal();
-                    // Total is read once before the loop, and messages are deleted while iterating
-                    // by position.
+                    // Total is read once before the loop, and each pass reads and deletes the first
+                    // message left.
                     for (uint index = 0; index < Total; index++)
                     {
                         CIMTMail oMail = oMgr.MailCreate();
-                        MTRetCode ret = oMgr.MailNext(index, oMail);
+                        MTRetCode ret = oMgr.MailNext(0, oMail);
                         if (ret == MTRetCode.MT_RET_OK)
                         {
                             ulong lMsgID = oMail.ID();
@@ -597,13 +596,10 @@ namespace MT5ManagerAPI
 
 
                             byte[] Body = oMail.Body();
-                            // Each message is removed by ID and then by position, and only the ID
-                            // result is captured.
                             MTRetCode ret1 = oMgr.MailDeleteId(lMsgID);
-                            oMgr.MailDelete(index);
                             if (ret1 == MTRetCode.MT_RET_OK)
                             {
-
+                                oRet.Result = true;
                             }
                         }
                     }
