@@ -557,8 +557,6 @@ namespace MT5ManagerAPI
 
                         MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags _FL = sGroup.FillFlags();
                         x.fillFlag = new List<StructNxLib.EnFillingFlags>();
-                        if ((_FL & MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) == 0)
-                            x.fillFlag.Add(StructNxLib.EnFillingFlags.SYMBOL_FILLING_FOK);
                         if ((_FL & MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) == MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK)
                             x.fillFlag.Add(StructNxLib.EnFillingFlags.SYMBOL_FILLING_FOK);
                         if ((_FL & MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_IOC) == MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_IOC)
@@ -566,7 +564,7 @@ namespace MT5ManagerAPI
                         // Combined entries are added alongside the single flags, so the list is
                         // not exclusive. With FOK, IOC and RETURN all set, the list gets FOK, IOC,
                         // FOK_IOC_RETURN and RETURN in that order.
-                        if ((_FL & MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_IOC | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_RETURN) == (MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_IOC | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_RETURN))
+                        if ((_FL & (MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_IOC | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_RETURN)) == (MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_IOC | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_RETURN))
                             x.fillFlag.Add(StructNxLib.EnFillingFlags.SYMBOL_FILLING_FOK_IOC_RETURN);
                         if ((_FL & MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_RETURN) == MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_RETURN)
                             x.fillFlag.Add(StructNxLib.EnFillingFlags.SYMBOL_FILLING_RETURN);
@@ -575,15 +573,15 @@ namespace MT5ManagerAPI
                         MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags _E = sGroup.ExpirFlags();
 
                         x.expireFlags = new List<StructNxLib.EnExpirationFlags>();
-                        if ((_E & MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_GTC) == 0)
+                        if ((_E & MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_GTC) == MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_GTC)
                             x.expireFlags.Add(StructNxLib.EnExpirationFlags.SYMBOL_EXPIRATION_GTC);
                         // This entry is added only when all four expiration bits are set. In that
                         // case the list also receives FULL, SPECIFIED and DAY.
-                        if ((_E & MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_GTC| MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_DAY | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED_DAY) == (MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_GTC | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_DAY | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED_DAY))
+                        if ((_E & (MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_GTC| MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_DAY | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED_DAY)) == (MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_GTC | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_DAY | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED_DAY))
                             x.expireFlags.Add(StructNxLib.EnExpirationFlags.SYMBOL_EXPIRATION_GTC_DAY_SPEC_SPEC_DAY);
                         if ((_E & MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED) == MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED)
                             x.expireFlags.Add(StructNxLib.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED);
-                        if ((_E & MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_GTC | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_DAY | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED_DAY) == (MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_GTC | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_DAY | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED_DAY))
+                        if ((_E & (MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_GTC | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_DAY | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED_DAY)) == (MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_GTC | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_DAY | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED | MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_SPECIFIED_DAY))
                             x.expireFlags.Add(StructNxLib.EnExpirationFlags.FULL);
                         if ((_E & MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_DAY) == MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.SYMBOL_EXPIRATION_DAY)
                             x.expireFlags.Add(StructNxLib.EnExpirationFlags.SYMBOL_EXPIRATION_DAY);

@@ -440,7 +440,7 @@ namespace MT5ManagerAPI
                     CIMTConSymbol.EnExecutionMode exMode = q_symbol.ExecMode();
                     sInfo.Execution = exMode;
                     CIMTConSymbol.EnCalcMode enCalc = q_symbol.CalcMode();
-                    sInfo.CalcType = exMode;
+                    sInfo.CalcType = enCalc;
                     CIMTConSymbol.EnTradeMode enTradeMode = q_symbol.TradeMode();
                     sInfo.Trade = enTradeMode;
                     sInfo.Digits = q_symbol.Digits();

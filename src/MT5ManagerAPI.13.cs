@@ -110,7 +110,7 @@ namespace MT5ManagerAPI
 						if ((flagexp & MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.ORDERS_TIME_GTC) == MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags.ORDERS_TIME_GTC)
 							oSymbolData.expireFlags.Add(StructNxLib.EnExpirationFlags.ORDERS_TIME_GTC);
 						// Each set flag becomes one entry in the list. ADD_EDIT_MQ_ADM_SYMBOL
-						// rebuilds the bitmask by adding these entries back together.
+						// rebuilds the bitmask by OR-ing these entries back together.
 						MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags flagFill = m_Symbol.FillFlags();
 						oSymbolData.fillFlag = new List<StructNxLib.EnFillingFlags>();
 
@@ -226,12 +226,11 @@ namespace MT5ManagerAPI
 						m_Symbol.TickSize(om_Symbol.Ticksize);
 						m_Symbol.TickValue(om_Symbol.Tickvalue);
 						m_Symbol.SwapMode((uint)((int)om_Symbol.SwapMode));
-						// Volumes pass to the API as the caller sent them, cast to ulong. They do
-						// not go through the reverse of the 10000 scaling used in
-						// GET_MQ_ADM_SYMBOL.
-						m_Symbol.VolumeMin((ulong)om_Symbol.MinLot);
-						m_Symbol.VolumeMax((ulong)om_Symbol.MaxLot);
-						m_Symbol.VolumeStep((ulong)om_Symbol.StepLot);
+						// Volumes come in lots, as GET_MQ_ADM_SYMBOL gives them, and go to the API
+						// in 1/10000 lot.
+						m_Symbol.VolumeMin((ulong)Math.Round(om_Symbol.MinLot * 10000));
+						m_Symbol.VolumeMax((ulong)Math.Round(om_Symbol.MaxLot * 10000));
+						m_Symbol.VolumeStep((ulong)Math.Round(om_Symbol.StepLot * 10000));
 						m_Symbol.MarginStopLimit((double)om_Symbol.Limit_Stop);
 						m_Symbol.FreezeLevel(om_Symbol.Freeze);
 						m_Symbol.MarginInitial((double)om_Symbol.Margin_Initial);
@@ -245,8 +244,8 @@ namespace MT5ManagerAPI
 						m_Symbol.ExecMode(om_Symbol.Execution);
 }
 
-					// Adding the flag values equals a bitwise OR only if each entry is a distinct
-					// bit and none repeats. A duplicate would carry into another bit. A null list
+					// The flag values are OR-ed, so a list that names ALL beside its single bits
+					// (as GET_MQ_ADM_SYMBOL gives it) writes the same mask back. A null list
 					// leaves the loaded flags unchanged. An empty list writes 0 and clears them.
 					int i = 0;
 					if (om_Symbol.fillFlag != null)
@@ -254,7 +253,7 @@ namespace MT5ManagerAPI
 						for (int k = 0; k < om_Symbol.fillFlag.Count; k++)
 						{
 							int p = (int)om_Symbol.fillFlag[k];
-							i = i + p;
+							i = i | p;
 						}
 						m_Symbol.FillFlags((MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags)i);
 					}
@@ -264,7 +263,7 @@ namespace MT5ManagerAPI
 						for (int k = 0; k < om_Symbol.expireFlags.Count; k++)
 						{
 							int p =(int)om_Symbol.expireFlags[k];
-							x = x + p;
+							x = x | p;
 						}
 						m_Symbol.ExpirFlags((MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags)x);
 					}
@@ -275,7 +274,7 @@ namespace MT5ManagerAPI
 						for (int k = 0; k < om_Symbol.ordFlag.Count; k++)
 						{
 							int p = (int)om_Symbol.ordFlag[k];
-							y = y + p;
+							y = y | p;
 						}
 						m_Symbol.OrderFlags((MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnOrderFlags)y);
 					}

@@ -57,8 +57,7 @@ namespace StructNxLib
     {
         public string sy;
         public CIMTConSymbol.EnExecutionMode Execution;
-        // GET_MQ_ADM_SYMBOLS stores the execution mode here (MT5ManagerAPI.12.cs:443).
-        public CIMTConSymbol.EnExecutionMode CalcType;
+        public CIMTConSymbol.EnCalcMode CalcType;
         public CIMTConSymbol.EnTradeMode Trade;
         public uint Digits;
         public double Contractsize;
