@@ -216,7 +216,7 @@ namespace MT5ManagerAPI
 
 
                         uint intTotal = oMgr.GroupTotal();
-                        for (int i = 0; i < (long)intTotal; i++)
+                        for (int i = (int)intTotal - 1; i >= 0; i--)
                         {
                             String group = oMgr.GroupNext((uint)i);
                             MTRetCode enGrp = oMgr.GroupDelete((uint)i);
@@ -271,8 +271,8 @@ namespace MT5ManagerAPI
         }
 
         /// <summary>
-        /// Grants each right in lstRight on the locally fetched copy of the manager record. Result
-        /// is true if at least one Right call returned MT_RET_OK.
+        /// Grants each right in lstRight on the fetched copy of the manager record and writes it back
+        /// with ManagerUpdate. Result is true if at least one Right call returned MT_RET_OK.
         /// </summary>
         public Ret_BOOL ADD_ADM_MANAGER_PERMISSION(MGR_ADD_PERMIT oMgrPermit)
         {
@@ -304,6 +304,7 @@ namespace MT5ManagerAPI
                                 oLogMsg.logMsg("ADD_ADM_MANAGER_PERMISSION: " + enResult.ToString(), LogItemSeverity.SYS);
                             }
                         }
+                        MTRetCode enAdd = m_Admin.ManagerUpdate(oMgr);
                     }
                     else
                     {
@@ -624,7 +625,7 @@ namespace MT5ManagerAPI
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_6 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.MARGIN_MODE);
-                    if (enRight_5 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
+                    if (enRight_6 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
                         EN_MANAGER_RIGHT enRight_set7 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.MARGIN_MODE;
                         oMgr.lstPermit.Add(enRight_set7);

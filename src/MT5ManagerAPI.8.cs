@@ -40,27 +40,26 @@ namespace MT5ManagerAPI
                             cgrp.MarginCall(symbolAdd.Margin);
                             cgrp.MarginStopOut(symbolAdd.StopOut);
 
-                            // These checks are not exclusive, and each TradeFlags call sets the
-                            // whole flag value rather than adding to it. The last matching branch
-                            // decides the result, so with all three options enabled the group ends
-                            // up with NETTING and NEGBALANCE, not ALL. When none match, the
+                            // Each TradeFlags call sets the whole flag value rather than adding to
+                            // it, so only the first matching branch is applied, in the same order
+                            // and with the same values as ADD_EDIT_ADM_GROUP. When none match, the
                             // group's existing flags stay as they were.
                             if (symbolAdd.WD_CREDIT == ENABLE_DISABLE.Enabled && symbolAdd.CO_NEG_BALANCE == ENABLE_DISABLE.Enabled && symbolAdd.SO_HEDGED == ENABLE_DISABLE.Enabled)
                             {
                                 cgrp.TradeFlags(CIMTConGroup.EnTradeFlags.TRADEFLAG_ALL);
                             }
 
-                            if (symbolAdd.WD_CREDIT == ENABLE_DISABLE.Enabled  && symbolAdd.SO_HEDGED == ENABLE_DISABLE.Enabled)
+                            else if (symbolAdd.WD_CREDIT == ENABLE_DISABLE.Enabled  && symbolAdd.SO_HEDGED == ENABLE_DISABLE.Enabled)
                             {
                                 cgrp.TradeFlags(CIMTConGroup.EnTradeFlags.TRADEFLAG_WITHOUT_TRANSFERS);
                             }
 
-                            if ( symbolAdd.CO_NEG_BALANCE == ENABLE_DISABLE.Enabled)
+                            else if ( symbolAdd.CO_NEG_BALANCE == ENABLE_DISABLE.Enabled && symbolAdd.SO_HEDGED != ENABLE_DISABLE.Enabled)
                             {
                                 cgrp.TradeFlags(CIMTConGroup.EnTradeFlags.TRADEFLAG_NEGBALANCE);
                             }
 
-                            if (symbolAdd.CO_NEG_BALANCE == ENABLE_DISABLE.Enabled && symbolAdd.SO_HEDGED == ENABLE_DISABLE.Enabled)
+                            else if (symbolAdd.CO_NEG_BALANCE == ENABLE_DISABLE.Enabled && symbolAdd.SO_HEDGED == ENABLE_DISABLE.Enabled)
                             {
                                 cgrp.TradeFlags(CIMTConGroup.EnTradeFlags.TRADEFLAG_NETTING | CIMTConGroup.EnTradeFlags.TRADEFLAG_NEGBALANCE);
 
@@ -249,25 +248,25 @@ namespace MT5ManagerAPI
                                 od.OrderFlags((CIMTConSymbol.EnOrderFlags)q);
 
                                 // The eight initial margin rates are written by index in a fixed
-                                // order: market buy and sell, limit, stop-limit, then stop. These
-                                // values replace the single rate written to index 0 earlier.
+                                // order: market buy and sell, limit, stop (ST), then stop-limit (SL).
+                                // These values replace the single rate written to index 0 earlier.
                                 od.MarginRateInitial(0, in1.INITIAL_MK_B);
                                 od.MarginRateInitial(1, in1.INITIAL_MK_S);
                                 od.MarginRateInitial(2, in1.INITIAL_LM_B);
                                 od.MarginRateInitial(3, in1.INITIAL_LM_S);
-                                od.MarginRateInitial(4, in1.INITIAL_SL_B);
-                                od.MarginRateInitial(5, in1.INITIAL_SL_S);
-                                od.MarginRateInitial(6, in1.INITIAL_ST_B);
-                                od.MarginRateInitial(7, in1.INITIAL_ST_S);
+                                od.MarginRateInitial(6, in1.INITIAL_SL_B);
+                                od.MarginRateInitial(7, in1.INITIAL_SL_S);
+                                od.MarginRateInitial(4, in1.INITIAL_ST_B);
+                                od.MarginRateInitial(5, in1.INITIAL_ST_S);
 
                                 od.MarginRateMaintenance(0, in1.MAINTAIN_MK_B);
                                 od.MarginRateMaintenance(1, in1.MAINTAIN_MK_S);
                                 od.MarginRateMaintenance(2, in1.MAINTAIN_LM_B);
                                 od.MarginRateMaintenance(3, in1.MAINTAIN_LM_S);
-                                od.MarginRateMaintenance(4, in1.MAINTAIN_SL_B);
-                                od.MarginRateMaintenance(5, in1.MAINTAIN_SL_S);
-                                od.MarginRateMaintenance(6, in1.MAINTAIN_ST_B);
-                                od.MarginRateMaintenance(7, in1.MAINTAIN_ST_S);
+                                od.MarginRateMaintenance(6, in1.MAINTAIN_SL_B);
+                                od.MarginRateMaintenance(7, in1.MAINTAIN_SL_S);
+                                od.MarginRateMaintenance(4, in1.MAINTAIN_ST_B);
+                                od.MarginRateMaintenance(5, in1.MAINTAIN_ST_S);
 
                                 // Liquidity and currency rates are written a second time from
                                 // separate fields. These later values override the ones set

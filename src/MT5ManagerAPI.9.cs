@@ -568,10 +568,8 @@ namespace MT5ManagerAPI
                             string[] _items = _sym.ToString().Split('\\');
                             if (_items.Length > 1)
                             {
-                                // A pair is added only when SymbolDelete on this index returns OK.
-                                // The delete acts on the group object read here; this method never
-                                // sends the object back to the server.
-                                MetaQuotes.MT5CommonAPI.MTRetCode _op = oGrp.SymbolDelete(Smb);
+                                // A pair is added only when SymbolNext read this index.
+                                MetaQuotes.MT5CommonAPI.MTRetCode _op = _op1;
                                 if (_op == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
                                 {
                                     string _secu = _items[_items.Length - 2];

@@ -41,10 +41,15 @@ namespace MetaQuotes.MT5CommonAPI
 
         public string Group() => Get<string>();
         public MTRetCode Group(string value) => Set(value);
+        // The library only reads these four; the setters let a test seed a template group.
         public string Currency() => Get<string>();
+        public MTRetCode Currency(string value) => Set(value);
         public uint CurrencyDigits() => Get<uint>();
+        public MTRetCode CurrencyDigits(uint value) => Set(value);
         public string Company() => Get<string>();
+        public MTRetCode Company(string value) => Set(value);
         public ulong Server() => Get<ulong>();
+        public MTRetCode Server(ulong value) => Set(value);
 
         public EnMarginMode MarginMode() => Get<EnMarginMode>();
         public MTRetCode MarginMode(EnMarginMode value) => Set(value);
