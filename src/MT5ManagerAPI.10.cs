@@ -126,7 +126,7 @@ namespace MT5ManagerAPI
                 CIMTPosition oPosition = positions[i];
                 OPENED oTrans = new OPENED();
                 oTrans.Lot = oPosition.Volume();
-                oTrans.Lot = oTrans.Lot;
+                oTrans.Lot = oTrans.Lot / 10000;
                 oTrans.Open_Price = oPosition.PriceOpen();
                 oTrans.Stop_Loss = oPosition.PriceSL();
                 oTrans.Target_Price = oPosition.PriceTP();
@@ -269,7 +269,7 @@ namespace MT5ManagerAPI
                       // Position here holds the deal's order number, not the position ID.
                       // GET_CLOSE_DEAL_INFO stores PosId instead.
                       oClose_Deal.Position = (long)oPosition.Order();
-                      oClose_Deal.Qty = (long)oPosition.VolumeClosed();
+                      oClose_Deal.Qty = (long)oPosition.Volume();
                       oClose_Deal.Timestamp = oPosition.Time();
                     }
                   }

@@ -225,8 +225,7 @@ namespace MT5ManagerAPI
             return ret;
         }
         /// <summary>
-        /// The orders are read and each entry is filled in, but nothing is added to lstOrd, so the
-        /// returned list is always empty.
+        /// Reads the account's order history in the range into USER_ORDER entries.
         /// </summary>
         public USER_ORDER_ALL GET_USER_ORDERS(long Account, string _StartTm, string _EndTm, int ManagerIndex)
         {
@@ -272,6 +271,7 @@ namespace MT5ManagerAPI
                                     oUSER_ORD.Symbol = oOrder.Symbol();
                                     oUSER_ORD.VolumeFill = oOrder.VolumeCurrent();
                                     oUSER_ORD.Volume = oOrder.VolumeInitial();
+                                    ret.lstOrd.Add(oUSER_ORD);
                                 }
                             }
                         }

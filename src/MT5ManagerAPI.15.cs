@@ -46,10 +46,6 @@ namespace MT5ManagerAPI
                     // Milliseconds elapsed since dtConstant, taken in UTC.
                     TimeSpan ts = DateTime.Now.ToUniversalTime() - dtConstant;
                     ulong currentServerTime = (ulong)ts.TotalMilliseconds;
-                    // From here on oNewObj.Comment holds this millisecond timestamp string, not
-                    // the comment sent on the request. The deal match further down compares
-                    // against this string.
-                    oNewObj.Comment = currentServerTime.ToString();
 
                     ArrayList lst = new ArrayList();
                     lst.Add(CIMTRequest.EnTradeActions.TA_PENDING);
@@ -91,8 +87,9 @@ namespace MT5ManagerAPI
                             CLOSED_ALL oDEAL_ALL = GET_DEAL_ALL(lgMT4Login, sTimeFrom, sTimeTo, oNewObj.MgrIndex);
                             foreach (CLOSED d in oDEAL_ALL.lstCLOSE)
                             {
-                                // The first deal whose Open_Time equals the stored timestamp fills
-                                // the response. If none matches, oRes stays at its defaults.
+                                // The first deal whose Open_Time (the deal comment) equals the
+                                // request comment fills the response. If none matches, oRes stays
+                                // at its defaults.
                                 if (d.Open_Time==oNewObj.Comment)
                                 {
                                     oRes.Symbol = d.Symbol;

@@ -14,7 +14,7 @@ namespace MT5ManagerAPI
         #region HISROTY POSITION
         /// <summary>
         /// Builds one account's history for the window from oParam.dtFrom to oParam.dtTo, with
-        /// closed trade positions and charge or correction deals, plus account totals. It uses the
+        /// closed trade positions and balance or credit deals, plus account totals. It uses the
         /// m_Admin connection. On any exception it logs and returns whatever was filled in so far,
         /// so a caller cannot tell a partial result from a complete one.
         /// </summary>
@@ -54,9 +54,9 @@ namespace MT5ManagerAPI
                     {
                         CIMTDeal oDealData = oDealArr[i];
                         CIMTDeal.EnDealAction oAction = (CIMTDeal.EnDealAction)oDealData.Action();
-                        // Charge and correction deals have no buy/sell position to group under, so
+                        // Balance and credit deals have no buy/sell position to group under, so
                         // each one is kept as its own row, keyed by deal ticket.
-                        if (oAction == CIMTDeal.EnDealAction.DEAL_CHARGE || oAction == CIMTDeal.EnDealAction.DEAL_CORRECTION)
+                        if (oAction == CIMTDeal.EnDealAction.DEAL_BALANCE || oAction == CIMTDeal.EnDealAction.DEAL_CREDIT)
                         {
                             UInt64 Position_ID = oDealData.PositionID();
                             UInt64 DealID = oDealData.Deal();
@@ -203,7 +203,7 @@ namespace MT5ManagerAPI
                             // default, so it is also counted here.
                             if (oPosi.BS <= 1)
                                 oRetObj.oAccount.Profit += oPosi.Pr;
-                            // Values 2 and 3 are only reached through charge and correction rows;
+                            // Values 2 and 3 are only reached through balance and credit rows;
                             // trade rows stay at 0 or 1. Amounts of zero or less go into Withdraw,
                             // which therefore holds a negative sum. For example, rows of +100 and
                             // -40 give Deposit 100 and Withdraw -40.
@@ -229,7 +229,7 @@ namespace MT5ManagerAPI
                         }
                     }
 
-                    // Charge and correction rows come after all trade rows in lstPos, sorted by
+                    // Balance and credit rows come after all trade rows in lstPos, sorted by
                     // deal ticket. They never share one time-ordered list with the trade rows.
                     DealPosition.Sort();
                     for (int j = 0; j < DealPosition.Count; j++)
@@ -280,7 +280,7 @@ namespace MT5ManagerAPI
 
         /// <summary>
         /// Same as GET_MGR_POS_USERID_HIS, except it runs on the manager connection chosen by
-        /// oParam.ManagerIndex. Charge and correction rows also carry no commission or fee here.
+        /// oParam.ManagerIndex. Balance and credit rows also carry no commission or fee here.
         /// </summary>
         public MQ_MGR_CLOSED_POS_BY_USERID GET_MGR_POS_USERID_HIS_ALT(MQ_ADM_POD_PARAM oParam)
         {
@@ -318,7 +318,7 @@ namespace MT5ManagerAPI
                         {
                             CIMTDeal oDealData = oDealArr[i];
                             CIMTDeal.EnDealAction oAction = (CIMTDeal.EnDealAction)oDealData.Action();
-                            if (oAction == CIMTDeal.EnDealAction.DEAL_CHARGE || oAction == CIMTDeal.EnDealAction.DEAL_CORRECTION)
+                            if (oAction == CIMTDeal.EnDealAction.DEAL_BALANCE || oAction == CIMTDeal.EnDealAction.DEAL_CREDIT)
                             {
                                 UInt64 Position_ID = oDealData.PositionID();
                                 UInt64 DealID = oDealData.Deal();
@@ -331,7 +331,7 @@ namespace MT5ManagerAPI
                                 oPosOi.Pos = (long)((CIMTDeal)oDealData).PositionID();
                                 oPosOi.Ord = (long)((CIMTDeal)oDealData).Order();
                                 oPosOi.Del = (long)((CIMTDeal)oDealData).Deal();
-                                // Commission and fee are not copied for charge and correction rows
+                                // Commission and fee are not copied for balance and credit rows
                                 // in this variant.
                                 oPosOi.BS = ((int)oAction);
 

@@ -39,7 +39,6 @@ namespace MetaQuotes.MT5ManagerAPI
         public static readonly List<CIMTOrder> Orders = new List<CIMTOrder>();
         public static readonly List<CIMTOrder> HistoryOrders = new List<CIMTOrder>();
         public static readonly List<CIMTPosition> Positions = new List<CIMTPosition>();
-        public static ulong NextDeal = 1000;
         public static ulong NextOrder = 1000;
 
         internal static readonly List<MTSession> Sessions = new List<MTSession>();
@@ -70,14 +69,18 @@ namespace MetaQuotes.MT5ManagerAPI
             }
         }
 
-        /// <summary>Stores a copy of a deal under the next ticket (written back into deal) and tells the deal sinks.</summary>
+        /// <summary>
+        /// Stores a copy of a deal under its own ticket (a trade deal's is its order's) or, when it has
+        /// none, the next free one (written back into deal), and tells the deal sinks.
+        /// </summary>
         internal static void AddDeal(CIMTDeal deal)
         {
             CIMTDeal stored;
             CIMTDealSink[] sinks;
             lock (Sync)
             {
-                deal.V("Deal", NextDeal++);
+                if (deal.V<ulong>("Deal") == 0)
+                    deal.V("Deal", NewOrderTicket());
                 if (deal.V<long>("Time") == 0)
                     deal.V("Time", TimeNow());
                 stored = deal.Clone<CIMTDeal>();

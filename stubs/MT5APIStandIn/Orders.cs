@@ -178,10 +178,14 @@ namespace MetaQuotes.MT5ManagerAPI
             return HistoryOrders.Find(o => o.V<ulong>("Order") == ticket);
         }
 
-        /// <summary>The next order ticket that no open order, history order or position uses.</summary>
+        /// <summary>
+        /// The next ticket that no open order, history order, position or deal uses. Orders and
+        /// deals share these numbers: a trade deal carries the ticket of the order that made it, so
+        /// an opening order, its position and its "in" deal have one number.
+        /// </summary>
         internal static ulong NewOrderTicket()
         {
-            while (FindOrder(NextOrder) != null || FindHistoryOrder(NextOrder) != null || FindPosition(NextOrder) != null)
+            while (FindOrder(NextOrder) != null || FindHistoryOrder(NextOrder) != null || FindPosition(NextOrder) != null || FindDeal(NextOrder) != null)
                 NextOrder++;
             return NextOrder++;
         }
@@ -191,10 +195,12 @@ namespace MetaQuotes.MT5ManagerAPI
             return Positions.Find(p => p.V<ulong>("Position") == ticket);
         }
 
-        /// <summary>Contract size used for the profit of a close. No symbol store is reachable from this file, so 1.</summary>
+        /// <summary>Contract size used for the profit of a close: the stored symbol's, else 1. Call under Sync.</summary>
         internal static double ContractSize(string symbol)
         {
-            return 1.0;
+            CIMTConSymbol stored = FindSymbol(symbol);
+            double size = stored != null ? stored.V<double>("ContractSize") : 0.0;
+            return size > 0 ? size : 1.0;
         }
     }
 
@@ -367,7 +373,8 @@ namespace MetaQuotes.MT5ManagerAPI
         ///   (position id = the order's ticket) with a filled order and an "in" deal; when it names a
         ///   position of that account (Position), it closes it instead (all of it, or the volume asked
         ///   when that is less) with a filled order and an "out" deal whose profit goes to the balance;
-        /// - a pending action (TA_PENDING, TA_DEALER_ORD_PENDING) of a limit or stop type places an order.
+        /// - a pending action (TA_PENDING, TA_DEALER_ORD_PENDING), or a market action, of a limit or stop
+        ///   type places an order.
         /// Any other combination is refused with MT_RET_ERR_PARAMS, an unknown account or position with
         /// MT_RET_ERR_NOTFOUND, and then nothing is booked. The request gets ResultDeal/ResultOrder,
         /// id gets the order's ticket, and the sink is told the answer and the result.
@@ -464,7 +471,7 @@ namespace MetaQuotes.MT5ManagerAPI
                 deal.V("PriceTP", request.V<double>("PriceTP"));
                 return MTRetCode.MT_RET_OK;
             }
-            if (pending && limitOrStop)
+            if ((pending || market) && limitOrStop)
             {
                 if (symbol.Length == 0 || volume == 0)
                     return MTRetCode.MT_RET_ERR_PARAMS;
@@ -563,6 +570,7 @@ namespace MetaQuotes.MT5ManagerAPI
             deal.V("PricePosition", pricePosition);
             deal.V("Profit", 0.0);
             deal.V("Comment", comment);
+            deal.V("Deal", order);
             deal.V("Order", order);
             deal.V("PositionID", positionId);
             deal.V("Time", now);
