@@ -87,7 +87,7 @@ namespace MT5ManagerAPI.Tests
             long login = NewAccount(50005, "i5\\trade");
             MTQ_NEW_ORDER order = new MTQ_NEW_ORDER { MgrIndex = Index, Login = login, Symbol = Sym, ordType = BUY_SELL.SELL, Lot = 0.3, Price = 1.125, Comment = "i5 new order" };
             MTQ_NEW_ORDER_RESP resp = Api.MAKE_NEW_ORDER(order);
-            Assert.Equal(0, resp.Ticket);
+            Assert.Equal(0, resp.Ticket); // the code matches deals by comment, and a pending order makes none
             MQ_OPEN_POS pending = Assert.Single(Api.GET_USER_OPEN_POS(login, Index).lstPending);
             Assert.Equal((BUY_SELL.BUY_LIMIT, 0.3, 1.125, "i5 new order", Sym), (pending.oBS, pending.Lt, pending.Op_P, pending.Cm, pending.Sy));
         }
