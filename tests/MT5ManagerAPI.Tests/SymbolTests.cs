@@ -16,30 +16,11 @@ namespace MT5ManagerAPI.Tests
         static MT5ManagerAPI Api { get { return TestServer.Api; } }
         static int Index { get { return TestServer.Index; } }
 
-        /// <summary>Seeds what the library copies and cannot create: the template symbol (with its sessions) and a template group.</summary>
+        /// <summary>Seeds what the library copies and cannot create: a template group (TestServer seeds the template symbol).</summary>
         static SymbolTests()
         {
             lock (StandInServer.Sync)
             {
-                if (!StandInServer.Symbols.Exists(s => s.Symbol() == "EURUSD.09"))
-                {
-                    CIMTConSymbol t = new CIMTConSymbol();
-                    t.Symbol("EURUSD.09");
-                    t.Path("Forex\\EURUSD.09");
-                    t.Sector(CIMTConSymbol.EnSectors.SECTOR_CURRENCY);
-                    t.StopsLevel(10);
-                    t.SwapLong(-1.5);
-                    t.VolumeMin(100);
-                    t.FillFlags(CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_IOC);
-                    t.ExpirFlags(CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_ALL);
-                    t.OrderFlags((CIMTConSymbol.EnOrderFlags)127);
-                    for (uint day = 1; day <= 5; day++)
-                    {
-                        t.SessionQuoteAdd(day, Session(0, 1440));
-                        t.SessionTradeAdd(day, Session(60, 1410));
-                    }
-                    StandInServer.Symbols.Add(t);
-                }
                 if (!StandInServer.Groups.Exists(g => g.Group() == "i8\\template"))
                 {
                     CIMTConGroup g = new CIMTConGroup();
@@ -47,14 +28,6 @@ namespace MT5ManagerAPI.Tests
                     StandInServer.Groups.Add(g);
                 }
             }
-        }
-
-        static CIMTConSymbolSession Session(uint open, uint close)
-        {
-            CIMTConSymbolSession s = new CIMTConSymbolSession();
-            s.Open(open);
-            s.Close(close);
-            return s;
         }
 
         static MQ_ADM_SYMBOL_COM NewSymbol(string name, string path)

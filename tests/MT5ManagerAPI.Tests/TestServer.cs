@@ -38,9 +38,34 @@ namespace MT5ManagerAPI.Tests
                 server.Id(1);
                 server.Name("Main Trade Server");
                 StandInServer.NetServers.Add(server);
+                // The template symbol that ADD_EDIT_MQ_ADM_SYMBOL copies, with its sessions.
+                CIMTConSymbol template = new CIMTConSymbol();
+                template.Symbol("EURUSD.09");
+                template.Path("Forex\\EURUSD.09");
+                template.Sector(CIMTConSymbol.EnSectors.SECTOR_CURRENCY);
+                template.StopsLevel(10);
+                template.SwapLong(-1.5);
+                template.VolumeMin(100);
+                template.FillFlags(CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_IOC);
+                template.ExpirFlags(CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_ALL);
+                template.OrderFlags((CIMTConSymbol.EnOrderFlags)127);
+                for (uint day = 1; day <= 5; day++)
+                {
+                    template.SessionQuoteAdd(day, Session(0, 1440));
+                    template.SessionTradeAdd(day, Session(60, 1410));
+                }
+                StandInServer.Symbols.Add(template);
             }
             s_api = NewApi("shared");
             s_index = s_api.INITIAL_ADD_MANAGER(new MT_MANAGER_INFO { ManagerID = (int)ManagerLogin, Password = ManagerPassword, ServerConfig = Server }).Result;
+        }
+
+        public static CIMTConSymbolSession Session(uint open, uint close)
+        {
+            CIMTConSymbolSession s = new CIMTConSymbolSession();
+            s.Open(open);
+            s.Close(close);
+            return s;
         }
 
         /// <summary>A manager login with the password and admin rights, over the given groups.</summary>

@@ -271,12 +271,6 @@ namespace MT5ManagerAPI.Tests
             {
                 if (StandInServer.Symbols.Exists(s => s.Symbol() == Sym))
                     return;
-                if (!StandInServer.Symbols.Exists(s => s.Symbol() == "EURUSD.09"))
-                {
-                    CIMTConSymbol template = new CIMTConSymbol();
-                    template.Symbol("EURUSD.09");
-                    StandInServer.Symbols.Add(template);
-                }
             }
             MQ_ADM_SYMBOL_COM symbol = new MQ_ADM_SYMBOL_COM { Symbol = Sym, Path = "I5\\" + Sym, Digits = 5, Base_Curr = "EUR", Profit_Curr = "USD", Margin_Curr = "EUR", Contractsize = 100000 };
             Assert.True(Api.ADD_EDIT_MQ_ADM_SYMBOL(new MQ_ADM_SYMBOL_COM_ADD { Flag = 1, oSymbolInfo = symbol }).Result);
