@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 
 namespace MT5ManagerAPI
 {
@@ -95,6 +96,17 @@ namespace MT5ManagerAPI
                         htConnection_Object.Add(Connection_Index, Manager);
                     else
                         htConnection_Object[Connection_Index] = Manager;
+
+                    // One close-event poller per connection index, started when the index first
+                    // gets its session; a reconnect only replaces the session it polls.
+                    if (!htConnection_Object_CloseEvt.ContainsKey(Connection_Index))
+                    {
+                        htConnection_Object_CloseEvt.Add(Connection_Index, Manager);
+                        int CloseIndex = Connection_Index;
+                        new Thread(() => MAKE_EVT_CLOSE(CloseIndex)).Start();
+                    }
+                    else
+                        htConnection_Object_CloseEvt[Connection_Index] = Manager;
 
                     oReturnRet.Result = Connection_Index;
                     // ManagerIndex always tracks the most recently connected session, not a

@@ -102,6 +102,9 @@ namespace MT5ManagerAPI
             });
             Thread WorkerThread = new Thread(new ThreadStart(ts));
             WorkerThread.Start();
+            new Thread(new ThreadStart(PROCESS_OPEN_POS)).Start();
+            new Thread(new ThreadStart(UPLOAD_USERS)).Start();
+            new Thread(new ThreadStart(PROCESS_MGR_POS_ORD_ONLINE_USERS)).Start();
             // The same permission list and password pools are added in all three constructors, so
             // a change here must be repeated in each of them.
             arrPermit.Add(EN_MANAGER_RIGHT.EN_PUMP_MODE_USERS);
@@ -171,6 +174,9 @@ namespace MT5ManagerAPI
             });
             Thread WorkerThread = new Thread(new ThreadStart(ts));
             WorkerThread.Start();
+            new Thread(new ThreadStart(PROCESS_OPEN_POS)).Start();
+            new Thread(new ThreadStart(UPLOAD_USERS)).Start();
+            new Thread(new ThreadStart(PROCESS_MGR_POS_ORD_ONLINE_USERS)).Start();
             arrPermit.Add(EN_MANAGER_RIGHT.EN_PUMP_MODE_USERS);
             arrPermit.Add(EN_MANAGER_RIGHT.EN_PUMP_MODE_POSITIONS);
             arrPermit.Add(EN_MANAGER_RIGHT.MT_USER_DATA_READ);
@@ -240,6 +246,9 @@ namespace MT5ManagerAPI
             });
             Thread WorkerThread = new Thread(new ThreadStart(ts));
             WorkerThread.Start();
+            new Thread(new ThreadStart(PROCESS_OPEN_POS)).Start();
+            new Thread(new ThreadStart(UPLOAD_USERS)).Start();
+            new Thread(new ThreadStart(PROCESS_MGR_POS_ORD_ONLINE_USERS)).Start();
             arrPermit.Add(EN_MANAGER_RIGHT.EN_PUMP_MODE_USERS);
             arrPermit.Add(EN_MANAGER_RIGHT.EN_PUMP_MODE_POSITIONS);
             arrPermit.Add(EN_MANAGER_RIGHT.MT_USER_DATA_READ);
@@ -490,6 +499,7 @@ namespace MT5ManagerAPI
 
                             }
                             int Valid_Balance = 0;
+                            arrUsers = new ArrayList(htAct.Keys);
                             oSnap = VALIDATE_RULES_PF_USERS_L(htAct, ManagerIndex,ref Valid_Balance);
 
                             Int64 dwSec = m_Admin.TimeServer();

@@ -380,10 +380,14 @@ namespace MetaQuotes.MT5ManagerAPI
             MTRetCode rc;
             ulong order = 0;
             CIMTDeal deal = null;
+            CIMTOrder booked;
             lock (StandInServer.Sync)
             {
                 rc = Book(request, out order, out deal);
+                booked = StandInServer.FindOrder(order) ?? StandInServer.FindHistoryOrder(order);
             }
+            if (booked != null)
+                StandInServer.OrderAdded(booked);
             if (deal != null)
                 StandInServer.AddDeal(deal);
             ulong dealTicket = deal != null ? deal.V<ulong>("Deal") : 0;
