@@ -165,7 +165,8 @@ namespace MT5ManagerAPI.Tests
             api.LOGIN_MGR(mgr);
 
             Assert.True(TestServer.WaitFor(() => api.GET_USER_OPEN_RT(login, index).lstPos.Count == 1, 30));
-            Assert.Equal(("I6SNAP", 10000UL), (api.GET_USER_OPEN_RT(login, index).lstPos[0].Sy, api.GET_USER_OPEN_RT(login, index).lstPos[0].V));
+            MQ_ADM_POS cached = api.GET_USER_OPEN_RT(login, index).lstPos[0];
+            Assert.Equal(("I6SNAP", 10000UL), (cached.Sy, cached.V));
 
             Assert.True(TestServer.WaitFor(() => api.GET_VALIDATED_RULES_PF_USERS(index).lstAcc.Any(x => x.AC == login), 45));
             MT_USER_ACC snap = api.GET_VALIDATED_RULES_PF_USERS(index).lstAcc.First(x => x.AC == login);
@@ -173,10 +174,9 @@ namespace MT5ManagerAPI.Tests
             Assert.Contains(api.VALIDATE_RULES_PF_USERS(index).lstAcc, x => x.AC == login && x.AB == 1000);
             Assert.Contains(api.VALIDATE_RULES_PF_USER_ALL(index).lstAcc, x => x.AC == login && x.AE == 1000);
 
-            Assert.True(TestServer.WaitFor(() => api.GET_MGR_USER_POS_ORD_ONLINE(mgr).Order_Count > 0, 30));
+            Assert.True(TestServer.WaitFor(() => api.GET_MGR_USER_POS_ORD_ONLINE(mgr).lstOrd.Any(o => o.L == login), 30));
             MTM_MGR_STAT stat = api.GET_MGR_USER_POS_ORD_ONLINE(mgr);
             Assert.Contains(stat.lstPos, p => p.L == login && p.Sy == "I6SNAP");
-            Assert.Contains(stat.lstOrd, p => p.L == login);
             Assert.Contains(stat.lstUsers, u => u.AC == login);
             api.LOGOUT_MGR(mgr);
             Assert.Equal(0, api.GET_MGR_USER_POS_ORD_ONLINE(mgr).Pos_Count);
