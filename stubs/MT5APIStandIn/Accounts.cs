@@ -501,11 +501,7 @@ namespace MetaQuotes.MT5ManagerAPI
 
         public MTRetCode OnlineNext(uint pos, CIMTOnline online)
         {
-            List<CIMTOnline> list = StandInServer.OnlineList();
-            if (online == null || pos >= list.Count)
-                return MTRetCode.MT_RET_ERR_NOTFOUND;
-            online.Assign(list[(int)pos]);
-            return MTRetCode.MT_RET_OK;
+            return StandInServer.CopyAt(StandInServer.OnlineList(), pos, online);
         }
 
         public uint MailTotal()
@@ -516,13 +512,7 @@ namespace MetaQuotes.MT5ManagerAPI
 
         public MTRetCode MailNext(uint pos, CIMTMail mail)
         {
-            lock (StandInServer.Sync)
-            {
-                if (mail == null || pos >= StandInServer.Mails.Count)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                mail.Assign(StandInServer.Mails[(int)pos]);
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.CopyAt(StandInServer.Mails, pos, mail);
         }
 
         public MTRetCode MailDelete(uint pos)
@@ -549,11 +539,7 @@ namespace MetaQuotes.MT5ManagerAPI
 
         public MTRetCode ExposureNext(uint pos, CIMTExposure exposure)
         {
-            List<CIMTExposure> list = StandInServer.Exposures();
-            if (exposure == null || pos >= list.Count)
-                return MTRetCode.MT_RET_ERR_NOTFOUND;
-            exposure.Assign(list[(int)pos]);
-            return MTRetCode.MT_RET_OK;
+            return StandInServer.CopyAt(StandInServer.Exposures(), pos, exposure);
         }
 
         public uint SummaryTotal()
@@ -563,11 +549,7 @@ namespace MetaQuotes.MT5ManagerAPI
 
         public MTRetCode SummaryNext(uint pos, CIMTSummary summary)
         {
-            List<CIMTSummary> list = StandInServer.Summaries();
-            if (summary == null || pos >= list.Count)
-                return MTRetCode.MT_RET_ERR_NOTFOUND;
-            summary.Assign(list[(int)pos]);
-            return MTRetCode.MT_RET_OK;
+            return StandInServer.CopyAt(StandInServer.Summaries(), pos, summary);
         }
     }
 }

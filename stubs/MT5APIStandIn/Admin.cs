@@ -401,20 +401,6 @@ namespace MetaQuotes.MT5ManagerAPI
         {
             return NetServers.Find(s => s.V<ulong>("Id") == id);
         }
-
-        /// <summary>Copies the stored item at a position into target; not found past the end.</summary>
-        internal static MTRetCode CopyAt<T>(List<T> list, uint pos, T target) where T : MTHolder
-        {
-            if (target == null)
-                return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (Sync)
-            {
-                if (pos >= list.Count)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                target.Assign(list[(int)pos]);
-                return MTRetCode.MT_RET_OK;
-            }
-        }
     }
 
     public abstract partial class MTSession

@@ -358,15 +358,7 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>Copies the group at a position into group.</summary>
         public MTRetCode GroupNext(uint pos, CIMTConGroup group)
         {
-            if (group == null)
-                return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                if (pos >= StandInServer.Groups.Count)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                group.Assign(StandInServer.Groups[(int)pos]);
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.CopyAt(StandInServer.Groups, pos, group);
         }
 
         /// <summary>Copies the group with that name (case ignored) into group.</summary>
@@ -430,15 +422,7 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>Copies the manager at a position into manager.</summary>
         public MTRetCode ManagerNext(uint pos, CIMTConManager manager)
         {
-            if (manager == null)
-                return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                if (pos >= StandInServer.Managers.Count)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                manager.Assign(StandInServer.Managers[(int)pos]);
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.CopyAt(StandInServer.Managers, pos, manager);
         }
 
         /// <summary>Copies the manager with that login into manager.</summary>

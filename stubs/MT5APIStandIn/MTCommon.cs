@@ -127,6 +127,20 @@ namespace MetaQuotes.MT5ManagerAPI
             return fits;
         }
 
+        /// <summary>Copies the stored item at a position into target; not found past the end.</summary>
+        internal static MTRetCode CopyAt<T>(List<T> list, uint pos, T target) where T : MTHolder
+        {
+            if (target == null)
+                return MTRetCode.MT_RET_ERR_PARAMS;
+            lock (Sync)
+            {
+                if (pos >= list.Count)
+                    return MTRetCode.MT_RET_ERR_NOTFOUND;
+                target.Assign(list[(int)pos]);
+                return MTRetCode.MT_RET_OK;
+            }
+        }
+
         internal static CIMTUser FindUser(ulong login)
         {
             return Users.Find(u => u.V<ulong>("Login") == login);

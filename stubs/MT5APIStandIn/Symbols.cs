@@ -386,15 +386,7 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>Copies the symbol at a position into symbol.</summary>
         public MTRetCode SymbolNext(uint pos, CIMTConSymbol symbol)
         {
-            if (symbol == null)
-                return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                if (pos >= StandInServer.Symbols.Count)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                symbol.Assign(StandInServer.Symbols[(int)pos]);
-            }
-            return MTRetCode.MT_RET_OK;
+            return StandInServer.CopyAt(StandInServer.Symbols, pos, symbol);
         }
 
         /// <summary>Copies the named symbol into symbol.</summary>
@@ -610,15 +602,7 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>Copies the feeder at a position into feeder.</summary>
         public MTRetCode FeederNext(uint pos, CIMTConFeeder feeder)
         {
-            if (feeder == null)
-                return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                if (pos >= StandInServer.Feeders.Count)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                feeder.Assign(StandInServer.Feeders[(int)pos]);
-            }
-            return MTRetCode.MT_RET_OK;
+            return StandInServer.CopyAt(StandInServer.Feeders, pos, feeder);
         }
     }
 }
