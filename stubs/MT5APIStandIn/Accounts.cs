@@ -398,16 +398,7 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>Copies the stored account into user.</summary>
         public MTRetCode UserRequest(ulong login, CIMTUser user)
         {
-            if (user == null)
-                return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                CIMTUser stored = StandInServer.FindUser(login);
-                if (stored == null)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                user.Assign(stored);
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.CopyFound(StandInServer.Users, u => u.Login() == login, user);
         }
 
         /// <summary>The same store as UserRequest: there is no separate local copy.</summary>

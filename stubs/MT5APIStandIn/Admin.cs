@@ -387,16 +387,6 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>Server log records in the order they were written.</summary>
         public static readonly List<MTLogRecord> Logs = new List<MTLogRecord>();
 
-        internal static CIMTConRoute FindRoute(string name)
-        {
-            return Routes.Find(r => r.V<string>("Name") == name);
-        }
-
-        internal static CIMTConGateway FindGateway(string name)
-        {
-            return Gateways.Find(g => g.V<string>("Name") == name);
-        }
-
         internal static CIMTConServer FindNetServer(ulong id)
         {
             return NetServers.Find(s => s.V<ulong>("Id") == id);
@@ -425,16 +415,7 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>Copies the route of that name into route; not found when there is none.</summary>
         public MTRetCode RouteGet(string name, CIMTConRoute route)
         {
-            if (route == null)
-                return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                CIMTConRoute stored = StandInServer.FindRoute(name);
-                if (stored == null)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                route.Assign(stored);
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.CopyFound(StandInServer.Routes, r => r.V<string>("Name") == name, route);
         }
 
         /// <summary>Stores a copy of the route, replacing the one of the same name or adding it at the end.</summary>
@@ -442,16 +423,7 @@ namespace MetaQuotes.MT5ManagerAPI
         {
             if (route == null || string.IsNullOrEmpty(route.Name()))
                 return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                CIMTConRoute copy = route.Clone<CIMTConRoute>();
-                int pos = StandInServer.Routes.FindIndex(r => r.V<string>("Name") == route.Name());
-                if (pos >= 0)
-                    StandInServer.Routes[pos] = copy;
-                else
-                    StandInServer.Routes.Add(copy);
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.Replace(StandInServer.Routes, r => r.V<string>("Name") == route.Name(), route);
         }
 
         /// <summary>Removes the route of that name; not found when there is none.</summary>
@@ -481,16 +453,7 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>Copies the gateway of that name into gateway; not found when there is none.</summary>
         public MTRetCode GatewayGet(string name, CIMTConGateway gateway)
         {
-            if (gateway == null)
-                return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                CIMTConGateway stored = StandInServer.FindGateway(name);
-                if (stored == null)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                gateway.Assign(stored);
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.CopyFound(StandInServer.Gateways, g => g.V<string>("Name") == name, gateway);
         }
 
         /// <summary>Stores a copy of the gateway, replacing the one of the same name or adding it at the end.</summary>
@@ -498,16 +461,7 @@ namespace MetaQuotes.MT5ManagerAPI
         {
             if (gateway == null || string.IsNullOrEmpty(gateway.Name()))
                 return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                CIMTConGateway copy = gateway.Clone<CIMTConGateway>();
-                int pos = StandInServer.Gateways.FindIndex(g => g.V<string>("Name") == gateway.Name());
-                if (pos >= 0)
-                    StandInServer.Gateways[pos] = copy;
-                else
-                    StandInServer.Gateways.Add(copy);
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.Replace(StandInServer.Gateways, g => g.V<string>("Name") == gateway.Name(), gateway);
         }
 
         // Network servers
@@ -528,16 +482,7 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>Copies the network server with that Id into server; not found when there is none.</summary>
         public MTRetCode NetServerGet(ulong id, CIMTConServer server)
         {
-            if (server == null)
-                return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                CIMTConServer stored = StandInServer.FindNetServer(id);
-                if (stored == null)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                server.Assign(stored);
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.CopyFound(StandInServer.NetServers, s => s.V<ulong>("Id") == id, server);
         }
 
         /// <summary>

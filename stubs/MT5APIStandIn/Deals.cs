@@ -101,16 +101,7 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>Copies the deal with that ticket into deal; MT_RET_ERR_NOTFOUND when there is none.</summary>
         public MTRetCode DealRequest(ulong ticket, CIMTDeal deal)
         {
-            if (deal == null)
-                return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                CIMTDeal stored = StandInServer.FindDeal(ticket);
-                if (stored == null)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                deal.Assign(stored);
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.CopyFound(StandInServer.Deals, d => d.V<ulong>("Deal") == ticket, deal);
         }
 
         /// <summary>

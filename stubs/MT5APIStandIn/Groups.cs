@@ -335,11 +335,6 @@ namespace MetaQuotes.MT5ManagerAPI
         {
             return Groups.FindIndex(g => string.Equals(g.Group(), name, StringComparison.OrdinalIgnoreCase));
         }
-
-        internal static int FindManager(ulong login)
-        {
-            return Managers.FindIndex(m => m.Login() == login);
-        }
     }
 
     public abstract partial class MTSession
@@ -364,16 +359,7 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>Copies the group with that name (case ignored) into group.</summary>
         public MTRetCode GroupGet(string name, CIMTConGroup group)
         {
-            if (group == null)
-                return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                int pos = StandInServer.FindGroup(name);
-                if (pos < 0)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                group.Assign(StandInServer.Groups[pos]);
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.CopyFound(StandInServer.Groups, g => string.Equals(g.Group(), name, StringComparison.OrdinalIgnoreCase), group);
         }
 
         /// <summary>The same as GroupGet: there is one store, so asking the server and reading the copy agree.</summary>
@@ -387,16 +373,7 @@ namespace MetaQuotes.MT5ManagerAPI
         {
             if (group == null || string.IsNullOrEmpty(group.Group()))
                 return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                CIMTConGroup copy = group.Clone<CIMTConGroup>();
-                int pos = StandInServer.FindGroup(group.Group());
-                if (pos < 0)
-                    StandInServer.Groups.Add(copy);
-                else
-                    StandInServer.Groups[pos] = copy;
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.Replace(StandInServer.Groups, g => string.Equals(g.Group(), group.Group(), StringComparison.OrdinalIgnoreCase), group);
         }
 
         public MTRetCode GroupDelete(string name)
@@ -428,16 +405,7 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>Copies the manager with that login into manager.</summary>
         public MTRetCode ManagerGet(ulong login, CIMTConManager manager)
         {
-            if (manager == null)
-                return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                int pos = StandInServer.FindManager(login);
-                if (pos < 0)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                manager.Assign(StandInServer.Managers[pos]);
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.CopyFound(StandInServer.Managers, m => m.Login() == login, manager);
         }
 
         /// <summary>Stores a copy of the manager, replacing the one with the same login or adding it at the end.</summary>
@@ -445,16 +413,7 @@ namespace MetaQuotes.MT5ManagerAPI
         {
             if (manager == null || manager.Login() == 0)
                 return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                CIMTConManager copy = manager.Clone<CIMTConManager>();
-                int pos = StandInServer.FindManager(manager.Login());
-                if (pos < 0)
-                    StandInServer.Managers.Add(copy);
-                else
-                    StandInServer.Managers[pos] = copy;
-                return MTRetCode.MT_RET_OK;
-            }
+            return StandInServer.Replace(StandInServer.Managers, m => m.Login() == manager.Login(), manager);
         }
 
         /// <summary>Removes the manager at a position.</summary>

@@ -141,6 +141,35 @@ namespace MetaQuotes.MT5ManagerAPI
             }
         }
 
+        /// <summary>Copies the first stored item that fits into target; not found when none does.</summary>
+        internal static MTRetCode CopyFound<T>(List<T> list, Predicate<T> match, T target) where T : MTHolder
+        {
+            if (target == null)
+                return MTRetCode.MT_RET_ERR_PARAMS;
+            lock (Sync)
+            {
+                T stored = list.Find(match);
+                if (stored == null)
+                    return MTRetCode.MT_RET_ERR_NOTFOUND;
+                target.Assign(stored);
+                return MTRetCode.MT_RET_OK;
+            }
+        }
+
+        /// <summary>Stores a copy of item in place of the first stored item that fits, or at the end.</summary>
+        internal static MTRetCode Replace<T>(List<T> list, Predicate<T> match, T item) where T : MTHolder
+        {
+            lock (Sync)
+            {
+                int pos = list.FindIndex(match);
+                if (pos >= 0)
+                    list[pos] = item.Clone<T>();
+                else
+                    list.Add(item.Clone<T>());
+                return MTRetCode.MT_RET_OK;
+            }
+        }
+
         internal static CIMTUser FindUser(ulong login)
         {
             return Users.Find(u => u.V<ulong>("Login") == login);

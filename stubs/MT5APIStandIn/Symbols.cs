@@ -392,16 +392,9 @@ namespace MetaQuotes.MT5ManagerAPI
         /// <summary>Copies the named symbol into symbol.</summary>
         public MTRetCode SymbolGet(string name, CIMTConSymbol symbol)
         {
-            if (symbol == null || string.IsNullOrEmpty(name))
+            if (string.IsNullOrEmpty(name))
                 return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                CIMTConSymbol stored = StandInServer.FindSymbol(name);
-                if (stored == null)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                symbol.Assign(stored);
-            }
-            return MTRetCode.MT_RET_OK;
+            return StandInServer.CopyFound(StandInServer.Symbols, s => string.Equals(s.Symbol(), name, StringComparison.OrdinalIgnoreCase), symbol);
         }
 
         public MTRetCode SymbolRequest(string name, CIMTConSymbol symbol)
@@ -414,16 +407,7 @@ namespace MetaQuotes.MT5ManagerAPI
         {
             if (symbol == null || string.IsNullOrEmpty(symbol.Symbol()))
                 return MTRetCode.MT_RET_ERR_PARAMS;
-            lock (StandInServer.Sync)
-            {
-                CIMTConSymbol copy = symbol.Clone<CIMTConSymbol>();
-                int index = StandInServer.Symbols.FindIndex(s => string.Equals(s.Symbol(), symbol.Symbol(), StringComparison.OrdinalIgnoreCase));
-                if (index >= 0)
-                    StandInServer.Symbols[index] = copy;
-                else
-                    StandInServer.Symbols.Add(copy);
-            }
-            return MTRetCode.MT_RET_OK;
+            return StandInServer.Replace(StandInServer.Symbols, s => string.Equals(s.Symbol(), symbol.Symbol(), StringComparison.OrdinalIgnoreCase), symbol);
         }
 
         /// <summary>
