@@ -121,6 +121,5 @@ namespace MetaQuotes.MT5CommonAPI
         internal List<T> m_items = new List<T>();
 
         public T[] ToArray() { return m_items.ToArray(); }
-        public uint Total() { return (uint)m_items.Count; }
     }
 }
