@@ -413,9 +413,9 @@ namespace MT5ManagerAPI
             return Ret;
         }
         /// <summary>
-        /// Builds the group tables from every symbol on the admin connection. Each call appends to
-        /// ht_Core and ht_Secu_Symbol without clearing them, so a repeat call adds every symbol to
-        /// its group again. ManagerIndex is not used.
+        /// Builds the group tables from every symbol on the admin connection. Each call clears
+        /// ht_Core and ht_Secu_Symbol and rebuilds them, so a repeat call lists every symbol once.
+        /// ManagerIndex is not used.
         /// </summary>
         public List<MQ_ADM_SECU_SYMBOL> GET_MQ_ADM_SYMBOLS(int ManagerIndex)
         {
@@ -423,6 +423,8 @@ namespace MT5ManagerAPI
             try
             {
                 uint total = m_Admin.SymbolTotal();
+                ht_Core.Clear();
+                ht_Secu_Symbol.Clear();
 
                 for (uint i = 0; i < total; i++)
                 {

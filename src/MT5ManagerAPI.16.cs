@@ -140,6 +140,7 @@ namespace MT5ManagerAPI
                                         MTRetCode _retCode = man.OrderUpdate(orderObj);
                                         if (_retCode == 0)
                                         {
+                                            _RetBOOL.Result = true;
                                         }
                                     }
                                 }

@@ -138,9 +138,8 @@ namespace MT5ManagerAPI
                                     oPosi.TmO = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                 }
                                 // ENTRY_OUT sets close price, time and profit. With partial
-                                // closes, each later closing deal overwrites these, so Pr ends up
-                                // as the last closing deal's profit and not the sum of all of
-                                // them.
+                                // closes, later closing deals add their closed volume and profit,
+                                // and the close price and time are the last closing deal's.
                                 if (CIMTDeal.EnEntryFlag.ENTRY_OUT == OpenClose)
                                 {
                                     oPosi.Vc = oDealData.VolumeClosed();
@@ -174,12 +173,12 @@ namespace MT5ManagerAPI
                                 }
                                 if (CIMTDeal.EnEntryFlag.ENTRY_OUT == OpenClose)
                                 {
-                                    oPosi1.Vc = oDealData.VolumeClosed();
+                                    oPosi1.Vc += oDealData.VolumeClosed();
                                     oPosi1.PC = oDealData.Price();
                                     int t = (int)((CIMTDeal)oDealData).Time();
                                     DateTime dt = this.dtConstant.AddSeconds((double)t);
                                     oPosi1.TmC = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
-                                    oPosi1.Pr = oDealData.Profit();
+                                    oPosi1.Pr += oDealData.Profit();
                                 }
                                 HtPosition[Position_ID] = oPosi1;
                             }
@@ -412,12 +411,12 @@ namespace MT5ManagerAPI
                                     }
                                     if (CIMTDeal.EnEntryFlag.ENTRY_OUT == OpenClose)
                                     {
-                                        oPosi1.Vc = oDealData.VolumeClosed();
+                                        oPosi1.Vc += oDealData.VolumeClosed();
                                         oPosi1.PC = oDealData.Price();
                                         int t = (int)((CIMTDeal)oDealData).Time();
                                         DateTime dt = this.dtConstant.AddSeconds((double)t);
                                         oPosi1.TmC = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
-                                        oPosi1.Pr = oDealData.Profit();
+                                        oPosi1.Pr += oDealData.Profit();
                                     }
                                     HtPosition[Position_ID] = oPosi1;
                                 }

@@ -80,47 +80,49 @@ namespace MT5ManagerAPI
                     string key = oManagerObj.ManagerID.ToString() + "_" + oManagerObj.ServerConfig;
 
                     // A positive Manager_Index from the caller is reused, and any existing
-                    // connection under it is overwritten. Otherwise the shared counter is advanced
-                    // and the new index is written back into oManagerObj.
+                    // connection under it is overwritten; the shared counter stays where it is.
+                    // Otherwise the shared counter is advanced and the new index is written back
+                    // into oManagerObj.
+                    int Index;
                     if (oManagerObj.Manager_Index > 0)
-                        Connection_Index = oManagerObj.Manager_Index;
+                        Index = oManagerObj.Manager_Index;
                     else
                     {
-                        Connection_Index++;
-                        oManagerObj.Manager_Index = Connection_Index;
+                        Index = ++Connection_Index;
+                        oManagerObj.Manager_Index = Index;
                     }
 
                     // This replaces the entry instead of calling Add on an existing key, because
                     // Add would throw on the duplicate when an index is reconnected.
-                    if (!htConnection_Object.ContainsKey(Connection_Index))
-                        htConnection_Object.Add(Connection_Index, Manager);
+                    if (!htConnection_Object.ContainsKey(Index))
+                        htConnection_Object.Add(Index, Manager);
                     else
-                        htConnection_Object[Connection_Index] = Manager;
+                        htConnection_Object[Index] = Manager;
 
                     // One close-event poller per connection index, started when the index first
                     // gets its session; a reconnect only replaces the session it polls.
-                    if (!htConnection_Object_CloseEvt.ContainsKey(Connection_Index))
+                    if (!htConnection_Object_CloseEvt.ContainsKey(Index))
                     {
-                        htConnection_Object_CloseEvt.Add(Connection_Index, Manager);
-                        int CloseIndex = Connection_Index;
+                        htConnection_Object_CloseEvt.Add(Index, Manager);
+                        int CloseIndex = Index;
                         new Thread(() => MAKE_EVT_CLOSE(CloseIndex)).Start();
                     }
                     else
-                        htConnection_Object_CloseEvt[Connection_Index] = Manager;
+                        htConnection_Object_CloseEvt[Index] = Manager;
 
-                    oReturnRet.Result = Connection_Index;
+                    oReturnRet.Result = Index;
                     // ManagerIndex always tracks the most recently connected session, not a
                     // particular one.
-                    ManagerIndex = Connection_Index;
+                    ManagerIndex = Index;
 
                     // The manager info is stored under the same index as the connection, so both
                     // tables stay keyed alike.
-                    if (htMgrIndex_Manager_Index.Contains(Connection_Index))
+                    if (htMgrIndex_Manager_Index.Contains(Index))
                     {
-                        htMgrIndex_Manager_Index[Connection_Index] = oManagerObj;
+                        htMgrIndex_Manager_Index[Index] = oManagerObj;
                     }
                     else
-                        htMgrIndex_Manager_Index.Add(Connection_Index, oManagerObj);
+                        htMgrIndex_Manager_Index.Add(Index, oManagerObj);
 
 
                     oLogMsg.logMsg("CONNECT: Manager Initialized done " + htConnection_Object.Count.ToString() + "," + htMgrIndex_Manager_Index.Count.ToString(), LogItemSeverity.Information);

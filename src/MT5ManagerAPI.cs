@@ -72,7 +72,7 @@ namespace MT5ManagerAPI
 
         /// <summary>
         /// Pools from which GENRATE_MQ_PWD picks account passwords. Order matters because an index
-        /// is drawn, and the last entry of each pool is not reachable.
+        /// is drawn, and every entry of each pool is reachable.
         /// </summary>
         System.Collections.ArrayList arrMaster_Pwd = new ArrayList();
         System.Collections.ArrayList arrInvestor_Pwd = new ArrayList();
@@ -352,13 +352,15 @@ namespace MT5ManagerAPI
                             MQ_ADM_POS oP = (MQ_ADM_POS)arrPos[l];
                             oX.lstPos.Add(oP);
                         }
-                        // Entries are added or overwritten but never removed, so a login whose
-                        // positions all closed keeps its last list until it opens a new position.
                         if (!ht_RT_User_POS.Contains(oX.Ac))
                             ht_RT_User_POS.Add(oX.Ac, oX);
                         else
                             ht_RT_User_POS[oX.Ac] = oX;
                     }
+                    // A login with no open position left in this refresh is dropped from the cache.
+                    foreach (object Key in new ArrayList(ht_RT_User_POS.Keys))
+                        if (!htOpenPos.Contains(Key))
+                            ht_RT_User_POS.Remove(Key);
                 }
                 catch (Exception ex)
                 {
@@ -524,9 +526,8 @@ namespace MT5ManagerAPI
         #region OTHER_FUNTIONS
         private static int SecureNext(int minValue, int maxValue)
         {
-            // An empty or one-element range returns minValue without drawing bytes. A pool with
-            // one entry gives SecureNext(0, 0) and always index 0. An empty pool gives
-            // SecureNext(0, -1) and returns 0, so the indexer throws, the catch logs it, and the
+            // An empty range returns minValue without drawing bytes. An empty pool gives
+            // SecureNext(0, 0) and returns 0, so the indexer throws, the catch logs it, and the
             // default password is returned.
             if (maxValue <= minValue)
                 return minValue;
@@ -553,19 +554,13 @@ namespace MT5ManagerAPI
             {
                 if(Master_Investor == 0)
                 {
-                    // With seven entries this asks for SecureNext(0, 6), which yields 0 to 5, so
-                    // index 6, the last entry added to arrMaster_Pwd, is never chosen by this
-                    // call.
-                    int rn11 = SecureNext(0, arrMaster_Pwd.Count - 1);
+                    int rn11 = SecureNext(0, arrMaster_Pwd.Count);
                     Pwd = (string)arrMaster_Pwd[rn11];
                     Thread.Sleep(5);
                 }
                 if (Master_Investor == 1)
                 {
-                    // With six entries this asks for SecureNext(0, 5), which yields 0 to 4, so
-                    // index 5, the last entry added to arrInvestor_Pwd, is never chosen by this
-                    // call.
-                    int rn11 = SecureNext(0, arrInvestor_Pwd.Count - 1);
+                    int rn11 = SecureNext(0, arrInvestor_Pwd.Count);
                     Pwd = (string)arrInvestor_Pwd[rn11];
                     Thread.Sleep(5);
                 }

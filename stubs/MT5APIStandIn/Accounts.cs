@@ -359,7 +359,7 @@ namespace MetaQuotes.MT5ManagerAPI
         {
             if (user == null || string.IsNullOrEmpty(master_password))
                 return MTRetCode.MT_RET_ERR_PARAMS;
-            return StandInServer.AddUser(user, master_password, investor_password);
+            return Journal(StandInServer.AddUser(user, master_password, investor_password), user.V<ulong>("Login"), "account added");
         }
 
         /// <summary>Replaces the stored account of user's login; passwords, balance and credit stay as stored.</summary>
@@ -378,7 +378,7 @@ namespace MetaQuotes.MT5ManagerAPI
                 copy.V("Balance", stored.V<double>("Balance"));
                 copy.V("Credit", stored.V<double>("Credit"));
                 StandInServer.Users[index] = copy;
-                return MTRetCode.MT_RET_OK;
+                return Journal(MTRetCode.MT_RET_OK, login, "account changed");
             }
         }
 
@@ -391,7 +391,7 @@ namespace MetaQuotes.MT5ManagerAPI
                 if (removed == 0)
                     return MTRetCode.MT_RET_ERR_NOTFOUND;
                 StandInServer.Passwords.Remove(login);
-                return MTRetCode.MT_RET_OK;
+                return Journal(MTRetCode.MT_RET_OK, login, "account deleted");
             }
         }
 
@@ -448,7 +448,7 @@ namespace MetaQuotes.MT5ManagerAPI
                 if (!StandInServer.Passwords.TryGetValue(login, out passwords))
                     StandInServer.Passwords[login] = passwords = new string[2];
                 passwords[type == CIMTUser.EnUsersPasswords.USER_PASS_INVESTOR ? 1 : 0] = password;
-                return MTRetCode.MT_RET_OK;
+                return Journal(MTRetCode.MT_RET_OK, login, type + " password changed");
             }
         }
 

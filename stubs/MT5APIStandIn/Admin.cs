@@ -360,6 +360,7 @@ namespace MetaQuotes.MT5CommonAPI
 
     public enum EnMTLogCode
     {
+        MTLogOK = 0,
         MTLogErr = 1
     }
 
@@ -511,6 +512,14 @@ namespace MetaQuotes.MT5ManagerAPI
             lock (StandInServer.Sync)
                 StandInServer.Logs.Add(record);
             return MTRetCode.MT_RET_OK;
+        }
+
+        /// <summary>Journals a change this session made to an account, when it took effect; returns rc.</summary>
+        internal MTRetCode Journal(MTRetCode rc, ulong login, string change)
+        {
+            if (rc == MTRetCode.MT_RET_OK)
+                LoggerOut(EnMTLogCode.MTLogOK, login + ": " + change);
+            return rc;
         }
 
         /// <summary>

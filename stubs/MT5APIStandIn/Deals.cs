@@ -186,7 +186,7 @@ namespace MetaQuotes.MT5ManagerAPI
             deal.V("Time", StandInServer.TimeNow());
             StandInServer.AddDeal(deal);
             ticket = deal.V<ulong>("Deal");
-            return MTRetCode.MT_RET_OK;
+            return Journal(MTRetCode.MT_RET_OK, login, field + " " + amount + ", deal #" + ticket);
         }
 
         /// <summary>Puts copies of the deals timed in [from, to] into the array, oldest first (ties by ticket).</summary>

@@ -398,6 +398,7 @@ namespace MetaQuotes.MT5ManagerAPI
             if (deal != null)
                 StandInServer.AddDeal(deal);
             ulong dealTicket = deal != null ? deal.V<ulong>("Deal") : 0;
+            Journal(rc, request.V<ulong>("Login"), "order #" + order + (deal != null ? " filled by deal #" + dealTicket : " placed"));
 
             request.V("ResultRetcode", rc);
             request.V("ResultOrder", order);

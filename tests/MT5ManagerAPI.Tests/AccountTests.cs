@@ -86,6 +86,13 @@ namespace MT5ManagerAPI.Tests
         }
 
         [Fact]
+        public void ThePasswordPoolsDrawEveryEntry()
+        {
+            Assert.Equal(7, Enumerable.Range(0, 150).Select(i => TestServer.Api.GENRATE_MQ_PWD(0)).Distinct().Count());
+            Assert.Equal(6, Enumerable.Range(0, 150).Select(i => TestServer.Api.GENRATE_MQ_PWD(1)).Distinct().Count());
+        }
+
+        [Fact]
         public void AnUnknownIndexOrATakenLoginCreatesNoAccountAndWrongPasswordsFail()
         {
             MT_USER_CREDENTIALS cat = Add(30011, "Cat", Standard);

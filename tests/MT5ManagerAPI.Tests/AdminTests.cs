@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using MetaQuotes.MT5CommonAPI;
 using MetaQuotes.MT5ManagerAPI;
 using StructNxLib;
@@ -213,6 +214,18 @@ namespace MT5ManagerAPI.Tests
             Assert.Equal("1001", logs[0].Src);
             Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(now - 60).UtcDateTime.ToString("yyyy-MM-dd HH:mm:ss"), logs[0].Tm);
             Assert.Empty(TestServer.Api.GET_USR_LOGS(new MQ_LOG_REQ { Account = 90102 }));
+
+            // The server journals each change a session makes to an account.
+            foreach (long login in new long[] { 90110, 90111 })
+                TestServer.Api.ADD_USER_BASIC(new MT_USER_INFO_BASIC { ManagerIndex = TestServer.Index, MTAccount = login, First = "I9", GroupName = "i9\\logs" });
+            TestServer.Api.MAKE_DEPOIST_BALANCE(90110, 500, "i9 deposit", TestServer.Index);
+            TestServer.Api.CHANGE_MASTER_PASSWORD(90111, "I9#New1", TestServer.Index);
+            List<MQ_USR_LOGS> paid = TestServer.Api.GET_USR_LOGS(new MQ_LOG_REQ { Account = 90110 });
+            List<MQ_USR_LOGS> moved = TestServer.Api.GET_USR_LOGS(new MQ_LOG_REQ { Account = 90111 });
+            Assert.All(paid, l => Assert.Equal(("1001", "90110: "), (l.Src, l.Msg.Substring(0, 7))));
+            Assert.All(moved, l => Assert.Equal(("1001", "90111: "), (l.Src, l.Msg.Substring(0, 7))));
+            Assert.Contains(paid, l => l.Msg.StartsWith("90110: Balance 500, deal #"));
+            Assert.Contains(moved, l => l.Msg == "90111: USER_PASS_MAIN password changed");
         }
 
         [Fact]

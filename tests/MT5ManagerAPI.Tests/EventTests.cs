@@ -180,6 +180,9 @@ namespace MT5ManagerAPI.Tests
             Assert.Contains(stat.lstUsers, u => u.AC == login);
             api.LOGOUT_MGR(mgr);
             Assert.Equal(0, api.GET_MGR_USER_POS_ORD_ONLINE(mgr).Pos_Count);
+
+            Trade(api, index, login, "I6SNAP", 1, cached.Pos);
+            Assert.True(TestServer.WaitFor(() => api.GET_USER_OPEN_RT(login, index).lstPos.Count == 0, 30));
         }
     }
 }

@@ -184,7 +184,8 @@ namespace MT5ManagerAPI.Tests
             Api.UPDATE_ADM_BALANCE_DEAL_INFO(account, (int)moved.DealId, 1.1, 0, MI, 0, now - 3600);
             Api.UPDATE_ADM_BALANCE_DEAL_INFO(account, (int)later.DealId, 1.1, 0, MI, 0, now + 60);
 
-            Api.UPDATE_DEALINFO_SAME_TO_ORDER(account, MI);
+            Assert.True(Api.UPDATE_DEALINFO_SAME_TO_ORDER(account, MI).Result);
+            Assert.False(Api.UPDATE_DEALINFO_SAME_TO_ORDER(account, MI).Result);
             USER_ORD_ALL orders = Api.GET_USER_ORDS(account, From, To, MI);
             Assert.Equal(now - 3600, orders.lstOrd.Find(o => o.OId == moved.OrderId).Tm);
             Assert.Equal(setup, orders.lstOrd.Find(o => o.OId == later.OrderId).Tm);

@@ -32,6 +32,7 @@ namespace MT5ManagerAPI.Tests
             again.Manager_Index = 101;
             Assert.Equal(101, api.INITIAL_ADD_MANAGER(again).Result);
             Assert.True(api.VERIFY_MT_CONNECT(102).Result);
+            Assert.Equal(103, TestServer.Connect(api));
         }
 
         [Fact]

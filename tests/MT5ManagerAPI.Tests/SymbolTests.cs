@@ -141,6 +141,7 @@ namespace MT5ManagerAPI.Tests
                 Assert.True(Save(1, s, api));
             }
 
+            api.GET_MQ_ADM_SYMBOLS(index);
             MQ_ADM_SECU_SYMBOL treeA = api.GET_MQ_ADM_SYMBOLS(index).Single(m => string.Join("\\", m.lstSecu) == "I8\\Tree\\A");
             Assert.Equal(new[] { "I8TA1", "I8TA2" }, treeA.lstSymbols.Select(x => x.sy));
             Assert.All(treeA.lstSymbols, x => Assert.Equal((CIMTConSymbol.EnCalcMode)3, x.CalcType));

@@ -172,6 +172,21 @@ namespace MT5ManagerAPI.Tests
         }
 
         [Fact]
+        public void PositionHistoryAddsUpThePartsOfAPartlyClosedPosition()
+        {
+            long login = NewAccount(50009, "i5\\part");
+            MQ_MGR_TRD_RESP sell = Api.MAKE_TRADE_DEAL(Request(login, 1, 0.5, 1.5, "i5 part open"));
+            Api.MAKE_TRADE_DEAL(Request(login, 0, 0.25, 1.25, "i5 part one", sell.PositionId));
+            Api.MAKE_TRADE_DEAL(Request(login, 0, 0.25, 1.0, "i5 part two", sell.PositionId));
+            MQ_ADM_POD_PARAM param = new MQ_ADM_POD_PARAM { Account = login, ManagerIndex = Index, dtFrom = Iso(-1), dtTo = Iso(1) };
+            foreach (MQ_MGR_CLOSED_POS_BY_USERID his in new[] { Api.GET_MGR_POS_USERID_HIS(param), Api.GET_MGR_POS_USERID_HIS_ALT(param) })
+            {
+                MQ_ADM_POS pos = Assert.Single(his.lstPos);
+                Assert.Equal((5000UL, 18750.0, 18750.0, 1.0), (pos.Vc, pos.Pr, his.oAccount.Profit, pos.PC));
+            }
+        }
+
+        [Fact]
         public void OrderHistoryListsTheFilledOrders()
         {
             History h = s_history.Value;
