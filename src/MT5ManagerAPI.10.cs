@@ -517,7 +517,7 @@ namespace MT5ManagerAPI
                         htRepno_Position[oDeal.PositionID] = oPos;
                       }
                     }
-                    else
+                    else if (entryFlag == CIMTDeal.EnEntryFlag.DEAL_ENTRY_IN)
                     {
                       MQ_USER_POS oPos = new MQ_USER_POS();
                       oPos.PosID = oDeal.PositionID;

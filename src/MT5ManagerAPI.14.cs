@@ -374,8 +374,9 @@ namespace MT5ManagerAPI
                                             oTradeRecord.Ticket = Convert.ToInt32(_OrderID);
                                             oTradeRecord.DealId = Convert.ToInt64(_DealID);
                                             oTradeRecord.PositionId = Convert.ToInt32(_PositionID);
-                                            // Swap is given the deal id here, not a swap amount.
-                                            oTradeRecord.Swap = _DealID;
+                                            // No swap amount is read for a deal, so Swap is 0, as
+                                            // in the other deal lists.
+                                            oTradeRecord.Swap = 0;
                                             oTradeRecord.MT4Account = MT4Accont;
                                             oTradeRecord.Profit = oDeal.Profit();
                                             oTradeRecord.Comment = oDeal.Comment();
@@ -477,8 +478,8 @@ namespace MT5ManagerAPI
 
         /// <summary>
         /// Sends a dealer request for the account. oBSFlag 0 and 1 execute a buy or sell at once; 2
-        /// to 5 are sent as TA_MARKET with a limit or stop type; 6 and 7 are sent as TA_PENDING; 8
-        /// is sent as TA_DEALER_BALANCE.
+        /// to 5 (limit and stop types) and 6 and 7 are sent as TA_PENDING; 8 is sent as
+        /// TA_DEALER_BALANCE.
         /// </summary>
         public MQ_MGR_TRD_RESP MAKE_TRADE_DEAL_v2(MQ_MGR_TRD_REQ oOrderReq)
         {
@@ -510,22 +511,22 @@ namespace MT5ManagerAPI
                     if (oOrderReq.oBSFlag == 2)
                     {
                         DealerAnswer.Type(CIMTOrder.EnOrderType.OP_BUY_LIMIT); //OP_BUY_LIMIT
-                        DealerAnswer.Action(CIMTRequest.EnTradeActions.TA_MARKET);
+                        DealerAnswer.Action(CIMTRequest.EnTradeActions.TA_PENDING);
                     }
                     if (oOrderReq.oBSFlag == 3)
                     {
                         DealerAnswer.Type(CIMTOrder.EnOrderType.OP_SELL_LIMIT); //OP_SELL_LIMIT
-                        DealerAnswer.Action(CIMTRequest.EnTradeActions.TA_MARKET);
+                        DealerAnswer.Action(CIMTRequest.EnTradeActions.TA_PENDING);
                     }
                     if (oOrderReq.oBSFlag == 4)
                     {
                         DealerAnswer.Type(CIMTOrder.EnOrderType.OP_BUY_STOP); //OP_BUY_STOP
-                        DealerAnswer.Action(CIMTRequest.EnTradeActions.TA_MARKET);
+                        DealerAnswer.Action(CIMTRequest.EnTradeActions.TA_PENDING);
                     }
                     if (oOrderReq.oBSFlag == 5)
                     {
                         DealerAnswer.Type(CIMTOrder.EnOrderType.OP_SELL_STOP); //OP_SELL_STOP
-                        DealerAnswer.Action(CIMTRequest.EnTradeActions.TA_MARKET);
+                        DealerAnswer.Action(CIMTRequest.EnTradeActions.TA_PENDING);
                     }
 
                     if (oOrderReq.oBSFlag == 6)
@@ -552,13 +553,12 @@ namespace MT5ManagerAPI
                     }
 
                     // Dividing by 100 and then multiplying by 100 returns the same double, so the
-                    // volume is sent in the units the caller supplied. Any fraction is dropped by
-                    // the cast to ulong.
+                    // volume is sent in the units the caller supplied, rounded to a whole unit.
                     double lots = oOrderReq.Volumne / 100;
 
                     lots *= 100;
 
-                    DealerAnswer.Volume((ulong)lots);
+                    DealerAnswer.Volume((ulong)Math.Round(lots));
 
                     DealerAnswer.Symbol(oOrderReq.Symbol);
                     DealerAnswer.PriceOrder(oOrderReq.OrderPrice);
@@ -601,9 +601,9 @@ namespace MT5ManagerAPI
                             foreach (CLOSED oCLOSED in lst_CLOSED_ALL.lstCLOSE)
                             {
                                 // Open_Time holds the deal comment, not a time; see the mapping in
-                                // GET_DEAL_ALL. Only the first deal whose comment matches is used,
-                                // so two requests sent with the same comment cannot be told apart.
-                                if (oCLOSED.Open_Time == oOrderReq.Comment)
+                                // GET_DEAL_ALL. The deal must also be the one this request made, so
+                                // an older deal with the same comment is not taken.
+                                if (oCLOSED.Open_Time == oOrderReq.Comment && oCLOSED.DealId == (long)DealerAnswer.ResultDeal())
                                 {
                                     ret.Symbol = oCLOSED.Symbol;
                                     ret.Volume = oCLOSED.Lot;
@@ -628,7 +628,8 @@ namespace MT5ManagerAPI
                     }
                     else
                     {
-                        oLogMsg.logMsg("MAKE_TRADE_DEAL: Failed to " + oOrderReq.OPEN_CLOSE.ToString() + " trade " + rc.ToString(), LogItemSeverity.Error);
+                        ret.ERR_MSG = "Failed to " + oOrderReq.OPEN_CLOSE.ToString() + " trade " + rc.ToString();
+                        oLogMsg.logMsg("MAKE_TRADE_DEAL: " + ret.ERR_MSG, LogItemSeverity.Error);
                     }
                 }
             }

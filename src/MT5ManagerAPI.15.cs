@@ -36,10 +36,10 @@ namespace MT5ManagerAPI
                     request.Login((ulong)oNewObj.Login);
                     request.Comment(oNewObj.Comment);
 
-                    // Volume is sent in units of 1/10000 lot, so 0.5 lot becomes 5000. The cast to
-                    // ulong truncates any fraction that is left after scaling.
+                    // Volume is sent in units of 1/10000 lot, so 0.5 lot becomes 5000, rounded to a
+                    // whole unit.
                     double dblVol = oNewObj.Lot*10000;
-                    request.Volume((ulong)dblVol);
+                    request.Volume((ulong)Math.Round(dblVol));
                     request.Symbol(oNewObj.Symbol);
                     request.PriceOrder(oNewObj.Price);
                     request.PriceDeviation(20);
@@ -51,9 +51,9 @@ namespace MT5ManagerAPI
                     lst.Add(CIMTRequest.EnTradeActions.TA_PENDING);
                     request.PriceTrigger(oNewObj.Price);
 
-                    // Every order from this method is a buy limit, whatever side the caller asked
-                    // for.
-                    request.Type(CIMTOrder.EnOrderType.OP_BUY_LIMIT);
+                    // Every order from this method is a limit order on the side the caller asked
+                    // for: a sell side gives a sell limit, any other a buy limit.
+                    request.Type(oNewObj.ordType == BUY_SELL.SELL || oNewObj.ordType == BUY_SELL.SELL_LIMIT || oNewObj.ordType == BUY_SELL.SELL_STOP ? CIMTOrder.EnOrderType.OP_SELL_LIMIT : CIMTOrder.EnOrderType.OP_BUY_LIMIT);
 
                     // Dealer pending action: the order is placed without execution, with
                     // PriceOrder and PriceTrigger both set to the caller's price.
@@ -87,10 +87,10 @@ namespace MT5ManagerAPI
                             CLOSED_ALL oDEAL_ALL = GET_DEAL_ALL(lgMT4Login, sTimeFrom, sTimeTo, oNewObj.MgrIndex);
                             foreach (CLOSED d in oDEAL_ALL.lstCLOSE)
                             {
-                                // The first deal whose Open_Time (the deal comment) equals the
-                                // request comment fills the response. If none matches, oRes stays
-                                // at its defaults.
-                                if (d.Open_Time==oNewObj.Comment)
+                                // The deal this request made, whose Open_Time (the deal comment)
+                                // equals the request comment, fills the response. If none matches,
+                                // oRes stays at its defaults.
+                                if (d.Open_Time==oNewObj.Comment && d.DealId == (long)dealID)
                                 {
                                     oRes.Symbol = d.Symbol;
                                     oRes.Lot = d.Lot;
@@ -180,7 +180,7 @@ namespace MT5ManagerAPI
                     // unchanged.
                     double dblVol = oOrderReq.Volumne / 100;
                     dblVol = dblVol * 100;
-                    request.Volume((ulong)dblVol);
+                    request.Volume((ulong)Math.Round(dblVol));
 
                     request.Symbol(oOrderReq.Symbol);
                     request.PriceOrder(oOrderReq.OrderPrice);
@@ -220,10 +220,10 @@ namespace MT5ManagerAPI
                                         uint iEntry = d.Entry();
                                         string sComment = d.Comment();
 
-                                        // The caller's comment is the only key for the match. Two
-                                        // orders with the same comment in the window return the
-                                        // first deal found.
-                                        if (sComment == oOrderReq.Comment)
+                                        // The deal must carry the caller's comment and be the one
+                                        // this request made, so an older deal with the same
+                                        // comment in the window is not taken.
+                                        if (sComment == oOrderReq.Comment && d.Deal() == request.ResultDeal())
                                         {
                                             oRes.Symbol = d.Symbol();
                                             // Converts server volume back to lots: 5000 becomes
@@ -260,7 +260,8 @@ namespace MT5ManagerAPI
                     else
                     {
 
-                        oLogMsg.logMsg("MAKE_TRADE_DEAL: Failed to " + oOrderReq.OPEN_CLOSE.ToString() + " trade " + result.ToString(), LogItemSeverity.ERROR);
+                        oRes.ERR_MSG = "Failed to " + oOrderReq.OPEN_CLOSE.ToString() + " trade " + result.ToString();
+                        oLogMsg.logMsg("MAKE_TRADE_DEAL: " + oRes.ERR_MSG, LogItemSeverity.ERROR);
 
                     }
                 }
@@ -313,7 +314,7 @@ namespace MT5ManagerAPI
 
                     double dblVol = oOrderReq.Volumne / 100;
                     dblVol = dblVol * 100;
-                    request.Volume((ulong)dblVol);
+                    request.Volume((ulong)Math.Round(dblVol));
 
                     request.Symbol(oOrderReq.Symbol);
                     request.PriceOrder(oOrderReq.OrderPrice);
@@ -338,8 +339,9 @@ namespace MT5ManagerAPI
                             foreach (CLOSED d in oDEAL_ALL.lstCLOSE)
                             {
                                 // GET_DEAL_ALL results expose the comment through Open_Time, which
-                                // is why Open_Time is compared with the request comment.
-                                if (d.Open_Time == oOrderReq.Comment)
+                                // is why Open_Time is compared with the request comment. The deal
+                                // must also be the one this request made.
+                                if (d.Open_Time == oOrderReq.Comment && d.DealId == (long)request.ResultDeal())
                                 {
                                     oRes.Symbol = d.Symbol;
                                     oRes.Volume = d.Lot;
@@ -372,7 +374,8 @@ namespace MT5ManagerAPI
                     else
                     {
 
-                        oLogMsg.logMsg("MAKE_TRADE_DEAL: Failed to " + oOrderReq.OPEN_CLOSE.ToString() + " trade " + result.ToString(), LogItemSeverity.ERROR);
+                        oRes.ERR_MSG = "Failed to " + oOrderReq.OPEN_CLOSE.ToString() + " trade " + result.ToString();
+                        oLogMsg.logMsg("MAKE_TRADE_DEAL: " + oRes.ERR_MSG, LogItemSeverity.ERROR);
 
                     }
                 }
@@ -426,7 +429,7 @@ namespace MT5ManagerAPI
 
                         double dblVol = oOrderReq.Volumne / 100;
                         dblVol = dblVol * 100;
-                        request.Volume((ulong)dblVol);
+                        request.Volume((ulong)Math.Round(dblVol));
 
                         request.Symbol(oOrderReq.Symbol);
                         // No stop loss or take profit is set in this version.
@@ -456,7 +459,7 @@ namespace MT5ManagerAPI
 
                                 foreach (CLOSED oPOS in oDEAL_ALL.lstCLOSE)
                                 {
-                                    if (oPOS.Open_Time == oOrderReq.Comment)
+                                    if (oPOS.Open_Time == oOrderReq.Comment && oPOS.DealId == (long)request.ResultDeal())
                                     {
                                         oRes.Symbol = oPOS.Symbol;
                                         oRes.Volume = oPOS.Lot;
@@ -490,7 +493,8 @@ namespace MT5ManagerAPI
                         else
                         {
 
-                            oLogMsg.logMsg("MAKE_TRADE_DEAL: Failed to " + oOrderReq.OPEN_CLOSE.ToString() + " trade " + result.ToString(), LogItemSeverity.ERROR);
+                            oRes.ERR_MSG = "Failed to " + oOrderReq.OPEN_CLOSE.ToString() + " trade " + result.ToString();
+                            oLogMsg.logMsg("MAKE_TRADE_DEAL: " + oRes.ERR_MSG, LogItemSeverity.ERROR);
 
                         }
                     }

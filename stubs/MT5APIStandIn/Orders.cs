@@ -373,8 +373,7 @@ namespace MetaQuotes.MT5ManagerAPI
         ///   (position id = the order's ticket) with a filled order and an "in" deal; when it names a
         ///   position of that account (Position), it closes it instead (all of it, or the volume asked
         ///   when that is less) with a filled order and an "out" deal whose profit goes to the balance;
-        /// - a pending action (TA_PENDING, TA_DEALER_ORD_PENDING), or a market action, of a limit or stop
-        ///   type places an order.
+        /// - a pending action (TA_PENDING, TA_DEALER_ORD_PENDING) of a limit or stop type places an order.
         /// Any other combination is refused with MT_RET_ERR_PARAMS, an unknown account or position with
         /// MT_RET_ERR_NOTFOUND, and then nothing is booked. The request gets ResultDeal/ResultOrder,
         /// id gets the order's ticket, and the sink is told the answer and the result.
@@ -476,7 +475,7 @@ namespace MetaQuotes.MT5ManagerAPI
                 deal.V("PriceTP", request.V<double>("PriceTP"));
                 return MTRetCode.MT_RET_OK;
             }
-            if ((pending || market) && limitOrStop)
+            if (pending && limitOrStop)
             {
                 if (symbol.Length == 0 || volume == 0)
                     return MTRetCode.MT_RET_ERR_PARAMS;

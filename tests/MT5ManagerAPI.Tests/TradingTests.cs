@@ -26,7 +26,7 @@ namespace MT5ManagerAPI.Tests
             Assert.Equal((Sym, 1.0, 1.25, login), (open.Symbol, open.Volume, open.OrderPrice, open.MT4Account));
             Assert.True(Api.GET_OPENED_BY_TICKET((int)open.PositionId, Index).Result);
 
-            MQ_MGR_TRD_REQ close = Request(login, 1, 1.0, 1.3125, "i5 t1 close", open.PositionId);
+            MQ_MGR_TRD_REQ close = Request(login, 1, 1.0, 1.3125, "i5 t1 open", open.PositionId); // the open's comment
             close.ManagerIndex = 0;
             MQ_MGR_TRD_RESP closed = Api.MAKE_CLOSE_TRADE(close, Index);
             Assert.Equal(open.PositionId, closed.PositionId);
@@ -43,7 +43,7 @@ namespace MT5ManagerAPI.Tests
             MQ_MGR_TRD_RESP open = Api.MAKE_TRADE_DEAL_v3(Request(login, 1, 0.5, 1.5, "i5 v3 open"));
             Assert.Equal((Sym, 0.5, 1.5, "i5 v3 open"), (open.Symbol, open.Volume, open.OrderPrice, open.Comment));
             Assert.Equal(open.OrderId, open.PositionId);
-            MQ_MGR_TRD_RESP closed = Api.MAKE_TRADE_DEAL_v3(Request(login, 0, 0.5, 1.375, "i5 v3 close", open.PositionId));
+            MQ_MGR_TRD_RESP closed = Api.MAKE_TRADE_DEAL_v3(Request(login, 0, 0.5, 1.375, "i5 v3 open", open.PositionId));
             Assert.Equal(6250, closed.PL);
             Assert.Empty(Api.GET_OPENED_BY_USER(login, Index).lstOPEN);
         }
@@ -54,10 +54,11 @@ namespace MT5ManagerAPI.Tests
             long login = NewAccount(50003, "i5\\trade");
             MQ_MGR_TRD_RESP open = Api.MAKE_TRADE_DEAL_v2(Request(login, 0, 2.0, 1.25, "i5 v2 open"));
             Assert.Equal((2.0, 1.25), (open.Volume, open.OrderPrice));
-            Api.MAKE_TRADE_DEAL_v2(Request(login, 3, 0.2, 1.5, "i5 v2 limit"));
+            Api.MAKE_TRADE_DEAL_v2(Request(login, 3, 0.57, 1.5, "i5 v2 limit"));
             MQ_OPEN_POS pending = Assert.Single(Api.GET_USER_OPEN_POS(login, Index).lstPending);
-            Assert.Equal((BUY_SELL.SELL_LIMIT, 0.2, 1.5, "i5 v2 limit"), (pending.oBS, pending.Lt, pending.Op_P, pending.Cm));
-            MQ_MGR_TRD_RESP closed = Api.MAKE_TRADE_DEAL_v2(Request(login, 1, 2.0, 1.125, "i5 v2 close", open.OrderId));
+            Assert.Equal((BUY_SELL.SELL_LIMIT, 0.57, 1.5, "i5 v2 limit"), (pending.oBS, pending.Lt, pending.Op_P, pending.Cm));
+            Assert.Equal(5700UL, PendingVolume(login));
+            MQ_MGR_TRD_RESP closed = Api.MAKE_TRADE_DEAL_v2(Request(login, 1, 2.0, 1.125, "i5 v2 open", open.OrderId));
             Assert.Equal(-25000, closed.PL);
             Assert.Empty(Api.GET_USER_OPEN_POS(login, Index).lstPos);
         }
@@ -82,14 +83,15 @@ namespace MT5ManagerAPI.Tests
         }
 
         [Fact]
-        public void MakeNewOrderPlacesABuyLimitWithTheCallersComment()
+        public void MakeNewOrderPlacesALimitOnTheCallersSideWithTheCallersComment()
         {
             long login = NewAccount(50005, "i5\\trade");
-            MTQ_NEW_ORDER order = new MTQ_NEW_ORDER { MgrIndex = Index, Login = login, Symbol = Sym, ordType = BUY_SELL.SELL, Lot = 0.3, Price = 1.125, Comment = "i5 new order" };
+            MTQ_NEW_ORDER order = new MTQ_NEW_ORDER { MgrIndex = Index, Login = login, Symbol = Sym, ordType = BUY_SELL.SELL, Lot = 0.57, Price = 1.125, Comment = "i5 new order" };
             MTQ_NEW_ORDER_RESP resp = Api.MAKE_NEW_ORDER(order);
-            Assert.Equal(0, resp.Ticket); // the code matches deals by comment, and a pending order makes none
+            Assert.Equal(0, resp.Ticket); // the response is the request's deal, and a pending order makes none
             MQ_OPEN_POS pending = Assert.Single(Api.GET_USER_OPEN_POS(login, Index).lstPending);
-            Assert.Equal((BUY_SELL.BUY_LIMIT, 0.3, 1.125, "i5 new order", Sym), (pending.oBS, pending.Lt, pending.Op_P, pending.Cm, pending.Sy));
+            Assert.Equal((BUY_SELL.SELL_LIMIT, 0.57, 1.125, "i5 new order", Sym), (pending.oBS, pending.Lt, pending.Op_P, pending.Cm, pending.Sy));
+            Assert.Equal(5700UL, PendingVolume(login));
         }
 
         [Fact]
@@ -139,6 +141,7 @@ namespace MT5ManagerAPI.Tests
 
             CLOSED_ALL all = Api.GET_DEAL_ALL(h.Login, At(-1), At(1), Index);
             Assert.Equal(new[] { BUY_SELL.Balance, BUY_SELL.Balance, BUY_SELL.Credit, BUY_SELL.Buy, BUY_SELL.Sell, BUY_SELL.Sell }, all.lstCLOSE.Select(c => c.oBSFlag));
+            Assert.All(all.lstCLOSE, c => Assert.Equal(0, c.Swap));
             CLOSED closed = Assert.Single(Api.GET_CLOSED_ALL(h.Login, At(-1), At(1), Index).lstCLOSE);
             Assert.Equal((1.25, 1.3125, 6250.0, (int)h.Open.PositionId), (closed.Open_Price, closed.Close_Price, closed.Profit, closed.PositionId));
             Assert.Equal(h.OpenDeal.Timestamp, closed.Open_Time);
@@ -201,7 +204,11 @@ namespace MT5ManagerAPI.Tests
         public void TradesForAnUnknownAccountPositionOrSessionBookNothing()
         {
             long login = NewAccount(50008, "i5\\trade");
-            Assert.Equal(0, Api.MAKE_TRADE_DEAL(Request(50999, 0, 1.0, 1.1, "i5 nobody")).DealId);
+            foreach (Func<MQ_MGR_TRD_REQ, MQ_MGR_TRD_RESP> trade in new Func<MQ_MGR_TRD_REQ, MQ_MGR_TRD_RESP>[] { Api.MAKE_TRADE_DEAL, Api.MAKE_TRADE_DEAL_v2, Api.MAKE_TRADE_DEAL_v3 })
+            {
+                MQ_MGR_TRD_RESP nobody = trade(Request(50999, 0, 1.0, 1.1, "i5 nobody"));
+                Assert.Equal((0L, "Failed to 0 trade MT_RET_ERR_NOTFOUND"), (nobody.DealId, nobody.ERR_MSG));
+            }
             Assert.Equal(0, Api.MAKE_TRADE_DEAL(Request(login, 1, 1.0, 1.1, "i5 no position", 999999)).DealId);
             MQ_MGR_TRD_REQ lost = Request(login, 0, 1.0, 1.1, "i5 no session");
             lost.ManagerIndex = 999;
@@ -289,6 +296,12 @@ namespace MT5ManagerAPI.Tests
             }
             MQ_ADM_SYMBOL_COM symbol = new MQ_ADM_SYMBOL_COM { Symbol = Sym, Path = "I5\\" + Sym, Digits = 5, Base_Curr = "EUR", Profit_Curr = "USD", Margin_Curr = "EUR", Contractsize = 100000 };
             Assert.True(Api.ADD_EDIT_MQ_ADM_SYMBOL(new MQ_ADM_SYMBOL_COM_ADD { Flag = 1, oSymbolInfo = symbol }).Result);
+        }
+
+        /// <summary>The volume (1/10000 lot) of the account's one pending order, as the manager's order list gives it.</summary>
+        static ulong PendingVolume(long login)
+        {
+            return Api.GET_MGR_ORDS(new MQ_MGR_DATA_REQ_BY_MID { ManagerID = (int)TestServer.ManagerLogin }).Single(o => o.L == login).V;
         }
 
         static string At(int days) { return DateTime.Now.AddDays(days).ToString("yyyy-M-d H:m:s"); }
