@@ -62,11 +62,11 @@ namespace MT5ManagerAPI
                         Ret.MaxVol = (long)pSymbolInfo.VolumeMax();
                         Ret.Vol_Step = (double)pSymbolInfo.VolumeStep();
                         CIMTConSymbol.EnExpirationFlags expir = pSymbolInfo.ExpirFlags();
-                        // Each flag is added when all of its bits are set in the mask. A flag
-                        // whose value is zero would therefore always be added, and a combined flag
-                        // such as ALL is added only when every one of its bits is present.
+                        // Each flag is added when all of its bits are set in the mask; NONE only
+                        // when the mask is empty. A combined flag such as ALL is added only when
+                        // every one of its bits is present.
                         Ret.expireFlags = new List<EnExpirationFlags>();
-                        if (((int)expir & (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_NONE) == (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_NONE) Ret.expireFlags.Add(EnExpirationFlags.EXPIRATION_FLAG_NONE);
+                        if (expir == CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_NONE) Ret.expireFlags.Add(EnExpirationFlags.EXPIRATION_FLAG_NONE);
                         if (((int)expir & (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_DAY) == (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_DAY) Ret.expireFlags.Add(EnExpirationFlags.EXPIRATION_FLAG_DAY);
                         if (((int)expir & (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) == (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) Ret.expireFlags.Add(EnExpirationFlags.EXPIRATION_FLAG_GTC);
                         if (((int)expir & (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_SPECIFED) == (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_SPECIFED) Ret.expireFlags.Add(EnExpirationFlags.EXPIRATION_FLAG_SPECIFED);
@@ -78,7 +78,7 @@ namespace MT5ManagerAPI
                         // Same bit test as the expiration flags. Several entries can be listed for
                         // one symbol.
                         Ret.fillFlag = new List<EnFillingFlags>();
-                        if (((int)fill & (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_NONE) == (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_NONE) Ret.fillFlag.Add(EnFillingFlags.SYMBOL_FILLING_NONE);
+                        if (fill == CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_NONE) Ret.fillFlag.Add(EnFillingFlags.SYMBOL_FILLING_NONE);
                         if (((int)fill & (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) == (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) Ret.fillFlag.Add(EnFillingFlags.SYMBOL_FILLING_FOK);
                         if (((int)fill & (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_IOC) == (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_IOC) Ret.fillFlag.Add(EnFillingFlags.SYMBOL_FILLING_IOC);
                         if (((int)fill & (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_ALL) == (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_ALL) Ret.fillFlag.Add(EnFillingFlags.SYMBOL_FILLING_ALL);

@@ -640,7 +640,8 @@ namespace MT5ManagerAPI
         }
 
         /// <summary>
-        /// Only Bid and Sym are filled in. They are set only when the user lookup for the fixed
+        /// Only Bid and Sym are filled in, at the price of the feed account's group
+        /// (MTDLLPATHINI.Feed, 758201 unless set). They are set only when the user lookup for that
         /// login returns OK; otherwise the quote keeps its default values.
         /// </summary>
         public MQ_SYMBOL_QUOTE GET_MQ_DATA_FEED(string Symbol, int ManagerIndex)
@@ -657,7 +658,7 @@ namespace MT5ManagerAPI
                     MTRetCode retcode = _CIMTTickSink.RegisterSink();
                     mgr.TickSubscribe(_CIMTTickSink);
 
-                    UInt64 login = 758201;
+                    UInt64 login = FeedLogin;
                     CIMTUser user = mgr.UserCreate();
 
                     MTRetCode retcode2 = mgr.UserRequest(login, user);
@@ -679,6 +680,7 @@ namespace MT5ManagerAPI
                         ret.Bid = mTTickShort.bid;
                         ret.Sym = Symbol;
                     }
+                    mgr.TickUnsubscribe(_CIMTTickSink);
                 }
             }
             catch (Exception ex)

@@ -65,6 +65,7 @@ namespace MT5ManagerAPI
         Hashtable ht_Secu_Symbol = new Hashtable();
         string dllPath = "";
         long VerifyConnect = 0;
+        ulong FeedLogin = 758201;
 
         ArrayList arrPermit = new ArrayList();
 
@@ -90,6 +91,8 @@ namespace MT5ManagerAPI
         {
             dllPath = oMTInfo.Path;
             VerifyConnect = oMTInfo.Verify;
+            if (oMTInfo.Feed != 0)
+                FeedLogin = oMTInfo.Feed;
             oLogMsg = new LoggerNxLib.LoggerNxLib(oLoggerobj, oDBConfig, LogName);
             oLogMsg.logMsg("MT5ManagerAPI: Initialized " + this.dllPath + " , Verify account " + this.VerifyConnect.ToString(), LogItemSeverity.Information);
             oAccSnap.lstAcc = new List<MT_USER_ACC>();

@@ -44,11 +44,15 @@ namespace StructNxLib
     {
     }
 
-    /// <summary>The server client library's path and the account whose balance the health check reads.</summary>
+    /// <summary>
+    /// The server client library's path, the account whose balance the health check reads, and
+    /// the account whose group prices GET_MQ_DATA_FEED (0 keeps the built-in one).
+    /// </summary>
     public class MTDLLPATHINI
     {
         public string Path;
         public long Verify;
+        public ulong Feed;
     }
 
     public class MT_MANAGER_INFO

@@ -43,7 +43,7 @@ namespace MetaQuotes.MT5ManagerAPI
 
         internal static readonly List<MTSession> Sessions = new List<MTSession>();
         internal static readonly List<CIMTDealSink> DealSinks = new List<CIMTDealSink>();
-        internal static readonly List<CIMTTickSink> TickSinks = new List<CIMTTickSink>();
+        public static readonly List<CIMTTickSink> TickSinks = new List<CIMTTickSink>();
         internal static readonly List<CIMTOrderSink> OrderSinks = new List<CIMTOrderSink>();
 
         /// <summary>Stores a copy of an account; a login of 0 gets the next free one, written back into user.</summary>

@@ -499,6 +499,14 @@ namespace MetaQuotes.MT5ManagerAPI
             return MTRetCode.MT_RET_OK;
         }
 
+        /// <summary>Stops telling the sink of ticks.</summary>
+        public MTRetCode TickUnsubscribe(CIMTTickSink sink)
+        {
+            lock (StandInServer.Sync)
+                StandInServer.TickSinks.Remove(sink);
+            return MTRetCode.MT_RET_OK;
+        }
+
         /// <summary>The symbol's ticks with from &lt;= time &lt;= to, in time order; not-found (and an empty array) when none.</summary>
         public MTTickShort[] TickRequest(string symbol, long from, long to, out MTRetCode res)
         {

@@ -165,10 +165,18 @@ namespace MT5ManagerAPI.Tests
             Assert.Equal(1.4, ticks[1].A);
             Assert.Empty(Api.GET_ADM_RPT_CHART_TICK(new MQ_ADM_ORD_PARAM { Sym = "I8TICK", St = Time(now.AddDays(-2)), Ct = Time(now.AddDays(-1)) }));
 
+            // An account set as the feed's stands in for the built-in 758201, which is not there yet.
+            MT5ManagerAPI feedApi = new MT5ManagerAPI(new LoggerNxINI { Folder = TestServer.LogFolder }, new DBConfigNxINI(), new MTDLLPATHINI { Path = "", Feed = 170001 }, "i17feed");
+            Api.ADD_USER_BASIC(new MT_USER_INFO_BASIC { ManagerIndex = Index, MTAccount = 170001, GroupName = "i17\\feed" });
+            Assert.Equal(1.3, feedApi.GET_MQ_DATA_FEED("I8TICK", TestServer.Connect(feedApi)).Bid);
+
             // The feed reads the price for the group of the fixed account 758201.
             Api.ADD_USER_BASIC(new MT_USER_INFO_BASIC { ManagerIndex = Index, MTAccount = 758201, GroupName = "i8\\feed" });
             MQ_SYMBOL_QUOTE quote = Api.GET_MQ_DATA_FEED("I8TICK", Index);
             Assert.Equal(("I8TICK", 1.3), (quote.Sym, quote.Bid));
+            // Each call's own tick sink is let go again.
+            lock (StandInServer.Sync)
+                Assert.DoesNotContain(StandInServer.TickSinks, t => t.GetType() == typeof(CIMTTickSink));
 
             Assert.False(Api.ADD_TICK(new MQ_SYMBOL_TICK { ManagerIndex = 999, Symbol = "I8TICK", BID = 2 }).Result);
             Assert.Null(Api.GET_MQ_DATA_FEED("I8TICK", 999).Sym);
