@@ -232,8 +232,8 @@ namespace MT5ManagerAPI
                         }
 
                         ArrayList arrClonePermit = (ArrayList)arrPermit.Clone();
-                        // Result becomes true as soon as any single right is granted locally; it
-                        // does not reflect the later ManagerUpdate outcome, which is not checked.
+                        // Result becomes true as soon as any single right is granted locally; a
+                        // failed ManagerUpdate below turns it back to false.
                         for (int i = 0; i < oMgrPermit.lstRight.Count; i++)
                         {
                             EN_MANAGER_RIGHT enRight = oMgrPermit.lstRight[i];
@@ -254,6 +254,7 @@ namespace MT5ManagerAPI
                             }
                         }
                         MTRetCode enAdd = m_Admin.ManagerUpdate(oMgr);
+                        if (enAdd != MTRetCode.MT_RET_OK) retBool = new Ret_BOOL();
 
                     }
                     else
@@ -272,7 +273,8 @@ namespace MT5ManagerAPI
 
         /// <summary>
         /// Grants each right in lstRight on the fetched copy of the manager record and writes it back
-        /// with ManagerUpdate. Result is true if at least one Right call returned MT_RET_OK.
+        /// with ManagerUpdate. Result is true if at least one Right call returned MT_RET_OK and
+        /// ManagerUpdate succeeded.
         /// </summary>
         public Ret_BOOL ADD_ADM_MANAGER_PERMISSION(MGR_ADD_PERMIT oMgrPermit)
         {
@@ -305,6 +307,7 @@ namespace MT5ManagerAPI
                             }
                         }
                         MTRetCode enAdd = m_Admin.ManagerUpdate(oMgr);
+                        if (enAdd != MTRetCode.MT_RET_OK) retBool = new Ret_BOOL();
                     }
                     else
                     {

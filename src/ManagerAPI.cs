@@ -88,7 +88,7 @@ namespace MT5ManagerAPI
                                 string strReq = oRequest.ToString();
                                 string[] arrReq = strReq.Split('_');
 
-                                if (((int)oFlag & 0) == 0) oRoute.lstFlag.Add(0);
+                                if ((int)oFlag == 0) oRoute.lstFlag.Add(0);
                                 // 255 has all eight low bits set, so it is added only when every
                                 // order-type bit from 1 to 128 is present. The single bits below
                                 // are still added one by one, so a route with all types gives 255
@@ -125,7 +125,7 @@ namespace MT5ManagerAPI
                                 if (((int)oRequest & 4) == 4) oRoute.lstReq.Add(4);
                                 if (((int)oRequest & 8) == 8) oRoute.lstReq.Add(8);
                                 if (((int)oRequest & 128) == 128) oRoute.lstReq.Add(128);
-                                if (((int)oRequest & 0) == 0) oRoute.lstReq.Add(0);
+                                if ((int)oRequest == 0) oRoute.lstReq.Add(0);
                                 if (((int)oRequest & 32) == 32) oRoute.lstReq.Add(32);
                                 if (((int)oRequest & 1) == 1) oRoute.lstReq.Add(1);
                                 if (((int)oRequest & 256) == 256) oRoute.lstReq.Add(256);
@@ -315,7 +315,7 @@ namespace MT5ManagerAPI
                     // The flag and request decoding below matches GET_ADM_ROUTING line for line.
                     // Any change there should be made here too, or the two methods will report the
                     // same route differently.
-                    if (((int)oFlag & 0) == 0) oResp.lstFlag.Add(0);
+                    if ((int)oFlag == 0) oResp.lstFlag.Add(0);
                     if (((int)oFlag & 255) == 255) oResp.lstFlag.Add(255);
                     if (((int)oFlag & 1) == 1) oResp.lstFlag.Add(1);
                     if (((int)oFlag & 16) == 16) oResp.lstFlag.Add(16);
@@ -342,7 +342,7 @@ namespace MT5ManagerAPI
                     if (((int)oRequest & 4) == 4) oResp.lstReq.Add(4);
                     if (((int)oRequest & 8) == 8) oResp.lstReq.Add(8);
                     if (((int)oRequest & 128) == 128) oResp.lstReq.Add(128);
-                    if (((int)oRequest & 0) == 0) oResp.lstReq.Add(0);
+                    if ((int)oRequest == 0) oResp.lstReq.Add(0);
                     if (((int)oRequest & 32) == 32) oResp.lstReq.Add(32);
                     if (((int)oRequest & 1) == 1) oResp.lstReq.Add(1);
                     if (((int)oRequest & 256) == 256) oResp.lstReq.Add(256);
@@ -476,9 +476,7 @@ namespace MT5ManagerAPI
 
             try
             {
-                // The gateway name is fixed here, so every call writes to the same gateway. The
-                // name in oGateway is not used.
-                string sGatewayName = "Velvevex2";
+                string sGatewayName = oGateway.Name;
 
                 var iGateway = m_Admin.GatewayCreate();
 

@@ -52,8 +52,8 @@ namespace MT5ManagerAPI.Tests
             Assert.Equal("Dealing_9001", route.Name);
             Assert.Equal(2, route.oAction);
             Assert.Equal(ENABLE_DISABLE.ENABLE, route.oStatus);
-            Assert.Equal(new[] { 4, 0, 1, 2 }, route.lstReq);
-            Assert.Equal(new[] { 0, 1, 64 }, route.lstFlag);
+            Assert.Equal(new[] { 4, 1, 2 }, route.lstReq);
+            Assert.Equal(new[] { 1, 64 }, route.lstFlag);
             Assert.Equal(new long[] { 90001, 90002 }, route.lstLogin);
             Assert.Equal(2, route.lstCondition.Count);
             Assert.Equal(new object[] { (int)EN_CONDITION_TYPE.EN_COND_TIME, 3, 1, "3600" }, new object[] { route.lstCondition[0].oCondType, route.lstCondition[0].oCond, route.lstCondition[0].oCondRule, route.lstCondition[0].Value });
@@ -102,8 +102,8 @@ namespace MT5ManagerAPI.Tests
             MQ_ROUTING_GET route = Assert.Single(api.GET_ADM_ROUTING(new MQ_MGR_DATA_REQ_BY_MID { ManagerID = 9003 }));
             Assert.Equal("Hedge_9003", route.Name);
             Assert.Equal(ENABLE_DISABLE.DISABLE, route.oStatus);
-            Assert.Equal(new[] { 8, 0 }, route.lstReq);
-            Assert.Equal(new[] { 0, 2 }, route.lstFlag);
+            Assert.Equal(new[] { 8 }, route.lstReq);
+            Assert.Equal(new[] { 2 }, route.lstFlag);
             Assert.Equal(new long[] { 90004 }, route.lstLogin);
             Assert.Empty(route.lstCondition);
 
@@ -160,6 +160,14 @@ namespace MT5ManagerAPI.Tests
             MQ_GW_TRANSLATE map = Assert.Single(read.lstTrans);
             Assert.Equal(new object[] { "EUR/USD", -2, 3, "EURUSD" }, new object[] { map.Source, map.Bid_MP, map.Ask_MP, map.Symbol });
             Assert.Equal(new[] { "Timeout=30", "Host=feed.example" }, read.lstParam.ConvertAll(p => p.Name + "=" + p.Value));
+
+            // A gateway of another name is written beside it, not over it.
+            MQ_GATEWAY other = Gateway(ENABLE_DISABLE.DISABLE, new string[0], new string[0], new MQ_GW_TRANSLATE[0], new MQ_GW_PARAM[0]);
+            (other.Name, other.Module) = ("I18Gate", "I18Module.dll");
+            Assert.True(api.ADD_MODIFY_ADM_GATEWAY(other).Result);
+            List<MQ_GATEWAY> all = api.GET_ADM_GATEWAY(new MQ_MGR_DATA_REQ_BY_MID());
+            Assert.Equal("I9Gate", Assert.Single(all, g => g.Module == "I9Module.dll").Name);
+            Assert.Equal("I18Gate", Assert.Single(all, g => g.Module == "I18Module.dll").Name);
         }
 
         [Fact]

@@ -312,6 +312,9 @@ namespace MT5ManagerAPI.Tests
 
             Assert.False(Api.ADD_ADM_MANAGER(new MGR_ADD_PERMIT { Manager = 7002, ManagerRef = 7999, lstGrp = new List<string> { "i7\\a" }, lstRight = new List<EN_MANAGER_RIGHT> { EN_MANAGER_RIGHT.NEWS_CREATE } }).Result);
             Assert.Equal(0, Api.GET_ADM_MANAGERS_BY_ID(7002).Manager);
+            // The server refuses a manager without a login, so no success is reported.
+            Ret_BOOL refused = Api.ADD_ADM_MANAGER(new MGR_ADD_PERMIT { Manager = 0, ManagerRef = 7000, lstGrp = new List<string> { "i18\\a" }, lstRight = new List<EN_MANAGER_RIGHT> { EN_MANAGER_RIGHT.NEWS_CREATE } });
+            Assert.Equal((false, null), (refused.Result, refused.MSG_USER));
         }
 
         [Fact]
