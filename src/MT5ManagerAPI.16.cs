@@ -663,8 +663,8 @@ namespace MT5ManagerAPI
         }
         /// <summary>
         /// SerachType 2 looks up the single account whose number is given in Value. SerachType 1
-        /// scans every group and keeps the users whose upper-cased name and email both contain
-        /// Value. Any other SerachType returns an empty list.
+        /// scans every group and keeps the users whose name or email contains Value, in any
+        /// case. Any other SerachType returns an empty list.
         /// </summary>
         public MT_USER_ALL GET_USER_INFO_BYFILTER(string Value, int SerachType, int ManagerIndex)//1:GroupName, 2:MT4Account
         {
@@ -726,11 +726,10 @@ namespace MT5ManagerAPI
                                             // A null email is treated as an empty string before
                                             // upper-casing, so ToUpper cannot fail on it.
                                             string _LowEmail = (CIMTUserObj.EMail() ?? string.Empty).ToUpper();
-                                            // Only the stored fields are upper-cased, not Value,
-                                            // so a Value that contains lower-case letters matches
-                                            // nobody. An empty Value matches every user, because
-                                            // IndexOf returns 0 for an empty string.
-                                            if (_First.IndexOf(Value) > -1 && _LowEmail.IndexOf(Value) > -1)
+                                            // Value is upper-cased like the stored fields, so the
+                                            // match ignores case. An empty Value matches every
+                                            // user, because IndexOf returns 0 for an empty string.
+                                            if (_First.IndexOf(Value.ToUpper()) > -1 || _LowEmail.IndexOf(Value.ToUpper()) > -1)
                                             {
                                                 _MTUserInfo.EmailID = CIMTUserObj.EMail();
                                                 _MTUserInfo.Phone = CIMTUserObj.Phone();

@@ -59,11 +59,11 @@ namespace MT5ManagerAPI
         /// </summary>
         void PROCESS_MGR_POS_ORD_ONLINE_USERS()
         {
-            try
+            // This loop has no exit. An exception is logged and ends only the current round; the
+            // next round starts after the usual wait.
+            while (true)
             {
-                // This loop has no exit. Any exception reaching the outer catch ends the refresh
-                // for good, and the snapshots then keep their last values.
-                while (true)
+                try
                 {
                     // Iterates over a shallow clone, so LOGIN_MGR and LOGOUT_MGR can add or remove
                     // keys without breaking the foreach. The values are the same record objects
@@ -94,6 +94,7 @@ namespace MT5ManagerAPI
                         oLogMsg.logMsg("PROCESS_MGR_POS_ORD_ONLINE_USERS: Order count " + oRecord.Order_Count.ToString(), LogItemSeverity.Debug);
                         // The manager may have been logged out while its data was being fetched.
                         // Checking first keeps a removed manager from being written back.
+                        lock (ht_RL_MGrs_Pos.SyncRoot)
                         if (ht_RL_MGrs_Pos.Contains(ManagerID))
                         {
                             ht_RL_MGrs_Pos[ManagerID] = (MTM_MGR_STAT)oRecord;
@@ -103,12 +104,12 @@ namespace MT5ManagerAPI
                         // managers a round takes at least 10.5 s plus the fetch time.
                         Thread.Sleep(100);
                     }
-                    Thread.Sleep(10000);
                 }
-            }
-            catch (Exception ee)
-            {
-                oLogMsg.logMsg("PROCESS_POS_ORD_ONLINE_USERS: " + ee.Message.ToString(), LogItemSeverity.Error);
+                catch (Exception ee)
+                {
+                    oLogMsg.logMsg("PROCESS_POS_ORD_ONLINE_USERS: " + ee.Message.ToString(), LogItemSeverity.Error);
+                }
+                Thread.Sleep(10000);
             }
 
         }
@@ -162,6 +163,7 @@ namespace MT5ManagerAPI
                 oRecord.User_Count = 0;
                 oRecord.Order_Count = 0;
                 oRecord.Pos_Count = 0;
+                lock (ht_RL_MGrs_Pos.SyncRoot)
                 if (!ht_RL_MGrs_Pos.Contains(oParam.ManagerID))
                 {
                     ht_RL_MGrs_Pos.Add(oParam.ManagerID, oRecord);
@@ -182,6 +184,7 @@ namespace MT5ManagerAPI
         {
             try
             {
+                lock (ht_RL_MGrs_Pos.SyncRoot)
                 if (ht_RL_MGrs_Pos.Contains(oParam.ManagerID))
                 {
                     ht_RL_MGrs_Pos.Remove(oParam.ManagerID);

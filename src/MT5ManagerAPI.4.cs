@@ -47,6 +47,9 @@ namespace MT5ManagerAPI
         private void MAKE_EVT_CLOSE(int ConnectionIndex_Close)
         {
             Hashtable usrTimes = new Hashtable();
+            // The last deal ticket reported per account, so a deal seen again in an overlapping
+            // window is not reported twice.
+            Hashtable usrDeals = new Hashtable();
             // This loop never ends by itself; it returns only when this connection index is no
             // longer in htConnection_Object_CloseEvt. An exception is logged and the loop keeps
             // running, and every pass waits 100 ms.
@@ -98,6 +101,9 @@ namespace MT5ManagerAPI
                                         for (int j = 0; j < deals.Length; j++)
                                         {
                                             MetaQuotes.MT5CommonAPI.CIMTDeal oPrice = deals[j];
+                                            if (usrDeals.Contains(Account) && oPrice.Deal() <= (ulong)usrDeals[Account])
+                                                continue;
+                                            usrDeals[Account] = oPrice.Deal();
 
                                             StructNxLib.MQ_POSITION oTrade = new StructNxLib.MQ_POSITION();
                                             oTrade.Account = (long)oPrice.Login();
@@ -161,8 +167,8 @@ namespace MT5ManagerAPI
                                         From = oMgr.TimeServer();
                                     // The next window is pulled back 3 seconds from server time so
                                     // that deals stamped just before the clock read are not
-                                    // missed. Overlapping windows can report the same deal twice,
-                                    // and this loop does not remove duplicates.
+                                    // missed. A deal seen again in the overlap is skipped by its
+                                    // ticket.
                                     From = From - 3;
                                     if (usrTimes.Contains(Account))
                                         usrTimes[Account] = From;
@@ -603,7 +609,7 @@ namespace MT5ManagerAPI
                             long llt = Convert.ToInt32(oUsr.LastAccess());
                             DateTime dtLastUser = this.dtConstant.AddSeconds(Convert.ToDouble(llt));
                             oUser.LA = dtLastUser.ToString("yyyy.MM.dd HH:mm:ss.fff");
-                            oUser.LIP = oUsr.Address();
+                            oUser.LIP = oUsr.LastIP();
 
                             oUser.CM = oUsr.Company();
                             // Com is overwritten here with the comment, replacing the company name
@@ -783,7 +789,8 @@ namespace MT5ManagerAPI
         /// <summary>
         /// Builds one entry for every login in the class-level arrUsers, with equity and balance
         /// truncated to whole numbers. A failed request still adds the login, with 0 values. Any
-        /// exception triggers the same reconnect used in GET_USER_BRF.
+        /// exception is logged, empties the snapshot and triggers the same reconnect used in
+        /// GET_USER_BRF.
         /// </summary>
         public StructNxLib.MT_USER_ACC_SNAP VALIDATE_RULES_PF_USER_ALL(int ManagerIndex)
         {
@@ -813,8 +820,10 @@ namespace MT5ManagerAPI
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                oLogMsg.logMsg("VALIDATE_RULES_PF_USER_ALL " + ex.Message.ToString(), LogItemSeverity.ERROR);
+                oAccSnap.lstAcc.Clear();
                 if (htMgrIndex_Manager_Index.Contains(ManagerIndex))
                 {
                     StructNxLib.MT_MANAGER_INFO oMngr = (StructNxLib.MT_MANAGER_INFO)htMgrIndex_Manager_Index[ManagerIndex];

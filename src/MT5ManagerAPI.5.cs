@@ -66,9 +66,11 @@ namespace MT5ManagerAPI
             }
             catch (Exception ex)
             {
-                // Any exception in the loop is treated as a lost connection: the manager is
-                // re-added from its stored info. The partly filled snapshot is still returned, and
-                // the message carries another method's name.
+                // Any exception in the loop is logged and treated as a lost connection: the manager
+                // is re-added from its stored info. The partly filled snapshot is emptied, and the
+                // reconnect messages carry another method's name.
+                oLogMsg.logMsg("VALIDATE_RULES_PF_USERS_L " + ex.Message.ToString(), LogItemSeverity.Error);
+                oSnapData.lstAcc.Clear();
                 if (htMgrIndex_Manager_Index.Contains(ManagerIndex))
                 {
                     MT_MANAGER_INFO Manager_Info = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[ManagerIndex];
@@ -124,6 +126,8 @@ namespace MT5ManagerAPI
             }
             catch (Exception ex)
             {
+                oLogMsg.logMsg("VALIDATE_RULES_PF_USERS " + ex.Message.ToString(), LogItemSeverity.Error);
+                oSnapData.lstAcc.Clear();
                 if (htMgrIndex_Manager_Index.Contains(ManagerIndex))
                 {
                     MT_MANAGER_INFO Manager_Info = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[ManagerIndex];
@@ -248,6 +252,8 @@ namespace MT5ManagerAPI
             }
             catch (Exception ex)
             {
+                oLogMsg.logMsg("GET_MGR_USERS " + ex.Message.ToString(), LogItemSeverity.Error);
+                arrUsers.Clear();
                 if (htMgrIndex_Manager_Index.Contains(ManagerIndex))
                 {
                     MT_MANAGER_INFO Manager_Info = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[ManagerIndex];
@@ -355,6 +361,8 @@ namespace MT5ManagerAPI
             }
             catch (Exception ex)
             {
+                oLogMsg.logMsg("GET_MGR_USERS " + ex.Message.ToString(), LogItemSeverity.Error);
+                arrUsers.Clear();
                 if (htMgrIndex_Manager_Index.Contains(ManagerIndex))
                 {
                     MT_MANAGER_INFO Manager_Info = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[ManagerIndex];
@@ -458,6 +466,8 @@ namespace MT5ManagerAPI
             }
             catch (Exception ex)
             {
+                oLogMsg.logMsg("GET_USERS_ALL " + ex.Message.ToString(), LogItemSeverity.Error);
+                arrUsers.Clear();
                 if (htMgrIndex_Manager_Index.Contains(ManagerIndex))
                 {
                     MT_MANAGER_INFO Manager_Info = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[ManagerIndex];
@@ -559,6 +569,8 @@ namespace MT5ManagerAPI
             }
             catch (Exception ex)
             {
+                oLogMsg.logMsg("GETUSERLIST_BYGRP " + ex.Message.ToString(), LogItemSeverity.Error);
+                oAllUsers.lstUsers.Clear();
                 if (htMgrIndex_Manager_Index.Contains(ManagerIndex))
                 {
                     MT_MANAGER_INFO Manager_Info = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[ManagerIndex];

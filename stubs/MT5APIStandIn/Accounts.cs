@@ -65,6 +65,7 @@ namespace MetaQuotes.MT5CommonAPI
         public double CommissionDaily() => Get<double>();
         public long Registration() => Get<long>();
         public long LastAccess() => Get<long>();
+        public string LastIP() => Get<string>();
     }
 
     /// <summary>An account's money figures, built by the session from the stored user and its positions.</summary>
@@ -156,12 +157,16 @@ namespace MetaQuotes.MT5ManagerAPI
             }
         }
 
-        /// <summary>Marks a client login as online from an address (replaces an earlier entry of that login).</summary>
+        /// <summary>
+        /// Marks a client login as online from an address (replaces an earlier entry of that
+        /// login); the address becomes the account's last IP.
+        /// </summary>
         public static void AddOnline(ulong login, string address)
         {
             lock (Sync)
             {
                 OnlineClients.RemoveAll(o => o.V<ulong>("Login") == login);
+                Users.Find(u => u.V<ulong>("Login") == login)?.V("LastIP", address);
                 CIMTOnline online = new CIMTOnline();
                 online.V("Login", login);
                 online.V("Address", address);

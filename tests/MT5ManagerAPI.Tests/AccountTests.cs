@@ -244,6 +244,8 @@ namespace MT5ManagerAPI.Tests
             Assert.Contains(all, u => u.MT4Account == 30082 && u.First == "Max" && u.Balance == 300);
 
             Assert.Equal(new long[] { 30082 }, Api.GET_USER_INFO_BYFILTER("MAX", 1, Index).lstUsers.Select(u => u.MT4Account));
+            Assert.Equal(new long[] { 30082 }, Api.GET_USER_INFO_BYFILTER("Max", 1, Index).lstUsers.Select(u => u.MT4Account));
+            Assert.Equal(new long[] { 30081 }, Api.GET_USER_INFO_BYFILTER("lea@i3.test", 1, Index).lstUsers.Select(u => u.MT4Account));
             Assert.Equal("Lea", Api.GET_USER_INFO_BYFILTER("30081", 2, Index).lstUsers.Single().First);
             Assert.Empty(Api.GETUSERLIST_BYGRP(Standard, 999).lstUsers);
         }
@@ -274,6 +276,7 @@ namespace MT5ManagerAPI.Tests
             {
                 MT_ONLINE_USERS online = Api.GET_ONLINE_USERS(new MQ_MGR_DATA_REQ_BY_ID { ManagerIndex = Index }).Single(u => u.AC == 30101);
                 Assert.Equal(("10.3.0.1", "Pia Tester", Standard, "Leeds", 40.0, 40.0), (online.Ip, online.NM, online.GP, online.Ct, online.Bl, online.Eq));
+                Assert.Equal("10.3.0.1", Api.GET_USER_BRF(30101, Index).LIP);
                 Assert.Empty(Api.GET_ONLINE_USERS(new MQ_MGR_DATA_REQ_BY_ID { ManagerIndex = 999 }));
             }
             finally

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using MetaQuotes.MT5CommonAPI;
@@ -136,6 +137,10 @@ namespace MT5ManagerAPI.Tests
             lock (seen)
                 open = seen.First(p => p.Symbol == "I6POLLA");
             Assert.Equal((a, 1.0, OPEN_CLOSE.Open, BUY_SELL.BUY, 1.25), (open.Account, open.Lot, open.oOpenClose, open.oBuy_Sell, open.Price));
+            // Passes come every 100 ms over windows that overlap by 3 seconds: each deal is still reported once.
+            System.Threading.Thread.Sleep(1000);
+            lock (seen)
+                Assert.Equal(seen.Count, seen.Select(p => (p.Account, p.Ticket)).Distinct().Count());
             Assert.True(TradeUntilReported(api, second, b, "I6POLLB", seen));
 
             Assert.True(api.UNSUBSCRIBE_ACCOUNT_EVT((int)a, first).Result);
@@ -172,6 +177,9 @@ namespace MT5ManagerAPI.Tests
             MT_USER_ACC snap = api.GET_VALIDATED_RULES_PF_USERS(index).lstAcc.First(x => x.AC == login);
             Assert.Equal(("i6label", 1000L, 1000L), (snap.Ft, snap.AB, snap.AE));
             Assert.Contains(api.VALIDATE_RULES_PF_USERS(index).lstAcc, x => x.AC == login && x.AB == 1000);
+            // The int key, read after the Int64 one, stops the loop: no partial snapshot comes back.
+            int zero = 0;
+            Assert.Empty(api.VALIDATE_RULES_PF_USERS_L(new Hashtable { { 190001L, "i19" }, { 190002, "i19" } }, index, ref zero).lstAcc);
             Assert.Contains(api.VALIDATE_RULES_PF_USER_ALL(index).lstAcc, x => x.AC == login && x.AE == 1000);
 
             Assert.True(TestServer.WaitFor(() => api.GET_MGR_USER_POS_ORD_ONLINE(mgr).lstOrd.Any(o => o.L == login), 30));
