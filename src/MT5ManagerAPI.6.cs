@@ -41,9 +41,9 @@ namespace MT5ManagerAPI
                     // are not cleared.
                     if (oMargin.WithdrawCredit == ENABLE_DISABLE.ENABLE && oMargin.CompensateNeg == ENABLE_DISABLE.ENABLE)
                     {
-                        // These are the same raw values as the matching branches of
-                        // ADD_EDIT_ADM_GROUP; keep the two in step.
-                        oGroup.TradeFlags((CIMTConGroup.EnTradeFlags)2263L);
+                        // 2263 (ADD_EDIT_ADM_GROUP's all-three value) less the hedged stop-out
+                        // bit 128, which this request does not ask for.
+                        oGroup.TradeFlags((CIMTConGroup.EnTradeFlags)2135L);
                     }
                     else if (oMargin.CompensateNeg == ENABLE_DISABLE.ENABLE)
                     {

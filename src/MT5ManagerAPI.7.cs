@@ -178,13 +178,16 @@ namespace MT5ManagerAPI
                                     order += ordflag;
                                 }
                                 oGrpSymbol.OrderFlags((CIMTConSymbol.EnOrderFlags)order);
-                                // A failed SymbolAdd is only logged. The group is still updated
-                                // without that symbol and the method can still return true.
+                                // A failed SymbolAdd ends the call with false before the group
+                                // update, so the group is not written without that symbol.
                                 MTRetCode add = lGroup.SymbolAdd(oGrpSymbol);
                                 if (add == MTRetCode.MT_RET_OK)
                                     oLogMsg.logMsg("Group Symbol added successfully " + sSymbol, LogItemSeverity.Debug);
                                 else
+                                {
                                     oLogMsg.logMsg("Group Symbol Failed to symbol " + sSymbol, LogItemSeverity.Debug);
+                                    return oRet;
+                                }
                             }
                             // This single call writes the rename, margin settings, flags and the
                             // whole symbol list to the server. Until it succeeds the server group

@@ -13,8 +13,8 @@ namespace MT5ManagerAPI
         /// <summary>
         /// Sets a group's margin and trading options and makes its symbol list match the request.
         /// Symbols not requested are removed, new ones are added and existing ones are updated.
-        /// Returns false if the group cannot be read, the list is null or empty, or the update is
-        /// rejected.
+        /// Returns false if the group cannot be read, the list is null or empty, or a symbol or the
+        /// update is rejected.
         /// </summary>
         public Ret_BOOL ADD_EDIT_ADM_GROUP_SYMBOLS(MTM_GRP_SYMBOL_ADD symbolAdd)
         {
@@ -287,8 +287,13 @@ namespace MT5ManagerAPI
                                 else
                                     oret = cgrp.SymbolUpdate(ind, od);
 
+                                // A symbol the server refuses ends the call with false before the
+                                // group update, so nothing of the request is saved.
                                 if (oret != MTRetCode.MT_RET_OK)
+                                {
                                     oLogMsg.logMsg("Failed to configure group symbol " + oret.ToString(), LogItemSeverity.Error);
+                                    return oRet;
+                                }
                                 else
                                     oLogMsg.logMsg("Configured group symbol " + Sym.ToString(), LogItemSeverity.Standard);
 
@@ -353,10 +358,9 @@ namespace MT5ManagerAPI
                     uint l = cgrp.CommissionTotal();
 
                     // Every commission whose name matches, ignoring case, is deleted by its index
-                    // during a forward scan. This loop still runs to the original total after a
-                    // delete. A delete shifts the later entries down, so the entry that moves into
-                    // the deleted slot is not checked.
-                    for (uint i = 0; i < l; i++)
+                    // during a scan from the last entry down, so a delete never shifts an entry
+                    // that is still to be checked.
+                    for (uint i = l; i-- > 0; )
                     {
 
                         MTRetCode com = cgrp.CommissionNext(i, con);
@@ -514,8 +518,8 @@ namespace MT5ManagerAPI
 
                             uint l1 = con.TierTotal();
                         }
-                        // For a new commission the result of CommissionAdd is logged only when it
-                        // succeeds. The group update further down still runs either way.
+                        // A commission the server refuses to add or update ends the call with false
+                        // before the group update, so nothing is saved.
                         if (grpAdd.Edit_Add == 1)
                         {
                             MTRetCode res3 = cgrp.CommissionAdd(con);
@@ -523,6 +527,8 @@ namespace MT5ManagerAPI
                             {
                                 oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Commission added", LogItemSeverity.Error);
                             }
+                            else
+                                return oRet;
                         }
 
                         if (grpAdd.Edit_Add == 2)
@@ -552,6 +558,8 @@ namespace MT5ManagerAPI
                                         {
                                             oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Commission Updated for " + G1, LogItemSeverity.Error);
                                         }
+                                        else
+                                            return oRet;
 
 
                                     }
@@ -599,8 +607,8 @@ namespace MT5ManagerAPI
         }
 
         /// <summary>
-        /// Deletes the whole group, but only when it can be read first. The result is true as soon
-        /// as GroupDelete is called, and that call's own return code is not checked.
+        /// Deletes the whole group, but only when it can be read first. The result is true only
+        /// when GroupDelete succeeds.
         /// </summary>
         public Ret_BOOL DEL_ADM_GROUP(string Group)
         {
@@ -613,8 +621,8 @@ namespace MT5ManagerAPI
                 MTRetCode res = m_Admin.GroupGet(Group, cgrp);
                 if (res == MTRetCode.MT_RET_OK)
                 {
-                    m_Admin.GroupDelete(Group);
-                    oRet.Result = true;
+                    if (m_Admin.GroupDelete(Group) == MTRetCode.MT_RET_OK)
+                        oRet.Result = true;
                 }
                 }
                 catch (Exception ex)

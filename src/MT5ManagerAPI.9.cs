@@ -62,30 +62,26 @@ namespace MT5ManagerAPI
                                 CIMTConGroup.EnTradeFlags _Deposit_LimitFlg = oGrp.TradeFlags();
 
                                 ulong _tradeFlags = (ulong)_Deposit_LimitFlg;
-                                // All three settings start disabled so that each exact-match
-                                // branch below only has to switch on the ones it covers.
+                                // All three settings start disabled so that each bit test below
+                                // only has to switch on the one it covers.
                                 _Grp.CO_NEG_BALANCE = ENABLE_DISABLE.DISABLE;
                                 _Grp.WD_CREDIT = ENABLE_DISABLE.DISABLE;
                                 _Grp.SO_HEDGED = ENABLE_DISABLE.DISABLE;
 
-                                // The trade flags are matched as whole values, not bit by bit, so
-                                // any flag combination other than these four leaves all three
-                                // settings at DISABLE.
-                                if (_tradeFlags == 87)
+                                // Each setting is read from its own bit of the values the writers
+                                // use (87, 215, 2199, 2263): 64 compensates a negative balance,
+                                // 128 is hedged stop-out and 2048 lets credit be withdrawn.
+                                if ((_tradeFlags & 64) == 64)
                                 {
                                     _Grp.CO_NEG_BALANCE = ENABLE_DISABLE.ENABLE;
                                 }
-                                if (_tradeFlags == 215)
+                                if ((_tradeFlags & 128) == 128)
                                 {
-                                    _Grp.CO_NEG_BALANCE = ENABLE_DISABLE.ENABLE; _Grp.SO_HEDGED = ENABLE_DISABLE.ENABLE;
+                                    _Grp.SO_HEDGED = ENABLE_DISABLE.ENABLE;
                                 }
-                                if (_tradeFlags == 2263)
+                                if ((_tradeFlags & 2048) == 2048)
                                 {
-                                    _Grp.WD_CREDIT = ENABLE_DISABLE.ENABLE; _Grp.CO_NEG_BALANCE = ENABLE_DISABLE.ENABLE; _Grp.SO_HEDGED = ENABLE_DISABLE.ENABLE;
-                                }
-                                if (_tradeFlags == 2199)
-                                {
-                                    _Grp.SO_HEDGED = ENABLE_DISABLE.ENABLE; _Grp.WD_CREDIT = ENABLE_DISABLE.ENABLE;
+                                    _Grp.WD_CREDIT = ENABLE_DISABLE.ENABLE;
                                 }
                                 _Grp.oMarginFreeMode = oGrp.MarginFreeMode();
                                 // The free-margin profit mode is converted through its integer
@@ -119,26 +115,26 @@ namespace MT5ManagerAPI
 
                                 _grp_smb_info.FreezeLevel = oGrpSmbInfo.FreezeLevel();
                                 // These casts to long drop any fractional part. For example, a
-                                // value of 0.5 is stored as 0.
+                                // value of 0.5 is stored as 0. Swaps keep their fractions.
                                 _grp_smb_info.MarginHedged = (long)oGrpSmbInfo.MarginHedged();
                                 _grp_smb_info.MarginInitial = (long)oGrpSmbInfo.MarginInitial();
                                 _grp_smb_info.MarginMaintenance = (long)oGrpSmbInfo.MarginMaintenance();
                                 _grp_smb_info.MarginRateCurrency = (long)oGrpSmbInfo.MarginRateCurrency();
                                 _grp_smb_info.MarginRateLiquidity = (long)oGrpSmbInfo.MarginRateLiquidity();
                                 _grp_smb_info.SwapYrDay = oGrpSmbInfo.SwapYearDays();
-                                _grp_smb_info.Swap_Long = (long)oGrpSmbInfo.SwapLong();
-                                _grp_smb_info.Swap_Short = (long)oGrpSmbInfo.SwapShort();
+                                _grp_smb_info.Swap_Long = oGrpSmbInfo.SwapLong();
+                                _grp_smb_info.Swap_Short = oGrpSmbInfo.SwapShort();
                                 _grp_smb_info.SpreadDiff = oGrpSmbInfo.SpreadDiff();
                                 _grp_smb_info.SpreadDiffBal = oGrpSmbInfo.SpreadDiffBalance();
                                 _grp_smb_info.StopsLevel = oGrpSmbInfo.StopsLevel();
                                 _grp_smb_info.SwapMode = oGrpSmbInfo.SwapMode();
-                                _grp_smb_info.Swap_Friday = (long)oGrpSmbInfo.SwapRateFriday();
-                                _grp_smb_info.Swap_Monday = (long)oGrpSmbInfo.SwapRateMonday();
-                                _grp_smb_info.Swap_Tuesday = (long)oGrpSmbInfo.SwapRateTuesday();
-                                _grp_smb_info.Swap_Wednesday = (long)oGrpSmbInfo.SwapRateWednesday();
-                                _grp_smb_info.Swap_Thursday = (long)oGrpSmbInfo.SwapRateThursday();
-                                _grp_smb_info.Swap_Saturday = (long)oGrpSmbInfo.SwapRateSaturday();
-                                _grp_smb_info.Swap_Sunday = (long)oGrpSmbInfo.SwapRateSunday();
+                                _grp_smb_info.Swap_Friday = oGrpSmbInfo.SwapRateFriday();
+                                _grp_smb_info.Swap_Monday = oGrpSmbInfo.SwapRateMonday();
+                                _grp_smb_info.Swap_Tuesday = oGrpSmbInfo.SwapRateTuesday();
+                                _grp_smb_info.Swap_Wednesday = oGrpSmbInfo.SwapRateWednesday();
+                                _grp_smb_info.Swap_Thursday = oGrpSmbInfo.SwapRateThursday();
+                                _grp_smb_info.Swap_Saturday = oGrpSmbInfo.SwapRateSaturday();
+                                _grp_smb_info.Swap_Sunday = oGrpSmbInfo.SwapRateSunday();
 
                                 _grp_smb_info.TradeMode = oGrpSmbInfo.TradeMode();
                                 _grp_smb_info.VolLimit = (long)oGrpSmbInfo.VolumeLimit();
@@ -173,7 +169,7 @@ namespace MT5ManagerAPI
                                 MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags T1 = oGrpSmbInfo.FillFlags();
                                 {
                                     _grp_smb_info.fillFlag = new List<EnFillingFlags>();
-                                    if (((int)T1 & (int)0) == 0) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_FOK);
+                                    if (((int)T1 & (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) == (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_FOK);
                                     if (((int)T1 & (int)0x02) == 0x02) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RETURN);
                                     if (((int)T1 & (int)0x04) == 0x04) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RM);
                                     // FULLORPARTIAL is added only when all of the 0x01, 0x02 and
@@ -189,7 +185,7 @@ namespace MT5ManagerAPI
                                 CIMTConSymbol.EnExpirationFlags T = oGrpSmbInfo.ExpirFlags();
                                 {
                                     _grp_smb_info.expireFlags = new List<EnExpirationFlags>();
-                                    if (((int)T & (int)0) == 0) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_GTC);
+                                    if (((int)T & (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) == (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_GTC);
 
                                     if (((int)T & (int)0x04) == 0x04) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED);
                                     if (((int)T & (int)0x08) == 0x08) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED_DAY);

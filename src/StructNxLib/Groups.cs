@@ -183,15 +183,15 @@ namespace StructNxLib
         public double MAINTAIN_SL_B;
         public double MAINTAIN_SL_S;
         public CIMTConSymbol.EnSwapMode SwapMode;
-        public long Swap_Long;
-        public long Swap_Short;
-        public long Swap_Sunday;
-        public long Swap_Monday;
-        public long Swap_Tuesday;
-        public long Swap_Wednesday;
-        public long Swap_Thursday;
-        public long Swap_Friday;
-        public long Swap_Saturday;
+        public double Swap_Long;
+        public double Swap_Short;
+        public double Swap_Sunday;
+        public double Swap_Monday;
+        public double Swap_Tuesday;
+        public double Swap_Wednesday;
+        public double Swap_Thursday;
+        public double Swap_Friday;
+        public double Swap_Saturday;
         public int SwapYrDay;
     }
 

@@ -271,12 +271,12 @@ namespace StructNxLib
     /// <summary>
     /// Expiration flags, numbered as CIMTConSymbol.EnExpirationFlags (lists of them are summed and
     /// cast to it). The TIME_* names are read in MT5ManagerAPI.9.cs against raw bits and take
-    /// the bit they are read from (TIME_GTC is read with a zero mask, so it is 0).
+    /// the bit they are read from (TIME_GTC is read with the GTC bit, so it is 1).
     /// </summary>
     public enum EnExpirationFlags
     {
         EXPIRATION_FLAG_NONE = 0,
-        TIME_GTC = 0,
+        TIME_GTC = 1,
         SYMBOL_EXPIRATION_GTC = 1,
         EXPIRATION_FLAG_GTC = 1,
         ORDERS_TIME_GTC = 1,
@@ -303,12 +303,12 @@ namespace StructNxLib
     /// <summary>
     /// Filling flags, numbered as CIMTConSymbol.EnFillingFlags. The ORDER_FILL_* names are read in
     /// MT5ManagerAPI.9.cs against raw bits and take the bit they are read from (ORDER_FILL_FOK
-    /// is read with a zero mask, so it is 0).
+    /// is read with the FOK bit, so it is 4).
     /// </summary>
     public enum EnFillingFlags
     {
         SYMBOL_FILLING_NONE = 0,
-        ORDER_FILL_FOK = 0,
+        ORDER_FILL_FOK = 4,
         SYMBOL_FILLING_IOC = 1,
         ORDERS_FILLING_IOC = 1,
         ORDER_FILL_IOC = 1,

@@ -66,10 +66,10 @@ namespace MetaQuotes.MT5CommonAPI
         public EnTradeFlags TradeFlags() => Get<EnTradeFlags>();
         public MTRetCode TradeFlags(EnTradeFlags value) => Set(value);
 
-        /// <summary>Adds a copy of a symbol rule; a group holds one rule per path (case ignored).</summary>
+        /// <summary>Adds a copy of a symbol rule; a group holds one rule per path (case ignored), and a rule needs a path.</summary>
         public MTRetCode SymbolAdd(CIMTConGroupSymbol symbol)
         {
-            if (symbol == null)
+            if (symbol == null || string.IsNullOrEmpty(symbol.Path()))
                 return MTRetCode.MT_RET_ERR_PARAMS;
             if (FindSymbol(symbol.Path()) >= 0)
                 return MTRetCode.MT_RET_ERROR;
@@ -96,7 +96,13 @@ namespace MetaQuotes.MT5CommonAPI
             return MTRetCode.MT_RET_OK;
         }
 
-        public MTRetCode CommissionAdd(CIMTConCommission commission) => ItemAdd(CommissionList, commission);
+        /// <summary>Adds a copy of a commission; a commission needs a name (the edits find it by name).</summary>
+        public MTRetCode CommissionAdd(CIMTConCommission commission)
+        {
+            if (commission == null || string.IsNullOrEmpty(commission.Name()))
+                return MTRetCode.MT_RET_ERR_PARAMS;
+            return ItemAdd(CommissionList, commission);
+        }
         public MTRetCode CommissionUpdate(uint pos, CIMTConCommission commission) => ItemUpdate(CommissionList, pos, commission);
         public MTRetCode CommissionNext(uint pos, CIMTConCommission commission) => ItemNext(CommissionList, pos, commission);
         public MTRetCode CommissionDelete(uint pos) => ItemDelete<CIMTConCommission>(CommissionList, pos);
@@ -383,6 +389,9 @@ namespace MetaQuotes.MT5ManagerAPI
                 int pos = StandInServer.FindGroup(name);
                 if (pos < 0)
                     return MTRetCode.MT_RET_ERR_NOTFOUND;
+                // A group that still holds accounts is kept, so no account is left without its group.
+                if (StandInServer.Users.Exists(u => string.Equals(u.Group(), name, StringComparison.OrdinalIgnoreCase)))
+                    return MTRetCode.MT_RET_ERROR;
                 StandInServer.Groups.RemoveAt(pos);
                 return MTRetCode.MT_RET_OK;
             }

@@ -101,6 +101,8 @@ namespace MT5ManagerAPI.Tests
             Assert.Contains(EnFillingFlags.ORDER_FILL_IOC, eur.fillFlag);
             Assert.Contains(EnExpirationFlags.TIME_DAY, eur.expireFlags);
             Assert.Contains(EnExpirationFlags.TIME_SPECIFIED, eur.expireFlags);
+            Assert.DoesNotContain(EnFillingFlags.ORDER_FILL_FOK, eur.fillFlag);
+            Assert.DoesNotContain(EnExpirationFlags.TIME_GTC, eur.expireFlags);
             Assert.Contains("i7\\template", Api.GET_ADM_GROUPS(TestServer.Index).lstGroups);
 
             MTM_GRP_ADD unknown = GroupAdd("i7\\create2", EurUsd);
@@ -109,6 +111,17 @@ namespace MT5ManagerAPI.Tests
             Assert.False(Api.ADD_EDIT_ADM_GROUP(GroupAdd("i7\\create3")).Result);
             Assert.DoesNotContain("i7\\create2", Api.GET_ADM_GROUPS(TestServer.Index).lstGroups);
             Assert.DoesNotContain("i7\\create3", Api.GET_ADM_GROUPS(TestServer.Index).lstGroups);
+
+            // A symbol the server refuses (no path) leaves the group unwritten.
+            MTM_GRP_ADD fokGtc = GroupAdd("i20\\fokgtc", EurUsd, "");
+            Assert.False(Api.ADD_EDIT_ADM_GROUP(fokGtc).Result);
+            Assert.DoesNotContain("i20\\fokgtc", Api.GET_ADM_GROUPS(TestServer.Index).lstGroups);
+            fokGtc.lstSymbols.RemoveAt(1);
+            fokGtc.lstSymbols[0].fillFlag = new List<EnFillingFlags> { EnFillingFlags.ORDER_FILL_FOK };
+            fokGtc.lstSymbols[0].expireFlags = new List<EnExpirationFlags> { EnExpirationFlags.TIME_GTC };
+            Assert.True(Api.ADD_EDIT_ADM_GROUP(fokGtc).Result);
+            MTM_GRP_SYMBOL_INFO fok = BriefSymbol("i20\\fokgtc", EurUsd);
+            Assert.Equal((EnFillingFlags.ORDER_FILL_FOK, EnExpirationFlags.TIME_GTC), (fok.fillFlag[0], fok.expireFlags[0]));
         }
 
         [Fact]
@@ -154,6 +167,10 @@ namespace MT5ManagerAPI.Tests
             edit.Group = "i7\\nosuchgroup";
             Assert.False(Api.ADD_EDIT_ADM_GROUP_SYMBOLS(edit).Result);
             edit.Group = "i7\\symbols";
+            edit.lstSymbols.Add(Symbol("", 1));
+            edit.Margin = 150;
+            Assert.False(Api.ADD_EDIT_ADM_GROUP_SYMBOLS(edit).Result);
+            Assert.Equal(120.0, Brief("i7\\symbols").Margin);
             edit.lstSymbols.Clear();
             Assert.False(Api.ADD_EDIT_ADM_GROUP_SYMBOLS(edit).Result);
             Assert.Equal(new[] { EurUsd, UsdJpy }, Paths("i7\\symbols"));
@@ -182,14 +199,16 @@ namespace MT5ManagerAPI.Tests
             Assert.Equal(new double[] { 21, 22, 23, 24, 25, 26, 27, 28 }, new[] { eur.INITIAL_MK_B, eur.INITIAL_MK_S, eur.INITIAL_LM_B, eur.INITIAL_LM_S, eur.INITIAL_ST_B, eur.INITIAL_ST_S, eur.INITIAL_SL_B, eur.INITIAL_SL_S });
             Assert.Equal(new double[] { 31, 32, 33, 34, 35, 36, 37, 38 }, new[] { eur.MAINTAIN_MK_B, eur.MAINTAIN_MK_S, eur.MAINTAIN_LM_B, eur.MAINTAIN_LM_S, eur.MAINTAIN_ST_B, eur.MAINTAIN_ST_S, eur.MAINTAIN_SL_B, eur.MAINTAIN_SL_S });
 
-            Assert.True(Api.ADD_EDIT_MGR_GRP_SYMBOL_SWAP(new MGR_GRP_SYMBOL_SWAP { Grp = "i7\\settings", Symbol = EurUsd, oMode = CIMTConSymbol.EnSwapMode.SWAP_BY_POINTS, Swap_LONG_Pos = -3, Swap_SHORT_Pos = 2, Wednesday_M = 3, Friday_M = 1, DayinYr = 360 }).Result);
+            Assert.True(Api.ADD_EDIT_MGR_GRP_SYMBOL_SWAP(new MGR_GRP_SYMBOL_SWAP { Grp = "i7\\settings", Symbol = EurUsd, oMode = CIMTConSymbol.EnSwapMode.SWAP_BY_POINTS, Swap_LONG_Pos = -3.5, Swap_SHORT_Pos = 2.25, Wednesday_M = 2.5, Friday_M = 1, DayinYr = 360 }).Result);
             eur = BriefSymbol("i7\\settings", EurUsd);
-            Assert.Equal((CIMTConSymbol.EnSwapMode.SWAP_BY_POINTS, -3L, 2L, 3L, 1L, 360), (eur.SwapMode, eur.Swap_Long, eur.Swap_Short, eur.Swap_Wednesday, eur.Swap_Friday, eur.SwapYrDay));
+            Assert.Equal((CIMTConSymbol.EnSwapMode.SWAP_BY_POINTS, -3.5, 2.25, 2.5, 1.0, 360), (eur.SwapMode, eur.Swap_Long, eur.Swap_Short, eur.Swap_Wednesday, eur.Swap_Friday, eur.SwapYrDay));
 
             Assert.True(Api.ADD_EDIT_MGR_GRP_SYMBOL_MARGIN(new MTM_GRP_SYMBOL_MARGIN { Group = "i7\\settings", MarginCall = 90, StopOut = 30, Perc_Money = 0, CompensateNeg = On }).Result);
             MTM_GRP_BRIEF brief = Brief("i7\\settings");
             Assert.Equal((90.0, 30.0, CIMTConGroup.EnStopOutMode.STOPOUT_PERCENT), (brief.Margin, brief.StopOut, brief.SoMode));
             Assert.Equal((Off, On, Off), Flags("i7\\settings"));
+            Assert.True(Api.ADD_EDIT_MGR_GRP_SYMBOL_MARGIN(new MTM_GRP_SYMBOL_MARGIN { Group = "i7\\settings", MarginCall = 90, StopOut = 30, WithdrawCredit = On, CompensateNeg = On }).Result);
+            Assert.Equal((On, On, Off), Flags("i7\\settings"));
             Assert.Equal(4, BriefSymbol("i7\\settings", EurUsd).SpreadDiff);
         }
 
@@ -240,6 +259,7 @@ namespace MT5ManagerAPI.Tests
             Assert.False(Api.ADD_EDIT_ADM_GROUP_COMMISSION(new MTM_GRP_COMMISSION_ADD { Group = "i7\\comm", Edit_Add = 2, oGrpComm = Commission("I7 None", 1) }).Result);
             Assert.False(Api.ADD_EDIT_ADM_GROUP_COMMISSION(new MTM_GRP_COMMISSION_ADD { Group = "i7\\comm", Edit_Add = 3, oGrpComm = Commission("I7 Other", 1) }).Result);
             Assert.False(Api.ADD_EDIT_ADM_GROUP_COMMISSION(new MTM_GRP_COMMISSION_ADD { Group = "i7\\nosuchgroup", Edit_Add = 1, oGrpComm = Commission("I7 Std", 1) }).Result);
+            Assert.False(Api.ADD_EDIT_ADM_GROUP_COMMISSION(new MTM_GRP_COMMISSION_ADD { Group = "i7\\comm", Edit_Add = 1, oGrpComm = Commission("", 1) }).Result);
 
             Assert.True(Api.DEL_ADM_GROUP_COMMISSION(new MTM_GRP_COMMISSION_DEL { Group = "i7\\comm", Comm = "I7 VIP" }).Result);
             Assert.Equal(new[] { "I7 Std" }, Brief("i7\\comm").lstCommission.Select(c => c.Name));
@@ -259,6 +279,14 @@ namespace MT5ManagerAPI.Tests
             Assert.DoesNotContain("i7\\delete", Api.GET_ADM_GROUPS(TestServer.Index).lstGroups);
             Assert.Null(Brief("i7\\delete").Group);
             Assert.False(Api.DEL_ADM_GROUP("i7\\delete").Result);
+
+            Assert.True(Api.ADD_EDIT_ADM_GROUP(GroupAdd("i20\\held", EurUsd)).Result);
+            CIMTUser holder = new CIMTUser();
+            holder.Login(200001);
+            holder.Group("i20\\held");
+            StandInServer.AddUser(holder, "I20#Pass1", "I20#Pass1i");
+            Assert.False(Api.DEL_ADM_GROUP("i20\\held").Result);
+            Assert.Contains("i20\\held", Api.GET_ADM_GROUPS(TestServer.Index).lstGroups);
         }
 
         [Fact]
