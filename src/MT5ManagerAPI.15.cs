@@ -43,9 +43,6 @@ namespace MT5ManagerAPI
                     request.Symbol(oNewObj.Symbol);
                     request.PriceOrder(oNewObj.Price);
                     request.PriceDeviation(20);
-                    // Milliseconds elapsed since dtConstant, taken in UTC.
-                    TimeSpan ts = DateTime.Now.ToUniversalTime() - dtConstant;
-                    ulong currentServerTime = (ulong)ts.TotalMilliseconds;
 
                     ArrayList lst = new ArrayList();
                     lst.Add(CIMTRequest.EnTradeActions.TA_PENDING);
