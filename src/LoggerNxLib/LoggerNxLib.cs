@@ -25,8 +25,3 @@ namespace LoggerNxLib
         }
     }
 }
-
-namespace LoggerLibNx
-{
-    // Named by `using LoggerLibNx;` in some files; everything they use lives in LoggerNxLib.
-}

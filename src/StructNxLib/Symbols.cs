@@ -270,7 +270,7 @@ namespace StructNxLib
 
     /// <summary>
     /// Expiration flags, numbered as CIMTConSymbol.EnExpirationFlags (lists of them are summed and
-    /// cast to it). The TIME_* names are read in MT5ManagerAPI.9.cs against raw bits and take
+    /// cast to it). The TIME_* names are read in MT5ManagerAPI.GroupReaders.cs against raw bits and take
     /// the bit they are read from (TIME_GTC is read with the GTC bit, so it is 1).
     /// </summary>
     public enum EnExpirationFlags
@@ -302,7 +302,7 @@ namespace StructNxLib
 
     /// <summary>
     /// Filling flags, numbered as CIMTConSymbol.EnFillingFlags. The ORDER_FILL_* names are read in
-    /// MT5ManagerAPI.9.cs against raw bits and take the bit they are read from (ORDER_FILL_FOK
+    /// MT5ManagerAPI.GroupReaders.cs against raw bits and take the bit they are read from (ORDER_FILL_FOK
     /// is read with the FOK bit, so it is 4).
     /// </summary>
     public enum EnFillingFlags
@@ -328,7 +328,7 @@ namespace StructNxLib
 
     /// <summary>
     /// Order flags, numbered as CIMTConSymbol.EnOrderFlags; the ORDER_FLAG_* names of
-    /// MT5ManagerAPI.9.cs take the bit they are read from.
+    /// MT5ManagerAPI.GroupReaders.cs take the bit they are read from.
     /// </summary>
     public enum EnOrderFlags
     {

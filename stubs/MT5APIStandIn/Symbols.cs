@@ -58,7 +58,7 @@ namespace MetaQuotes.MT5CommonAPI
 
         /// <summary>
         /// Allowed expirations: one bit each for GTC, day, specified and specified day (the four
-        /// bits of the .11 test and the 0x01..0x08 bits of .9), ALL = all four; NONE is 0.
+        /// bits of the GroupTrades test and the 0x01..0x08 bits of GroupReaders), ALL = all four; NONE is 0.
         /// </summary>
         public enum EnExpirationFlags : uint
         {
@@ -80,7 +80,7 @@ namespace MetaQuotes.MT5CommonAPI
         }
 
         /// <summary>
-        /// Allowed fillings: one bit each for IOC, return and FOK (0x01, 0x02 and 0x04 as .9 reads
+        /// Allowed fillings: one bit each for IOC, return and FOK (0x01, 0x02 and 0x04 as GroupReaders reads
         /// them), ALL = those three; BOC is a bit of its own; NONE is 0.
         /// </summary>
         public enum EnFillingFlags : uint
@@ -99,8 +99,8 @@ namespace MetaQuotes.MT5CommonAPI
         }
 
         /// <summary>
-        /// Allowed orders, one bit each (0x01..0x40 as .9 reads them). The .13 names are the same
-        /// seven bits, in the order .13 lists them.
+        /// Allowed orders, one bit each (0x01..0x40 as GroupReaders reads them). The
+        /// AdminSymbolsTransfers names are the same seven bits, in the order it lists them.
         /// </summary>
         public enum EnOrderFlags : uint
         {

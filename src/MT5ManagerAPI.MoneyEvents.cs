@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using StructNxLib;
-using LoggerLibNx;
+using LoggerNxLib;
 
 using MetaQuotes.MT5ManagerAPI;
 using MetaQuotes.MT5CommonAPI;

@@ -1,4 +1,4 @@
-using LoggerLibNx;
+using LoggerNxLib;
 using MetaQuotes.MT5CommonAPI;
 using MetaQuotes.MT5ManagerAPI;
 using StructNxLib;
