@@ -289,12 +289,12 @@ namespace MT5ManagerAPI
             _MqTrans.Login = (long)uMT5Args.deal.Login();
             oLogMsg.logMsg("Evt_MT5Trans " + IDVal.ToString() + ", " + _MqTrans.Amount.ToString() + "," + _MqTrans.Login.ToString(), LogItemSeverity.INFORMATION);
             
-            // ht_Daya remembers every deal id already relayed, so a repeated transaction event for
-            // the same deal raises Evt_Handler only once. The id is also logged before this check,
-            // so duplicate events still show in the log.
-            if (ht_Daya.Contains(IDVal) == false)
+            // arrRelayedDeals remembers every deal id already relayed, so a repeated transaction
+            // event for the same deal raises Evt_Handler only once. The id is also logged before
+            // this check, so duplicate events still show in the log.
+            if (arrRelayedDeals.Contains(IDVal) == false)
             {
-                ht_Daya.Add(IDVal);
+                arrRelayedDeals.Add(IDVal);
                 MetaQuotes.MT5CommonAPI.CIMTDeal.EnDealAction enDealActionObj = (MetaQuotes.MT5CommonAPI.CIMTDeal.EnDealAction)uMT5Args.deal.Action();
                 // BAL_CREDIT is 1 for a balance deal and 2 for a credit deal. For any other deal
                 // action it keeps the default value of MQ_TRANS1.

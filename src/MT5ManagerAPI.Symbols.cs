@@ -252,19 +252,19 @@ namespace MT5ManagerAPI
             {
 
                 oLogMsg.logMsg("GET_MQ_SECU_SYMBOLS: Filter " + Filter, LogItemSeverity.Warning);
-                // Same key translation as in GET_MQ_SECU_SYMBOLS_v2. ht_Core holds the full
-                // MQ_ADM_SYMBOL records, while ht_Secu_Symbol holds the shorter v2 records under
-                // the same keys.
+                // Same key translation as in GET_MQ_SECU_SYMBOLS_v2. ht_Secu_Symbol_Full holds the
+                // full MQ_ADM_SYMBOL records, while ht_Secu_Symbol holds the shorter v2 records
+                // under the same keys.
                 Filter = Filter.Replace('\\', '&');
 
                 oLogMsg.logMsg("GET_MQ_SECU_SYMBOLS: 1 ", LogItemSeverity.Warning);
 
-                // An unknown group, or one asked for before GET_MQ_ADM_SYMBOLS has filled ht_Core,
-                // returns an empty lstSymbols list rather than null.
-                if (ht_Core.Contains(Filter))
+                // An unknown group, or one asked for before GET_MQ_ADM_SYMBOLS has filled
+                // ht_Secu_Symbol_Full, returns an empty lstSymbols list rather than null.
+                if (ht_Secu_Symbol_Full.Contains(Filter))
                 {
                     oLogMsg.logMsg("GET_MQ_SECU_SYMBOLS: 2 ", LogItemSeverity.Warning);
-                    ArrayList ar = (ArrayList)ht_Core[Filter];
+                    ArrayList ar = (ArrayList)ht_Secu_Symbol_Full[Filter];
                     oLogMsg.logMsg("GET_MQ_SECU_SYMBOLS: 3 ", LogItemSeverity.Warning);
                     for (int i = 0; i < ar.Count; i++)
                     {
@@ -290,7 +290,7 @@ namespace MT5ManagerAPI
             List<MQ_ADM_SEC_SYMBOLS> Ret = new List<MQ_ADM_SEC_SYMBOLS>();
             try
             {
-                foreach (DictionaryEntry p in ht_Core)
+                foreach (DictionaryEntry p in ht_Secu_Symbol_Full)
                 {
                     String Key = (String)p.Key;
                     // Turns the stored '&' key back into the server's folder form. For example,
@@ -325,7 +325,7 @@ namespace MT5ManagerAPI
             // level 01 group 
             try
             {
-                foreach (DictionaryEntry p in ht_Core)
+                foreach (DictionaryEntry p in ht_Secu_Symbol_Full)
                 {
 
                     String Key = (String)p.Key;
@@ -414,7 +414,8 @@ namespace MT5ManagerAPI
         }
         /// <summary>
         /// Builds the group tables from every symbol on the admin connection. Each call clears
-        /// ht_Core and ht_Secu_Symbol and rebuilds them, so a repeat call lists every symbol once.
+        /// ht_Secu_Symbol_Full and ht_Secu_Symbol and rebuilds them, so a repeat call lists every
+        /// symbol once.
         /// ManagerIndex is not used.
         /// </summary>
         public List<MQ_ADM_SECU_SYMBOL> GET_MQ_ADM_SYMBOLS(int ManagerIndex)
@@ -423,7 +424,7 @@ namespace MT5ManagerAPI
             try
             {
                 uint total = m_Admin.SymbolTotal();
-                ht_Core.Clear();
+                ht_Secu_Symbol_Full.Clear();
                 ht_Secu_Symbol.Clear();
 
                 for (uint i = 0; i < total; i++)
@@ -475,17 +476,17 @@ namespace MT5ManagerAPI
                         key = key.Substring(0,key.Length-1);
                         // Both tables use the same key, so GET_MQ_SECU_SYMBOLS and
                         // GET_MQ_SECU_SYMBOLS_v2 see the same groups, each in its own record type.
-                        if (ht_Core.Contains(key) == false)
+                        if (ht_Secu_Symbol_Full.Contains(key) == false)
                         {
                             ArrayList lstSymbols = new ArrayList();
                             lstSymbols.Add(sInfo);
-                            ht_Core.Add(key, lstSymbols);
+                            ht_Secu_Symbol_Full.Add(key, lstSymbols);
                         }
                         else
                         {
-                            ArrayList lstSymbols = (ArrayList)ht_Core[key];
+                            ArrayList lstSymbols = (ArrayList)ht_Secu_Symbol_Full[key];
                             lstSymbols.Add(sInfo);
-                            ht_Core[key] = lstSymbols;
+                            ht_Secu_Symbol_Full[key] = lstSymbols;
                         }
                         // new symbols Group 
                         if (ht_Secu_Symbol.Contains(key) == false)
@@ -503,7 +504,7 @@ namespace MT5ManagerAPI
                     }
                 }
                 // collect data from hashtable 
-                foreach (DictionaryEntry p in ht_Core)
+                foreach (DictionaryEntry p in ht_Secu_Symbol_Full)
                 {
                     String s = (String)p.Key;
                     ArrayList a = (ArrayList)p.Value;

@@ -61,7 +61,7 @@ namespace MT5ManagerAPI
         Queue quOrders = new Queue();
         Queue quConnect = new Queue();
         int ManagerIndex = -1;
-        Hashtable ht_Core = new Hashtable();
+        Hashtable ht_Secu_Symbol_Full = new Hashtable();
         Hashtable ht_Secu_Symbol = new Hashtable();
         string dllPath = "";
         long VerifyConnect = 0;
@@ -85,7 +85,7 @@ namespace MT5ManagerAPI
 
         System.Collections.Hashtable ht_User_Symbols = new System.Collections.Hashtable();
 
-        ArrayList ht_Daya = new ArrayList();
+        ArrayList arrRelayedDeals = new ArrayList();
 
         public MT5ManagerAPI(StructNxLib.LoggerNxINI oLoggerobj, StructNxLib.DBConfigNxINI oDBConfig, StructNxLib.MTDLLPATHINI oMTInfo, string LogName)
         {
@@ -99,12 +99,7 @@ namespace MT5ManagerAPI
             // The connection-check thread starts before arrPermit and the password pools are
             // filled, so anything it reads from those lists may see them partly populated. Being a
             // foreground thread, it also keeps the process alive.
-            ThreadStart ts = new ThreadStart(() =>
-            {
-                VERIFY_CONNECTION_Ver2();
-            });
-            Thread WorkerThread = new Thread(new ThreadStart(ts));
-            WorkerThread.Start();
+            new Thread(new ThreadStart(VERIFY_CONNECTION_Ver2)).Start();
             new Thread(new ThreadStart(PROCESS_OPEN_POS)).Start();
             new Thread(new ThreadStart(UPLOAD_USERS)).Start();
             new Thread(new ThreadStart(PROCESS_MGR_POS_ORD_ONLINE_USERS)).Start();
@@ -171,12 +166,7 @@ namespace MT5ManagerAPI
             oLogMsg = new LoggerNxLib.LoggerNxLib(oLoggerobj, oDBConfig, LogName);
             oLogMsg.logMsg("MT5ManagerAPI: Initialized ", LogItemSeverity.Information);
             oAccSnap.lstAcc = new List<MT_USER_ACC>();
-            ThreadStart ts = new ThreadStart(() =>
-            {
-                VERIFY_CONNECTION_Ver2();
-            });
-            Thread WorkerThread = new Thread(new ThreadStart(ts));
-            WorkerThread.Start();
+            new Thread(new ThreadStart(VERIFY_CONNECTION_Ver2)).Start();
             new Thread(new ThreadStart(PROCESS_OPEN_POS)).Start();
             new Thread(new ThreadStart(UPLOAD_USERS)).Start();
             new Thread(new ThreadStart(PROCESS_MGR_POS_ORD_ONLINE_USERS)).Start();
@@ -243,12 +233,7 @@ namespace MT5ManagerAPI
             oLogMsg = new LoggerNxLib.LoggerNxLib(oLoggerobj, oDBConfig, LogName);
             oLogMsg.logMsg("MT5ManagerAPI: Initialized ", LogItemSeverity.Information);
             oAccSnap.lstAcc = new List<MT_USER_ACC>();
-            ThreadStart ts = new ThreadStart(() =>
-            {
-                VERIFY_CONNECTION_Ver2();
-            });
-            Thread WorkerThread = new Thread(new ThreadStart(ts));
-            WorkerThread.Start();
+            new Thread(new ThreadStart(VERIFY_CONNECTION_Ver2)).Start();
             new Thread(new ThreadStart(PROCESS_OPEN_POS)).Start();
             new Thread(new ThreadStart(UPLOAD_USERS)).Start();
             new Thread(new ThreadStart(PROCESS_MGR_POS_ORD_ONLINE_USERS)).Start();
@@ -557,14 +542,14 @@ namespace MT5ManagerAPI
             {
                 if(Master_Investor == 0)
                 {
-                    int rn11 = SecureNext(0, arrMaster_Pwd.Count);
-                    Pwd = (string)arrMaster_Pwd[rn11];
+                    int index = SecureNext(0, arrMaster_Pwd.Count);
+                    Pwd = (string)arrMaster_Pwd[index];
                     Thread.Sleep(5);
                 }
                 if (Master_Investor == 1)
                 {
-                    int rn11 = SecureNext(0, arrInvestor_Pwd.Count);
-                    Pwd = (string)arrInvestor_Pwd[rn11];
+                    int index = SecureNext(0, arrInvestor_Pwd.Count);
+                    Pwd = (string)arrInvestor_Pwd[index];
                     Thread.Sleep(5);
                 }
             }
@@ -597,13 +582,6 @@ namespace MT5ManagerAPI
                         if (ret == MTRetCode.MT_RET_OK)
                         {
                             ulong lMsgID = oMail.ID();
-                            string Subject = "";
-                            string MsgType = "";
-                            oMail.Subject(Subject);
-                            ulong sender = oMail.From();
-
-
-                            byte[] Body = oMail.Body();
                             MTRetCode ret1 = oMgr.MailDeleteId(lMsgID);
                             if (ret1 == MTRetCode.MT_RET_OK)
                             {

@@ -92,9 +92,6 @@ namespace MetaQuotes.MT5CommonAPI
     public class CIMTMail : MTHolder
     {
         public ulong ID() => Get<ulong>();
-        public ulong From() => Get<ulong>();
-        public MTRetCode Subject(string value) => Set(value);
-        public byte[] Body() => Get<byte[]>();
     }
 
     /// <summary>The clients' open volume of one symbol (lots), computed from the stored positions.</summary>

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace MT5ManagerAPI.Tests
 {
-    /// <summary>Issue 3: accounts are created, changed, enabled or disabled, deleted and read.</summary>
+    /// <summary>Accounts are created, changed, enabled or disabled, deleted and read.</summary>
     public class AccountTests
     {
         const string Standard = "i3\\Standard";

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace MT5ManagerAPI.Tests
 {
-    /// <summary>Issue 9: routing rules, gateways, network servers, restart and manager logs.</summary>
+    /// <summary>Routing rules, gateways, network servers, restart and manager logs.</summary>
     public class AdminTests
     {
         const string Template = "CMS_Prime2";

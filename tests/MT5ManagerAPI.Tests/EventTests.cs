@@ -9,7 +9,7 @@ using Xunit;
 
 namespace MT5ManagerAPI.Tests
 {
-    /// <summary>Issue 6: pushed trade events, per-account events by polling, and the background snapshots.</summary>
+    /// <summary>Pushed trade events, per-account events by polling, and the background snapshots.</summary>
     public class EventTests
     {
         const string Group = "i6\\real";

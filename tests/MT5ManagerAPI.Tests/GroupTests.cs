@@ -9,7 +9,7 @@ using Xunit;
 
 namespace MT5ManagerAPI.Tests
 {
-    /// <summary>Issue 7: groups, their symbols and commissions; managers.</summary>
+    /// <summary>Groups, their symbols and commissions; managers.</summary>
     public class GroupTests
     {
         const string Template = "i7\\template";

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MT5ManagerAPI.Tests
 {
-    /// <summary>Issue 4: deposits, withdrawals, credit, internal transfers and deal edits (logins 40000-40999).</summary>
+    /// <summary>Deposits, withdrawals, credit, internal transfers and deal edits (logins 40000-40999).</summary>
     public class MoneyTests
     {
         const long Unknown = 40999;

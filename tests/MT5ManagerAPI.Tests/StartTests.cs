@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MT5ManagerAPI.Tests
 {
-    /// <summary>Issue 2: the library's start, its sessions and the credential checks.</summary>
+    /// <summary>The library's start, its sessions and the credential checks.</summary>
     public class StartTests
     {
         [Fact]

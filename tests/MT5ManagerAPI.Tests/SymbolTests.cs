@@ -10,7 +10,7 @@ using Xunit;
 
 namespace MT5ManagerAPI.Tests
 {
-    /// <summary>Issue 8: symbols, quotes, ticks and chart bars.</summary>
+    /// <summary>Symbols, quotes, ticks and chart bars.</summary>
     public class SymbolTests
     {
         static MT5ManagerAPI Api { get { return TestServer.Api; } }

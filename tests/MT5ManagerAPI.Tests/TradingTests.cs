@@ -8,7 +8,7 @@ using Xunit;
 
 namespace MT5ManagerAPI.Tests
 {
-    /// <summary>Issue 5: trades and orders, open positions, deal and order history.</summary>
+    /// <summary>Trades and orders, open positions, deal and order history.</summary>
     public class TradingTests
     {
         const string Sym = "I5EUR";
