@@ -321,9 +321,9 @@ namespace MT5ManagerAPI
                         }
                         else
                         {
-                            ArrayList arrH = (ArrayList)htOpenPos[oPos.L];
-                            arrH.Add(oPos);
-                            htOpenPos[oPos.L] = arrH;
+                            ArrayList arrPos = (ArrayList)htOpenPos[oPos.L];
+                            arrPos.Add(oPos);
+                            htOpenPos[oPos.L] = arrPos;
                         }
                     }
                     foreach(DictionaryEntry de in htOpenPos)
@@ -332,18 +332,18 @@ namespace MT5ManagerAPI
                         ArrayList arrPos = (ArrayList)de.Value;
 
 
-                        MQ_ADM_POS_AT oX = new MQ_ADM_POS_AT();
-                        oX.lstPos = new List<MQ_ADM_POS>();
-                        oX.Ac = Key;
+                        MQ_ADM_POS_AT oUserPos = new MQ_ADM_POS_AT();
+                        oUserPos.lstPos = new List<MQ_ADM_POS>();
+                        oUserPos.Ac = Key;
                         for (int l = 0; l < arrPos.Count; l++)
                         {
                             MQ_ADM_POS oP = (MQ_ADM_POS)arrPos[l];
-                            oX.lstPos.Add(oP);
+                            oUserPos.lstPos.Add(oP);
                         }
-                        if (!ht_RT_User_POS.Contains(oX.Ac))
-                            ht_RT_User_POS.Add(oX.Ac, oX);
+                        if (!ht_RT_User_POS.Contains(oUserPos.Ac))
+                            ht_RT_User_POS.Add(oUserPos.Ac, oUserPos);
                         else
-                            ht_RT_User_POS[oX.Ac] = oX;
+                            ht_RT_User_POS[oUserPos.Ac] = oUserPos;
                     }
                     // A login with no open position left in this refresh is dropped from the cache.
                     foreach (object Key in new ArrayList(ht_RT_User_POS.Keys))
@@ -433,7 +433,7 @@ namespace MT5ManagerAPI
                                     for (int u = 0; u < users.Length; u++)
                                     {
                                         CIMTUser user = users[u];
-                                        string TempGroup = user.FirstName();
+                                        string FirstName = user.FirstName();
                                         Int64 Login = (long)user.Login();
                                         Int64 LastAccess = (Int64)user.LastAccess();
                                         double Balance = user.Balance();
@@ -455,7 +455,7 @@ namespace MT5ManagerAPI
                                                 // mask, so only its first group's FirstName value is
                                                 // kept.
                                                 if (!htAct.Contains(Login))
-                                                    htAct.Add(Login, TempGroup);
+                                                    htAct.Add(Login, FirstName);
                                             }
                                         }
                                     }
@@ -465,9 +465,9 @@ namespace MT5ManagerAPI
                             oReq.ManagerID = 2032;
                             List<MQ_ADM_POS> RT = GET_MGR_POSs(oReq);
                             // Every login with an open position under manager 2032 is added even
-                            // if it failed the activity or balance filter above. Its group is read
-                            // from FirstName the same way, so the snapshot covers accounts with
-                            // positions regardless of recent access.
+                            // if it failed the activity or balance filter above. Its FirstName is
+                            // read the same way, so the snapshot covers accounts with positions
+                            // regardless of recent access.
                             for(int L=0;L<RT.Count;L++)
                             {
                                 Thread.Sleep(1);
@@ -481,8 +481,8 @@ namespace MT5ManagerAPI
                                     MTRetCode ret = oMgr.UserRequest((ulong)LoginX, user);
                                     if (ret == MTRetCode.MT_RET_OK)
                                     {
-                                        string Grp = user.FirstName();
-                                        htAct.Add(LoginX, Grp);
+                                        string FirstName = user.FirstName();
+                                        htAct.Add(LoginX, FirstName);
 
                                     }
                                 }
