@@ -463,15 +463,15 @@ namespace MT5ManagerAPI
                             }
                             MQ_MGR_DATA_REQ_BY_MID oReq = new MQ_MGR_DATA_REQ_BY_MID();
                             oReq.ManagerID = 2032;
-                            List<MQ_ADM_POS> RT = GET_MGR_POSs(oReq);
+                            List<MQ_ADM_POS> lstPos = GET_MGR_POSs(oReq);
                             // Every login with an open position under manager 2032 is added even
                             // if it failed the activity or balance filter above. Its FirstName is
                             // read the same way, so the snapshot covers accounts with positions
                             // regardless of recent access.
-                            for(int L=0;L<RT.Count;L++)
+                            for(int L=0;L<lstPos.Count;L++)
                             {
                                 Thread.Sleep(1);
-                                MQ_ADM_POS oPos = RT[L];
+                                MQ_ADM_POS oPos = lstPos[L];
                                 Int64 LoginX = oPos.L;
                                 // Logins already collected are skipped, and a failed UserRequest
                                 // leaves the login out of htAct rather than adding an empty group.
