@@ -32,8 +32,8 @@ namespace MT5ManagerAPI
                     // The loop walks a shallow copy of the connection table, so other threads can
                     // add or remove entries while this pass runs without breaking the enumeration.
                     // Entries added after the copy is taken are checked on the next pass.
-                    Hashtable clone_htDB = (Hashtable)htConnection_Object.Clone();
-                    foreach (DictionaryEntry oCons in clone_htDB)
+                    Hashtable clone_htConn = (Hashtable)htConnection_Object.Clone();
+                    foreach (DictionaryEntry oCons in clone_htConn)
                     {
                         int intCnId = (int)oCons.Key;
                         CIMTManagerAPI oManagerAPI = (CIMTManagerAPI)oCons.Value;
@@ -86,11 +86,11 @@ namespace MT5ManagerAPI
                         // Without them it stays disconnected until something else registers it.
                         if (htMgrIndex_Manager_Index.Contains(intCnId))
                         {
-                            MT_MANAGER_INFO oMgrIndex = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[intCnId];
+                            MT_MANAGER_INFO oMgrInfo = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[intCnId];
                             int intTry = 0;
                             while (true)
                             {
-                                Ret_INT retInt = INITIAL_ADD_MANAGER(oMgrIndex);
+                                Ret_INT retInt = INITIAL_ADD_MANAGER(oMgrInfo);
                                 if (retInt.Result > 0)
                                 {
                                     oLogMsg.logMsg("VERIFY_CONNECTION_Ver2: Reconnection successful " + retInt.Result, LogItemSeverity.ERROR);
@@ -158,11 +158,11 @@ namespace MT5ManagerAPI
                             }
                             if (htMgrIndex_Manager_Index.Contains(intConn))
                             {
-                                MT_MANAGER_INFO oMgrIndex = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[intConn];
+                                MT_MANAGER_INFO oMgrInfo = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[intConn];
                                 int intTry = 0;
                                 while (true)
                                 {
-                                    Ret_INT retInt = INITIAL_ADD_MANAGER(oMgrIndex);
+                                    Ret_INT retInt = INITIAL_ADD_MANAGER(oMgrInfo);
                                     if (retInt.Result > 0)
                                     {
                                         oLogMsg.logMsg("VERIFY_CONNECTION: Reconnection successful " + retInt.Result, LogItemSeverity.ERROR);
@@ -338,12 +338,12 @@ namespace MT5ManagerAPI
 
                     // The request list is copied into an ArrayList so that Contains can test
                     // membership by string equality, which is case-sensitive.
-                    ArrayList alMgr = new ArrayList();
+                    ArrayList arrGrp = new ArrayList();
 
                     for (int i = 0; i < oGrpAdd.lstMgr.Count; i++)
                     {
                         String item = oGrpAdd.lstMgr[i];
-                        alMgr.Add(item);
+                        arrGrp.Add(item);
                     }
 
                     CIMTConManager oManager = m_Admin.ManagerCreate();
@@ -356,7 +356,7 @@ namespace MT5ManagerAPI
                         for (int i = 0; i < (long)intTotal; i++)
                         {
                             String strGrp = oManager.GroupNext((uint)i);
-                            if (alMgr.Contains(strGrp))
+                            if (arrGrp.Contains(strGrp))
                             {
                                 MTRetCode enGrpDelete = oManager.GroupDelete((uint)i);
                                 // The loop stops after the first match, so a request naming
@@ -398,12 +398,12 @@ namespace MT5ManagerAPI
             {
                 if (oGrpAdd.lstMgr != null)
                 {
-                    ArrayList alMgr = new ArrayList();
+                    ArrayList arrGrp = new ArrayList();
 
                     for (int i = 0; i < oGrpAdd.lstMgr.Count; i++)
                     {
                         String item = oGrpAdd.lstMgr[i];
-                        alMgr.Add(item);
+                        arrGrp.Add(item);
                     }
 
                     CIMTConManager oManager = m_Admin.ManagerCreate();
@@ -416,15 +416,15 @@ namespace MT5ManagerAPI
                             String strGrp = oManager.GroupNext((uint)i);
                             // Removes existing groups from the pending list, so the pending list
                             // ends up holding only groups that are new for this manager.
-                            if (alMgr.Contains(strGrp))
-                                alMgr.Remove(strGrp);
+                            if (arrGrp.Contains(strGrp))
+                                arrGrp.Remove(strGrp);
                         }
 
-                        if (alMgr.Count > 0)
+                        if (arrGrp.Count > 0)
                         {
-                            for (int i = 0; i < alMgr.Count; i++)
+                            for (int i = 0; i < arrGrp.Count; i++)
                             {
-                                String item = (String)alMgr[i];
+                                String item = (String)arrGrp[i];
                                 oManager.GroupAdd(item);
                             }
                         }
