@@ -218,8 +218,7 @@ namespace MT5ManagerAPI
                         uint intTotal = oMgr.GroupTotal();
                         for (int i = (int)intTotal - 1; i >= 0; i--)
                         {
-                            String group = oMgr.GroupNext((uint)i);
-                            MTRetCode enGrp = oMgr.GroupDelete((uint)i);
+                            oMgr.GroupDelete((uint)i);
                         }
 
                         // lstGrp is read without a null check, so a request with rights but no
@@ -231,7 +230,6 @@ namespace MT5ManagerAPI
                             oMgr.GroupAdd(group);
                         }
 
-                        ArrayList arrClonePermit = (ArrayList)arrPermit.Clone();
                         // Result becomes true as soon as any single right is granted locally; a
                         // failed ManagerUpdate below turns it back to false.
                         for (int i = 0; i < oMgrPermit.lstRight.Count; i++)
@@ -289,7 +287,6 @@ namespace MT5ManagerAPI
                     MTRetCode enRet = m_Admin.ManagerGet((ulong)oMgrPermit.Manager, oMgr);
                     if (enRet == MTRetCode.MT_RET_OK)
                     {
-                        ArrayList arrClonePermit = (ArrayList)arrPermit.Clone();
                         for (int i = 0; i < oMgrPermit.lstRight.Count; i++)
                         {
                             EN_MANAGER_RIGHT enRight = oMgrPermit.lstRight[i];
@@ -358,7 +355,7 @@ namespace MT5ManagerAPI
                             String strGrp = oManager.GroupNext((uint)i);
                             if (arrGrp.Contains(strGrp))
                             {
-                                MTRetCode enGrpDelete = oManager.GroupDelete((uint)i);
+                                oManager.GroupDelete((uint)i);
                                 // The loop stops after the first match, so a request naming
                                 // several groups removes only one per call.
                                 break;
@@ -720,7 +717,6 @@ namespace MT5ManagerAPI
 
                     // The server field is filled with a fixed label rather than anything derived
                     // from the record's server id.
-                    ulong server = oManager.Server();
                     oMgr.Server = "Main Trade Server";
 
                 }
