@@ -585,134 +585,115 @@ namespace MT5ManagerAPI
                     CIMTConManager.EnManagerRightFlags enRight_1 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.MANAGER_ENABLED);
                     if (enRight_1 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set1 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.MANAGER_ENABLED;
-                        oMgr.lstPermit.Add(enRight_set1);                         
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.MANAGER_ENABLED);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_2 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.USER_PASSWORD);
                     if (enRight_2 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set2 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.USER_PASSWORD;
-                        oMgr.lstPermit.Add(enRight_set2);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.USER_PASSWORD);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_3 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.USERS_CERT);
                     if (enRight_3 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set3 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.USERS_CERT;
-                        oMgr.lstPermit.Add(enRight_set3);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.USERS_CERT);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_4 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.USER_2FA);
                     if (enRight_4 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set4 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.USER_2FA;
-                        oMgr.lstPermit.Add(enRight_set4);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.USER_2FA);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_s5 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.USER_OTP);
                     if (enRight_s5 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set5 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.USER_OTP;
-                        oMgr.lstPermit.Add(enRight_set5);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.USER_OTP);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_5 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.MARGIN_MODE);
                     if (enRight_5 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set6 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.MARGIN_MODE;
-                        oMgr.lstPermit.Add(enRight_set6);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.MARGIN_MODE);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_6 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.MARGIN_MODE);
                     if (enRight_6 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set7 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.MARGIN_MODE;
-                        oMgr.lstPermit.Add(enRight_set7);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.MARGIN_MODE);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_7 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.NEWS_CREATE);
                     if (enRight_7 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set8 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.NEWS_CREATE;
-                        oMgr.lstPermit.Add(enRight_set8);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.NEWS_CREATE);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_8 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.ACCESS_GATEWAYS);
                     if (enRight_8 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set9 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.ACCESS_GATEWAYS;
-                        oMgr.lstPermit.Add(enRight_set9);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.ACCESS_GATEWAYS);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_9 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.FEEDERS_MONITOR);
                     if (enRight_9 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set10 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.FEEDERS_MONITOR;
-                        oMgr.lstPermit.Add(enRight_set10);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.FEEDERS_MONITOR);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_10 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.MANAGE_ACCOUNT);
                     if (enRight_10 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set11 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.MANAGE_ACCOUNT;
-                        oMgr.lstPermit.Add(enRight_set11);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.MANAGE_ACCOUNT);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_11 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.MANAGE_IB);
                     if (enRight_11 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set12 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.MANAGE_IB;
-                        oMgr.lstPermit.Add(enRight_set12);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.MANAGE_IB);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_12 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.ADMIN_PERMISSIONS);
                     if (enRight_12 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.ADMIN_PERMISSIONS;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.ADMIN_PERMISSIONS);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_13 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.FEEDERS_CONFIG);
                     if (enRight_13 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.FEEDERS_CONFIG;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.FEEDERS_CONFIG);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_14 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.ACCESS_TELEGRAM);
                     if (enRight_14 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.ACCESS_TELEGRAM;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.ACCESS_TELEGRAM);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_15 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.CUST_CHANGE_PHONE);
                     if (enRight_15 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.CUST_CHANGE_PHONE;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.CUST_CHANGE_PHONE);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_17 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.CUST_CHANGE_COUNTRY);
                     if (enRight_17 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.CUST_CHANGE_COUNTRY;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.CUST_CHANGE_COUNTRY);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_18 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.CUST_CHANGE_EMAIL);
                     if (enRight_18 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.CUST_CHANGE_EMAIL;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.CUST_CHANGE_EMAIL);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_16 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.CUST_CHANGE_NAME);
                     if (enRight_16 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.CUST_CHANGE_NAME;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.CUST_CHANGE_NAME);
                     }
 
                     // The server field is filled with a fixed label rather than anything derived
