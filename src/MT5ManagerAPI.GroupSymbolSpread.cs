@@ -28,7 +28,7 @@ namespace MT5ManagerAPI
                     for (uint i = 0; i < total; i++)
                     {
                         CIMTConGroupSymbol cSymbol = m_Admin.GroupSymbolCreate();
-                        MTRetCode result = oGroup.SymbolNext(i, cSymbol);
+                        oGroup.SymbolNext(i, cSymbol);
                         string sPath = cSymbol.Path();
                         // The match is case-insensitive and only the first successfully written
                         // match counts. A null oSpred.Symbol throws, is logged, and the method
@@ -50,8 +50,8 @@ namespace MT5ManagerAPI
                             MTRetCode pRetcode = oGroup.SymbolUpdate(i, cSymbol);
                             if (pRetcode == MTRetCode.MT_RET_OK)
                             {
-                                MTRetCode add = m_Admin.GroupUpdate(oGroup);
-                                if (add == MTRetCode.MT_RET_OK)
+                                MTRetCode retGroupUpdate = m_Admin.GroupUpdate(oGroup);
+                                if (retGroupUpdate == MTRetCode.MT_RET_OK)
                                 {
                                     oLogMsg.logMsg("Group symbol spread updated successfully ", LogItemSeverity.Debug);
                                     oRet.Result = true;
@@ -59,7 +59,7 @@ namespace MT5ManagerAPI
                                 }
                                 else
                                 {
-                                    oLogMsg.logMsg("Failed to update group #" + add.ToString(), LogItemSeverity.Exception);
+                                    oLogMsg.logMsg("Failed to update group #" + retGroupUpdate.ToString(), LogItemSeverity.Exception);
                                 }
 
                             }

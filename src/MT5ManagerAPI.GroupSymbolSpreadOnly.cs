@@ -32,7 +32,7 @@ namespace MT5ManagerAPI
                         CIMTConGroupSymbol cSymbol = m_Admin.GroupSymbolCreate();
                         // The SymbolNext return code is ignored, so a failed read is still
                         // compared using whatever Path the new object reports.
-                        MTRetCode result = oGroup.SymbolNext(i, cSymbol);
+                        oGroup.SymbolNext(i, cSymbol);
                         string sPath = cSymbol.Path();
                         if (sPath.ToUpper() == oSpred.Symbol.ToUpper())
                         {
@@ -45,8 +45,8 @@ namespace MT5ManagerAPI
                             MTRetCode pRetcode = oGroup.SymbolUpdate(i, cSymbol);
                             if (pRetcode == MTRetCode.MT_RET_OK)
                             {
-                                MTRetCode add = m_Admin.GroupUpdate(oGroup);
-                                if (add == MTRetCode.MT_RET_OK)
+                                MTRetCode retGroupUpdate = m_Admin.GroupUpdate(oGroup);
+                                if (retGroupUpdate == MTRetCode.MT_RET_OK)
                                 {
                                     oLogMsg.logMsg("Group symbol spread updated successfully ", LogItemSeverity.Debug);
                                     oRet.Result = true;
@@ -54,7 +54,7 @@ namespace MT5ManagerAPI
                                 }
                                 else
                                 {
-                                    oLogMsg.logMsg("Failed to update group #" + add.ToString(), LogItemSeverity.Exception);
+                                    oLogMsg.logMsg("Failed to update group #" + retGroupUpdate.ToString(), LogItemSeverity.Exception);
                                 }
 
                             }
