@@ -32,8 +32,8 @@ namespace MT5ManagerAPI
                     // The loop walks a shallow copy of the connection table, so other threads can
                     // add or remove entries while this pass runs without breaking the enumeration.
                     // Entries added after the copy is taken are checked on the next pass.
-                    Hashtable clone_htDB = (Hashtable)htConnection_Object.Clone();
-                    foreach (DictionaryEntry oCons in clone_htDB)
+                    Hashtable clone_htConn = (Hashtable)htConnection_Object.Clone();
+                    foreach (DictionaryEntry oCons in clone_htConn)
                     {
                         int intCnId = (int)oCons.Key;
                         CIMTManagerAPI oManagerAPI = (CIMTManagerAPI)oCons.Value;
@@ -86,11 +86,11 @@ namespace MT5ManagerAPI
                         // Without them it stays disconnected until something else registers it.
                         if (htMgrIndex_Manager_Index.Contains(intCnId))
                         {
-                            MT_MANAGER_INFO oMgrIndex = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[intCnId];
+                            MT_MANAGER_INFO oMgrInfo = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[intCnId];
                             int intTry = 0;
                             while (true)
                             {
-                                Ret_INT retInt = INITIAL_ADD_MANAGER(oMgrIndex);
+                                Ret_INT retInt = INITIAL_ADD_MANAGER(oMgrInfo);
                                 if (retInt.Result > 0)
                                 {
                                     oLogMsg.logMsg("VERIFY_CONNECTION_Ver2: Reconnection successful " + retInt.Result, LogItemSeverity.ERROR);
@@ -158,11 +158,11 @@ namespace MT5ManagerAPI
                             }
                             if (htMgrIndex_Manager_Index.Contains(intConn))
                             {
-                                MT_MANAGER_INFO oMgrIndex = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[intConn];
+                                MT_MANAGER_INFO oMgrInfo = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[intConn];
                                 int intTry = 0;
                                 while (true)
                                 {
-                                    Ret_INT retInt = INITIAL_ADD_MANAGER(oMgrIndex);
+                                    Ret_INT retInt = INITIAL_ADD_MANAGER(oMgrInfo);
                                     if (retInt.Result > 0)
                                     {
                                         oLogMsg.logMsg("VERIFY_CONNECTION: Reconnection successful " + retInt.Result, LogItemSeverity.ERROR);
@@ -218,8 +218,7 @@ namespace MT5ManagerAPI
                         uint intTotal = oMgr.GroupTotal();
                         for (int i = (int)intTotal - 1; i >= 0; i--)
                         {
-                            String group = oMgr.GroupNext((uint)i);
-                            MTRetCode enGrp = oMgr.GroupDelete((uint)i);
+                            oMgr.GroupDelete((uint)i);
                         }
 
                         // lstGrp is read without a null check, so a request with rights but no
@@ -231,7 +230,6 @@ namespace MT5ManagerAPI
                             oMgr.GroupAdd(group);
                         }
 
-                        ArrayList arrClonePermit = (ArrayList)arrPermit.Clone();
                         // Result becomes true as soon as any single right is granted locally; a
                         // failed ManagerUpdate below turns it back to false.
                         for (int i = 0; i < oMgrPermit.lstRight.Count; i++)
@@ -289,7 +287,6 @@ namespace MT5ManagerAPI
                     MTRetCode enRet = m_Admin.ManagerGet((ulong)oMgrPermit.Manager, oMgr);
                     if (enRet == MTRetCode.MT_RET_OK)
                     {
-                        ArrayList arrClonePermit = (ArrayList)arrPermit.Clone();
                         for (int i = 0; i < oMgrPermit.lstRight.Count; i++)
                         {
                             EN_MANAGER_RIGHT enRight = oMgrPermit.lstRight[i];
@@ -338,12 +335,12 @@ namespace MT5ManagerAPI
 
                     // The request list is copied into an ArrayList so that Contains can test
                     // membership by string equality, which is case-sensitive.
-                    ArrayList alMgr = new ArrayList();
+                    ArrayList arrGrp = new ArrayList();
 
                     for (int i = 0; i < oGrpAdd.lstMgr.Count; i++)
                     {
                         String item = oGrpAdd.lstMgr[i];
-                        alMgr.Add(item);
+                        arrGrp.Add(item);
                     }
 
                     CIMTConManager oManager = m_Admin.ManagerCreate();
@@ -356,9 +353,9 @@ namespace MT5ManagerAPI
                         for (int i = 0; i < (long)intTotal; i++)
                         {
                             String strGrp = oManager.GroupNext((uint)i);
-                            if (alMgr.Contains(strGrp))
+                            if (arrGrp.Contains(strGrp))
                             {
-                                MTRetCode enGrpDelete = oManager.GroupDelete((uint)i);
+                                oManager.GroupDelete((uint)i);
                                 // The loop stops after the first match, so a request naming
                                 // several groups removes only one per call.
                                 break;
@@ -398,12 +395,12 @@ namespace MT5ManagerAPI
             {
                 if (oGrpAdd.lstMgr != null)
                 {
-                    ArrayList alMgr = new ArrayList();
+                    ArrayList arrGrp = new ArrayList();
 
                     for (int i = 0; i < oGrpAdd.lstMgr.Count; i++)
                     {
                         String item = oGrpAdd.lstMgr[i];
-                        alMgr.Add(item);
+                        arrGrp.Add(item);
                     }
 
                     CIMTConManager oManager = m_Admin.ManagerCreate();
@@ -416,15 +413,15 @@ namespace MT5ManagerAPI
                             String strGrp = oManager.GroupNext((uint)i);
                             // Removes existing groups from the pending list, so the pending list
                             // ends up holding only groups that are new for this manager.
-                            if (alMgr.Contains(strGrp))
-                                alMgr.Remove(strGrp);
+                            if (arrGrp.Contains(strGrp))
+                                arrGrp.Remove(strGrp);
                         }
 
-                        if (alMgr.Count > 0)
+                        if (arrGrp.Count > 0)
                         {
-                            for (int i = 0; i < alMgr.Count; i++)
+                            for (int i = 0; i < arrGrp.Count; i++)
                             {
-                                String item = (String)alMgr[i];
+                                String item = (String)arrGrp[i];
                                 oManager.GroupAdd(item);
                             }
                         }
@@ -588,139 +585,119 @@ namespace MT5ManagerAPI
                     CIMTConManager.EnManagerRightFlags enRight_1 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.MANAGER_ENABLED);
                     if (enRight_1 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set1 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.MANAGER_ENABLED;
-                        oMgr.lstPermit.Add(enRight_set1);                         
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.MANAGER_ENABLED);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_2 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.USER_PASSWORD);
                     if (enRight_2 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set2 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.USER_PASSWORD;
-                        oMgr.lstPermit.Add(enRight_set2);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.USER_PASSWORD);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_3 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.USERS_CERT);
                     if (enRight_3 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set3 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.USERS_CERT;
-                        oMgr.lstPermit.Add(enRight_set3);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.USERS_CERT);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_4 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.USER_2FA);
                     if (enRight_4 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set4 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.USER_2FA;
-                        oMgr.lstPermit.Add(enRight_set4);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.USER_2FA);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_s5 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.USER_OTP);
                     if (enRight_s5 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set5 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.USER_OTP;
-                        oMgr.lstPermit.Add(enRight_set5);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.USER_OTP);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_5 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.MARGIN_MODE);
                     if (enRight_5 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set6 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.MARGIN_MODE;
-                        oMgr.lstPermit.Add(enRight_set6);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.MARGIN_MODE);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_6 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.MARGIN_MODE);
                     if (enRight_6 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set7 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.MARGIN_MODE;
-                        oMgr.lstPermit.Add(enRight_set7);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.MARGIN_MODE);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_7 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.NEWS_CREATE);
                     if (enRight_7 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set8 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.NEWS_CREATE;
-                        oMgr.lstPermit.Add(enRight_set8);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.NEWS_CREATE);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_8 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.ACCESS_GATEWAYS);
                     if (enRight_8 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set9 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.ACCESS_GATEWAYS;
-                        oMgr.lstPermit.Add(enRight_set9);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.ACCESS_GATEWAYS);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_9 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.FEEDERS_MONITOR);
                     if (enRight_9 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set10 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.FEEDERS_MONITOR;
-                        oMgr.lstPermit.Add(enRight_set10);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.FEEDERS_MONITOR);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_10 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.MANAGE_ACCOUNT);
                     if (enRight_10 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set11 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.MANAGE_ACCOUNT;
-                        oMgr.lstPermit.Add(enRight_set11);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.MANAGE_ACCOUNT);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_11 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.MANAGE_IB);
                     if (enRight_11 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT enRight_set12 = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.MANAGE_IB;
-                        oMgr.lstPermit.Add(enRight_set12);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.MANAGE_IB);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_12 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.ADMIN_PERMISSIONS);
                     if (enRight_12 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.ADMIN_PERMISSIONS;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.ADMIN_PERMISSIONS);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_13 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.FEEDERS_CONFIG);
                     if (enRight_13 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.FEEDERS_CONFIG;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.FEEDERS_CONFIG);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_14 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.ACCESS_TELEGRAM);
                     if (enRight_14 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.ACCESS_TELEGRAM;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.ACCESS_TELEGRAM);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_15 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.CUST_CHANGE_PHONE);
                     if (enRight_15 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.CUST_CHANGE_PHONE;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.CUST_CHANGE_PHONE);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_17 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.CUST_CHANGE_COUNTRY);
                     if (enRight_17 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.CUST_CHANGE_COUNTRY;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.CUST_CHANGE_COUNTRY);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_18 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.CUST_CHANGE_EMAIL);
                     if (enRight_18 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.CUST_CHANGE_EMAIL;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.CUST_CHANGE_EMAIL);
                     }
 
                     CIMTConManager.EnManagerRightFlags enRight_16 = oManager.Right((CIMTConManager.EnManagerRights)EN_MANAGER_RIGHT.CUST_CHANGE_NAME);
                     if (enRight_16 == CIMTConManager.EnManagerRightFlags.RIGHT_FLAGS_GRANTED)
                     {
-                        EN_MANAGER_RIGHT err = (EN_MANAGER_RIGHT)EN_MANAGER_RIGHT.CUST_CHANGE_NAME;
-                        oMgr.lstPermit.Add(err);
+                        oMgr.lstPermit.Add(EN_MANAGER_RIGHT.CUST_CHANGE_NAME);
                     }
 
                     // The server field is filled with a fixed label rather than anything derived
                     // from the record's server id.
-                    ulong server = oManager.Server();
                     oMgr.Server = "Main Trade Server";
 
                 }
