@@ -659,17 +659,17 @@ namespace MT5ManagerAPI
                         NewUser.Group(oUserInfo.GroupName);
                         NewUser.Phone(oUserInfo.Phone);
                         // Address, city, country, ZIP code and comment are set to empty strings.
-                        string s = "";
+                        string strEmpty = "";
                         // The same value, 100, is used both as the leverage and as the agent
                         // number for accounts created through this path.
                         int agentCode = 100;
 
-                        NewUser.Address(s);
-                        NewUser.City(s);
-                        NewUser.Country(s);
+                        NewUser.Address(strEmpty);
+                        NewUser.City(strEmpty);
+                        NewUser.Country(strEmpty);
                         NewUser.Leverage((uint)agentCode);
-                        NewUser.ZIPCode(s);
-                        NewUser.Comment(s);
+                        NewUser.ZIPCode(strEmpty);
+                        NewUser.Comment(strEmpty);
                         NewUser.Agent((ulong)agentCode);
 
                         // With zero or a negative login the server assigns the account number,
@@ -755,8 +755,8 @@ namespace MT5ManagerAPI
                         // These calls call ToString on GroupName, Address, City and Phone, so a
                         // null in any of them throws. The exception is caught below, leaving an
                         // empty result with no ERR_MSG.
-                        string s = oUserInfo.Agent_Code.ToString() + "," + oUserInfo.GroupName.ToString() + "," + oUserInfo.Address.ToString() + "," + oUserInfo.City.ToString() + "," + oUserInfo.Phone.ToString() + "," + oUserInfo.Country;
-                        string s2 = oUserInfo.EmailID + "," + oUserInfo.First + "," + oUserInfo.Last + "," + oUserInfo.Leverage.ToString() + "," + oUserInfo.ZipCode;
+                        string strAddressLog = oUserInfo.Agent_Code.ToString() + "," + oUserInfo.GroupName.ToString() + "," + oUserInfo.Address.ToString() + "," + oUserInfo.City.ToString() + "," + oUserInfo.Phone.ToString() + "," + oUserInfo.Country;
+                        string strNameLog = oUserInfo.EmailID + "," + oUserInfo.First + "," + oUserInfo.Last + "," + oUserInfo.Leverage.ToString() + "," + oUserInfo.ZipCode;
 
 
                         // A positive MT4Account requests that exact login, and zero lets the
@@ -770,8 +770,8 @@ namespace MT5ManagerAPI
                         {
                             oReturnValue.MT4Account = Convert.ToInt64(NewUser.Login());
                             oLogMsg.logMsg("ADD_USER: Account created " + oReturnValue.MT4Account.ToString() + "," + oUserInfo.EmailID, LogItemSeverity.Information);
-                            oLogMsg.logMsg("ADD_USER: " + s, LogItemSeverity.Error);
-                            oLogMsg.logMsg("ADD_USER: " + s2, LogItemSeverity.Error);
+                            oLogMsg.logMsg("ADD_USER: " + strAddressLog, LogItemSeverity.Error);
+                            oLogMsg.logMsg("ADD_USER: " + strNameLog, LogItemSeverity.Error);
                             // As in ADD_USER_BASIC, the credentials are returned whatever the
                             // trading update returns.
                             ENABLE_TRADING(oReturnValue.MT4Account, ENABLE_DISABLE.ENABLE, oUserInfo.ManagerIndex);
@@ -782,8 +782,8 @@ namespace MT5ManagerAPI
                         {
                             oReturnValue.ERR_MSG = "Failed to create account + ";
                             oLogMsg.logMsg("ADD_USER: Failed to created user " + st.ToString() + oUserInfo.GroupName + "," + NewUser.Name(), LogItemSeverity.Error);
-                            oLogMsg.logMsg("ADD_USER: " + s, LogItemSeverity.Error);
-                            oLogMsg.logMsg("ADD_USER: " + s2, LogItemSeverity.Error);
+                            oLogMsg.logMsg("ADD_USER: " + strAddressLog, LogItemSeverity.Error);
+                            oLogMsg.logMsg("ADD_USER: " + strNameLog, LogItemSeverity.Error);
                         }
                     }
 
@@ -840,15 +840,15 @@ namespace MT5ManagerAPI
             // with Result false and a message rather than added twice.
             if (htSubscriber_OPEN.Contains(ManagerIndex))
             {
-                ArrayList List1 = (ArrayList)htSubscriber_OPEN[ManagerIndex];
+                ArrayList arrUser = (ArrayList)htSubscriber_OPEN[ManagerIndex];
                 // The boxed ints in the ArrayList are compared by value, so Contains finds an
                 // account added earlier.
-                if (List1.Contains(Account) == false)
+                if (arrUser.Contains(Account) == false)
                 {
-                    List1.Add(Account);
+                    arrUser.Add(Account);
                     // The list is changed in place, so writing it back to the table stores the
                     // same reference.
-                    htSubscriber_OPEN[ManagerIndex] = List1;
+                    htSubscriber_OPEN[ManagerIndex] = arrUser;
                     oReturnValue.Result = true;
                     oReturnValue.MSG_USER = "User #" + Account.ToString() + " subscribed successfully !";
                 }
@@ -858,10 +858,10 @@ namespace MT5ManagerAPI
             else
             {
                 // The first subscription for an index creates its list with this single account.
-                ArrayList Disp = new ArrayList();
-                Disp.Add(Account);
+                ArrayList arrUser = new ArrayList();
+                arrUser.Add(Account);
                 oReturnValue.Result = true;
-                htSubscriber_OPEN.Add(ManagerIndex, Disp);
+                htSubscriber_OPEN.Add(ManagerIndex, arrUser);
                 oReturnValue.MSG_USER = "User #" + Account.ToString() + " subscribed  successfully !";
             }
             return oReturnValue;
