@@ -26,8 +26,7 @@ namespace MT5ManagerAPI
             MTRetCode oMTRetCode = MTRetCode.MT_RET_OK_NONE;
 
             oLogMsg.logMsg("INITIAL_ADD_MANAGER " + dllPath, LogItemSeverity.Information);
-            string FilePath = @dllPath;
-            if (File.Exists(FilePath))
+            if (File.Exists(dllPath))
                 oLogMsg.logMsg("INTIAILIZE: File found ", LogItemSeverity.Information);
             else
                 oLogMsg.logMsg("INTIAILIZE: File Not Found ", LogItemSeverity.Error);
@@ -75,9 +74,7 @@ namespace MT5ManagerAPI
                 }
                 else
                 {
-                    string MT_PLATFORM_CODE = oManagerObj.ServerCODE;
                     oLogMsg.logMsg("CONNECT: Manager Initialized " + oManagerObj.Manager_Index, LogItemSeverity.Information);
-                    string key = oManagerObj.ManagerID.ToString() + "_" + oManagerObj.ServerConfig;
 
                     // A positive Manager_Index from the caller is reused, and any existing
                     // connection under it is overwritten; the shared counter stays where it is.
@@ -207,8 +204,7 @@ namespace MT5ManagerAPI
         public MQ_MGR_TRD_RESP MAKE_CLOSE_TRADE(MQ_MGR_TRD_REQ uCloseReq, int ManagerIndex)
         {
             uCloseReq.ManagerIndex = ManagerIndex;
-            MQ_MGR_TRD_RESP Trade1 = MAKE_TRADE_DEAL(uCloseReq);
-            return Trade1;
+            return MAKE_TRADE_DEAL(uCloseReq);
         }
 
         #region ACCOUNT SELF ACCESS 
@@ -236,7 +232,6 @@ namespace MT5ManagerAPI
                     else
                         User.Rights(CIMTUser.EnUsersRights.USER_RIGHT_ENABLED | CIMTUser.EnUsersRights.USER_RIGHT_PASSWORD | CIMTUser.EnUsersRights.USER_RIGHT_TRAILING | CIMTUser.EnUsersRights.USER_RIGHT_EXPERT | CIMTUser.EnUsersRights.USER_RIGHT_REPORTS);
 
-                    int Rights = (int)User.Rights();
                     MTRetCode Update = Manager.UserUpdate(User);
                     if (Update == MTRetCode.MT_RET_OK)
                         oReturnValue.Result = true;
@@ -273,7 +268,6 @@ namespace MT5ManagerAPI
                     else
                         User.Rights(CIMTUser.EnUsersRights.USER_RIGHT_ENABLED | CIMTUser.EnUsersRights.USER_RIGHT_PASSWORD | CIMTUser.EnUsersRights.USER_RIGHT_TRAILING | CIMTUser.EnUsersRights.USER_RIGHT_EXPERT | CIMTUser.EnUsersRights.USER_RIGHT_REPORTS);
 
-                    int Rights = (int)User.Rights();
                     MTRetCode Update = Manager.UserUpdate(User);
                     if (Update == MTRetCode.MT_RET_OK)
                         oReturnValue.Result = true;
@@ -309,7 +303,6 @@ namespace MT5ManagerAPI
                 int ManagerIndex = oTrans.ManagerIndex;
                 if (htConnection_Object.Contains(ManagerIndex))
                 {
-                    string Password = GENERATE_PWD();
                     CIMTManagerAPI Manager = (CIMTManagerAPI)htConnection_Object[ManagerIndex];
                     ulong Ticket = 0;
                     // The caller supplies a positive amount and it is negated here, so 250 becomes
@@ -363,7 +356,6 @@ namespace MT5ManagerAPI
                 int ManagerIndex = oTrans.ManagerIndex;
                 if (htConnection_Object.Contains(ManagerIndex))
                 {
-                    string Password = GENERATE_PWD();
                     CIMTManagerAPI Manager = (CIMTManagerAPI)htConnection_Object[ManagerIndex];
                     ulong Ticket = 0;
                     // The amount goes through unchanged, so its sign decides whether this credits
@@ -605,7 +597,6 @@ namespace MT5ManagerAPI
                     else
                         User.Rights(CIMTUser.EnUsersRights.USER_RIGHT_TRADE_DISABLED);
 
-                    int Rights = (int)User.Rights();
                     MTRetCode Update = Manager.UserUpdate(User);
                     if (Update == MTRetCode.MT_RET_OK)
                         oReturnValue.Result = true;
@@ -699,7 +690,7 @@ namespace MT5ManagerAPI
                     else
                     {
                         oReturnValue.ERR_MSG = "No manager index ";
-                        oLogMsg.logMsg("ADD_USER_BASIC: " + oReturnValue.ERR_MSG.ToString(), LogItemSeverity.Error);
+                        oLogMsg.logMsg("ADD_USER_BASIC: " + oReturnValue.ERR_MSG, LogItemSeverity.Error);
                     }
                 }
                 else
