@@ -100,26 +100,26 @@ namespace MT5ManagerAPI
                                     {
                                         for (int j = 0; j < deals.Length; j++)
                                         {
-                                            MetaQuotes.MT5CommonAPI.CIMTDeal oPrice = deals[j];
-                                            if (usrDeals.Contains(Account) && oPrice.Deal() <= (ulong)usrDeals[Account])
+                                            MetaQuotes.MT5CommonAPI.CIMTDeal oDeal = deals[j];
+                                            if (usrDeals.Contains(Account) && oDeal.Deal() <= (ulong)usrDeals[Account])
                                                 continue;
-                                            usrDeals[Account] = oPrice.Deal();
+                                            usrDeals[Account] = oDeal.Deal();
 
                                             StructNxLib.MQ_POSITION oTrade = new StructNxLib.MQ_POSITION();
-                                            oTrade.Account = (long)oPrice.Login();
-                                            oTrade.Ticket = (int)oPrice.Order();
+                                            oTrade.Account = (long)oDeal.Login();
+                                            oTrade.Ticket = (int)oDeal.Order();
                                             // Volume() is scaled down by 10000 to give lots, e.g.
                                             // 15000 becomes 1.5, rounded to two places. The cast
                                             // to int truncates a volume above int.MaxValue before
                                             // the division.
-                                            double lot = Convert.ToDouble((int)oPrice.Volume()) / 10000.0;
+                                            double lot = Convert.ToDouble((int)oDeal.Volume()) / 10000.0;
                                             oTrade.Lot = Math.Round(lot, 2);
-                                            ulong position = oPrice.PositionID();
-                                            uint toa = oPrice.Entry();
+                                            ulong position = oDeal.PositionID();
+                                            uint uEntry = oDeal.Entry();
                                             // An entry value of 1 is treated as a close; every
                                             // other entry value, including any value other than 0
                                             // and 1, is reported as an open.
-                                            if (toa == 1) //close
+                                            if (uEntry == (uint)CIMTDeal.EnEntryFlag.ENTRY_OUT) //close
                                             {
                                                 oTrade.oOpenClose = StructNxLib.OPEN_CLOSE.Close;
                                                 // For a close, CounterTicket carries the position
@@ -133,19 +133,19 @@ namespace MT5ManagerAPI
                                             else
                                                 oTrade.oOpenClose = StructNxLib.OPEN_CLOSE.Open;
                                             oTrade.uTimestamp = new TIMESTAMP_INFO();
-                                            oTrade.uTimestamp.Tm_Secs = oPrice.Time();
+                                            oTrade.uTimestamp.Tm_Secs = oDeal.Time();
 
-                                            uint tom = oPrice.Action();
+                                            uint uAction = oDeal.Action();
                                             // The deal action is cast straight to BUY_SELL, so
                                             // this relies on the numeric values of that enum
                                             // matching the server's action codes.
-                                            oTrade.oBuy_Sell = (StructNxLib.BUY_SELL)tom;
+                                            oTrade.oBuy_Sell = (StructNxLib.BUY_SELL)uAction;
 
-                                            oTrade.Symbol = oPrice.Symbol();
+                                            oTrade.Symbol = oDeal.Symbol();
                                             oTrade.StopLoss = 0.0;
                                             oTrade.TakeProfit = 0.0;
-                                            oTrade.Profit = oPrice.Profit();
-                                            oTrade.Price = oPrice.Price();
+                                            oTrade.Profit = oDeal.Profit();
+                                            oTrade.Price = oDeal.Price();
 
                                             // dtConstant is the base date that server seconds are
                                             // added to; the same base and the same format string
@@ -374,7 +374,7 @@ namespace MT5ManagerAPI
             return oUsrInfo;
         }
         /// <summary>
-        /// Writes the symbol paths of the group named in X to the console only; the account
+        /// Writes the symbol paths of the group named in strGroup to the console only; the account
         /// parameter is not used. A missing manager index is cast from null, and the next call then
         /// fails and is silently caught.
         /// </summary>
@@ -383,10 +383,10 @@ namespace MT5ManagerAPI
             try
             {
                 MetaQuotes.MT5ManagerAPI.CIMTManagerAPI oMgr = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[ManagerIndex];
-                String X = "IB_Demo_PL";
+                String strGroup = "IB_Demo_PL";
                 {
                     var groupObj = oMgr.GroupCreate();
-                    var groupRes = oMgr.GroupRequest(X, groupObj);
+                    var groupRes = oMgr.GroupRequest(strGroup, groupObj);
                     if (groupRes == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
                     {
                         uint cnt = groupObj.SymbolTotal();
@@ -677,8 +677,8 @@ namespace MT5ManagerAPI
         /// </summary>
         public StructNxLib.Ret_BOOL EDIT_USER_FINO(MT_USER_EDIT oUser)
         {
-            StructNxLib.Ret_BOOL reLeverage = new Ret_BOOL();
-            reLeverage.Result = false;
+            StructNxLib.Ret_BOOL oResult = new Ret_BOOL();
+            oResult.Result = false;
             try
             {
                 oLogMsg.logMsg("EDIT_USER_INFO In function ", LogItemSeverity.INFORM);
@@ -733,13 +733,13 @@ namespace MT5ManagerAPI
                             var oUsrUpdt = oMgr.UserUpdate(oUsrs);
                             if (oUsrUpdt == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
                             {
-                                reLeverage.Result = true;
-                                reLeverage.MSG_USER = "User updated successfully ";
+                                oResult.Result = true;
+                                oResult.MSG_USER = "User updated successfully ";
                             }
                             else
                             {
-                                reLeverage.Result = false;
-                                reLeverage.MSG_USER = "Failed to update user";
+                                oResult.Result = false;
+                                oResult.MSG_USER = "Failed to update user";
                             }                           
                         }
                     }
@@ -749,7 +749,7 @@ namespace MT5ManagerAPI
             {
                 oLogMsg.logMsg("EDIT_USER_FINO: " + e.Message.ToString(), LogItemSeverity.ERROR);
             }
-            return reLeverage;
+            return oResult;
         }
         
         /// <summary>
