@@ -23,8 +23,7 @@ namespace MT5ManagerAPI
 
             if (htSubscriber_OPEN.Contains(ManagerIndex))
             {
-                ArrayList arrUser = new ArrayList();
-                arrUser = (ArrayList)htSubscriber_OPEN[ManagerIndex];
+                ArrayList arrUser = (ArrayList)htSubscriber_OPEN[ManagerIndex];
                 if (arrUser.Contains(Account))
                 {
                     arrUser.Remove(Account);
@@ -65,8 +64,7 @@ namespace MT5ManagerAPI
 
                             if (htSubscriber_OPEN.Contains(ConnectionIndex_Close))
                             {
-                                ArrayList arrUser = new ArrayList();
-                                arrUser = (ArrayList)htSubscriber_OPEN[ConnectionIndex_Close];
+                                ArrayList arrUser = (ArrayList)htSubscriber_OPEN[ConnectionIndex_Close];
                                 // arrUser is the same list that UNSUBSCRIBE_ACCOUNT_EVT changes.
                                 // If another thread removes an entry during this loop, index i can
                                 // skip an account or run past the end; the catch below absorbs
@@ -314,8 +312,7 @@ namespace MT5ManagerAPI
 
                         oUsrInfo.MT4Account = MT4Account;
 
-                        MetaQuotes.MT5CommonAPI.CIMTUser.EnUsersRights toap = oUsr.Rights();
-                        int iRights = (int)toap;
+                        int iRights = (int)oUsr.Rights();
                         // Rights are matched against exact numeric values, so any other
                         // combination of right flags leaves oEnable and oEnableTrade at their
                         // defaults. The bitwise OR of bools evaluates every comparison, which
@@ -616,8 +613,7 @@ namespace MT5ManagerAPI
                             // set above; CM keeps the company.
                             oUser.Com = oUsr.Comment();
 
-                            MetaQuotes.MT5CommonAPI.CIMTUser.EnUsersRights toap = oUsr.Rights();
-                            int iRights = (int)toap;
+                            int iRights = (int)oUsr.Rights();
                             if (iRights == 355)
                             {
                                 oUser.oEA = StructNxLib.ENABLE_DISABLE.Enable;
