@@ -63,8 +63,8 @@ namespace MT5ManagerAPI
                             MTRetCode pRetcode = oGroup.SymbolUpdate(i, cSymbol);
                             if (pRetcode == MTRetCode.MT_RET_OK)
                             {
-                                MTRetCode add = m_Admin.GroupUpdate(oGroup);
-                                if (add == MTRetCode.MT_RET_OK)
+                                MTRetCode updateRet = m_Admin.GroupUpdate(oGroup);
+                                if (updateRet == MTRetCode.MT_RET_OK)
                                 {
                                     oLogMsg.logMsg("Group symbol spread updated successfully ", LogItemSeverity.Debug);
                                     oRet.Result = true;
@@ -72,7 +72,7 @@ namespace MT5ManagerAPI
                                 }
                                 else
                                 {
-                                    oLogMsg.logMsg("Failed to update group #" + add.ToString(), LogItemSeverity.Exception);
+                                    oLogMsg.logMsg("Failed to update group #" + updateRet.ToString(), LogItemSeverity.Exception);
                                 }
 
                             }
