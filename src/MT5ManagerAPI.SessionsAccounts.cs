@@ -26,8 +26,7 @@ namespace MT5ManagerAPI
             MTRetCode oMTRetCode = MTRetCode.MT_RET_OK_NONE;
 
             oLogMsg.logMsg("INITIAL_ADD_MANAGER " + dllPath, LogItemSeverity.Information);
-            string FilePath = @dllPath;
-            if (File.Exists(FilePath))
+            if (File.Exists(dllPath))
                 oLogMsg.logMsg("INTIAILIZE: File found ", LogItemSeverity.Information);
             else
                 oLogMsg.logMsg("INTIAILIZE: File Not Found ", LogItemSeverity.Error);
@@ -75,9 +74,7 @@ namespace MT5ManagerAPI
                 }
                 else
                 {
-                    string MT_PLATFORM_CODE = oManagerObj.ServerCODE;
                     oLogMsg.logMsg("CONNECT: Manager Initialized " + oManagerObj.Manager_Index, LogItemSeverity.Information);
-                    string key = oManagerObj.ManagerID.ToString() + "_" + oManagerObj.ServerConfig;
 
                     // A positive Manager_Index from the caller is reused, and any existing
                     // connection under it is overwritten; the shared counter stays where it is.
@@ -207,8 +204,7 @@ namespace MT5ManagerAPI
         public MQ_MGR_TRD_RESP MAKE_CLOSE_TRADE(MQ_MGR_TRD_REQ uCloseReq, int ManagerIndex)
         {
             uCloseReq.ManagerIndex = ManagerIndex;
-            MQ_MGR_TRD_RESP Trade1 = MAKE_TRADE_DEAL(uCloseReq);
-            return Trade1;
+            return MAKE_TRADE_DEAL(uCloseReq);
         }
 
         #region ACCOUNT SELF ACCESS 
@@ -236,7 +232,6 @@ namespace MT5ManagerAPI
                     else
                         User.Rights(CIMTUser.EnUsersRights.USER_RIGHT_ENABLED | CIMTUser.EnUsersRights.USER_RIGHT_PASSWORD | CIMTUser.EnUsersRights.USER_RIGHT_TRAILING | CIMTUser.EnUsersRights.USER_RIGHT_EXPERT | CIMTUser.EnUsersRights.USER_RIGHT_REPORTS);
 
-                    int Rights = (int)User.Rights();
                     MTRetCode Update = Manager.UserUpdate(User);
                     if (Update == MTRetCode.MT_RET_OK)
                         oReturnValue.Result = true;
@@ -273,7 +268,6 @@ namespace MT5ManagerAPI
                     else
                         User.Rights(CIMTUser.EnUsersRights.USER_RIGHT_ENABLED | CIMTUser.EnUsersRights.USER_RIGHT_PASSWORD | CIMTUser.EnUsersRights.USER_RIGHT_TRAILING | CIMTUser.EnUsersRights.USER_RIGHT_EXPERT | CIMTUser.EnUsersRights.USER_RIGHT_REPORTS);
 
-                    int Rights = (int)User.Rights();
                     MTRetCode Update = Manager.UserUpdate(User);
                     if (Update == MTRetCode.MT_RET_OK)
                         oReturnValue.Result = true;
@@ -309,7 +303,6 @@ namespace MT5ManagerAPI
                 int ManagerIndex = oTrans.ManagerIndex;
                 if (htConnection_Object.Contains(ManagerIndex))
                 {
-                    string Password = GENERATE_PWD();
                     CIMTManagerAPI Manager = (CIMTManagerAPI)htConnection_Object[ManagerIndex];
                     ulong Ticket = 0;
                     // The caller supplies a positive amount and it is negated here, so 250 becomes
@@ -363,7 +356,6 @@ namespace MT5ManagerAPI
                 int ManagerIndex = oTrans.ManagerIndex;
                 if (htConnection_Object.Contains(ManagerIndex))
                 {
-                    string Password = GENERATE_PWD();
                     CIMTManagerAPI Manager = (CIMTManagerAPI)htConnection_Object[ManagerIndex];
                     ulong Ticket = 0;
                     // The amount goes through unchanged, so its sign decides whether this credits
@@ -605,7 +597,6 @@ namespace MT5ManagerAPI
                     else
                         User.Rights(CIMTUser.EnUsersRights.USER_RIGHT_TRADE_DISABLED);
 
-                    int Rights = (int)User.Rights();
                     MTRetCode Update = Manager.UserUpdate(User);
                     if (Update == MTRetCode.MT_RET_OK)
                         oReturnValue.Result = true;
@@ -659,17 +650,17 @@ namespace MT5ManagerAPI
                         NewUser.Group(oUserInfo.GroupName);
                         NewUser.Phone(oUserInfo.Phone);
                         // Address, city, country, ZIP code and comment are set to empty strings.
-                        string s = "";
+                        string strEmpty = "";
                         // The same value, 100, is used both as the leverage and as the agent
                         // number for accounts created through this path.
                         int agentCode = 100;
 
-                        NewUser.Address(s);
-                        NewUser.City(s);
-                        NewUser.Country(s);
+                        NewUser.Address(strEmpty);
+                        NewUser.City(strEmpty);
+                        NewUser.Country(strEmpty);
                         NewUser.Leverage((uint)agentCode);
-                        NewUser.ZIPCode(s);
-                        NewUser.Comment(s);
+                        NewUser.ZIPCode(strEmpty);
+                        NewUser.Comment(strEmpty);
                         NewUser.Agent((ulong)agentCode);
 
                         // With zero or a negative login the server assigns the account number,
@@ -699,7 +690,7 @@ namespace MT5ManagerAPI
                     else
                     {
                         oReturnValue.ERR_MSG = "No manager index ";
-                        oLogMsg.logMsg("ADD_USER_BASIC: " + oReturnValue.ERR_MSG.ToString(), LogItemSeverity.Error);
+                        oLogMsg.logMsg("ADD_USER_BASIC: " + oReturnValue.ERR_MSG, LogItemSeverity.Error);
                     }
                 }
                 else
@@ -755,8 +746,8 @@ namespace MT5ManagerAPI
                         // These calls call ToString on GroupName, Address, City and Phone, so a
                         // null in any of them throws. The exception is caught below, leaving an
                         // empty result with no ERR_MSG.
-                        string s = oUserInfo.Agent_Code.ToString() + "," + oUserInfo.GroupName.ToString() + "," + oUserInfo.Address.ToString() + "," + oUserInfo.City.ToString() + "," + oUserInfo.Phone.ToString() + "," + oUserInfo.Country;
-                        string s2 = oUserInfo.EmailID + "," + oUserInfo.First + "," + oUserInfo.Last + "," + oUserInfo.Leverage.ToString() + "," + oUserInfo.ZipCode;
+                        string strAddressLog = oUserInfo.Agent_Code.ToString() + "," + oUserInfo.GroupName.ToString() + "," + oUserInfo.Address.ToString() + "," + oUserInfo.City.ToString() + "," + oUserInfo.Phone.ToString() + "," + oUserInfo.Country;
+                        string strNameLog = oUserInfo.EmailID + "," + oUserInfo.First + "," + oUserInfo.Last + "," + oUserInfo.Leverage.ToString() + "," + oUserInfo.ZipCode;
 
 
                         // A positive MT4Account requests that exact login, and zero lets the
@@ -770,8 +761,8 @@ namespace MT5ManagerAPI
                         {
                             oReturnValue.MT4Account = Convert.ToInt64(NewUser.Login());
                             oLogMsg.logMsg("ADD_USER: Account created " + oReturnValue.MT4Account.ToString() + "," + oUserInfo.EmailID, LogItemSeverity.Information);
-                            oLogMsg.logMsg("ADD_USER: " + s, LogItemSeverity.Error);
-                            oLogMsg.logMsg("ADD_USER: " + s2, LogItemSeverity.Error);
+                            oLogMsg.logMsg("ADD_USER: " + strAddressLog, LogItemSeverity.Error);
+                            oLogMsg.logMsg("ADD_USER: " + strNameLog, LogItemSeverity.Error);
                             // As in ADD_USER_BASIC, the credentials are returned whatever the
                             // trading update returns.
                             ENABLE_TRADING(oReturnValue.MT4Account, ENABLE_DISABLE.ENABLE, oUserInfo.ManagerIndex);
@@ -782,8 +773,8 @@ namespace MT5ManagerAPI
                         {
                             oReturnValue.ERR_MSG = "Failed to create account + ";
                             oLogMsg.logMsg("ADD_USER: Failed to created user " + st.ToString() + oUserInfo.GroupName + "," + NewUser.Name(), LogItemSeverity.Error);
-                            oLogMsg.logMsg("ADD_USER: " + s, LogItemSeverity.Error);
-                            oLogMsg.logMsg("ADD_USER: " + s2, LogItemSeverity.Error);
+                            oLogMsg.logMsg("ADD_USER: " + strAddressLog, LogItemSeverity.Error);
+                            oLogMsg.logMsg("ADD_USER: " + strNameLog, LogItemSeverity.Error);
                         }
                     }
 
@@ -840,15 +831,15 @@ namespace MT5ManagerAPI
             // with Result false and a message rather than added twice.
             if (htSubscriber_OPEN.Contains(ManagerIndex))
             {
-                ArrayList List1 = (ArrayList)htSubscriber_OPEN[ManagerIndex];
+                ArrayList arrUser = (ArrayList)htSubscriber_OPEN[ManagerIndex];
                 // The boxed ints in the ArrayList are compared by value, so Contains finds an
                 // account added earlier.
-                if (List1.Contains(Account) == false)
+                if (arrUser.Contains(Account) == false)
                 {
-                    List1.Add(Account);
+                    arrUser.Add(Account);
                     // The list is changed in place, so writing it back to the table stores the
                     // same reference.
-                    htSubscriber_OPEN[ManagerIndex] = List1;
+                    htSubscriber_OPEN[ManagerIndex] = arrUser;
                     oReturnValue.Result = true;
                     oReturnValue.MSG_USER = "User #" + Account.ToString() + " subscribed successfully !";
                 }
@@ -858,10 +849,10 @@ namespace MT5ManagerAPI
             else
             {
                 // The first subscription for an index creates its list with this single account.
-                ArrayList Disp = new ArrayList();
-                Disp.Add(Account);
+                ArrayList arrUser = new ArrayList();
+                arrUser.Add(Account);
                 oReturnValue.Result = true;
-                htSubscriber_OPEN.Add(ManagerIndex, Disp);
+                htSubscriber_OPEN.Add(ManagerIndex, arrUser);
                 oReturnValue.MSG_USER = "User #" + Account.ToString() + " subscribed  successfully !";
             }
             return oReturnValue;
