@@ -25,8 +25,8 @@ namespace MT5ManagerAPI
                 // MSG_USER stays unset.
                 if (htConnection_Object.ContainsKey(oParam.MID))
                 {
-                    CIMTManagerAPI oPAI = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[oParam.MID];
-                    MTRetCode oC = oPAI.DealDelete((UInt64)oParam.DealID);
+                    CIMTManagerAPI oManager = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[oParam.MID];
+                    MTRetCode oC = oManager.DealDelete((UInt64)oParam.DealID);
                     if (oC == MTRetCode.MT_RET_OK)
                     {
                         oR.Result = true;
@@ -68,9 +68,9 @@ namespace MT5ManagerAPI
                     // Iterates over a shallow clone, so LOGIN_MGR and LOGOUT_MGR can add or remove
                     // keys without breaking the foreach. The values are the same record objects
                     // that are stored in the table.
-                    Hashtable htDummy_Table = (Hashtable)ht_RL_MGrs_Pos.Clone();
-                    oLogMsg.logMsg("PROCESS_MGR_POS_ORD_ONLINE_USERS: Manager " + htDummy_Table.Count.ToString(), LogItemSeverity.Debug);
-                    foreach (DictionaryEntry de in htDummy_Table)
+                    Hashtable htManagers = (Hashtable)ht_RL_MGrs_Pos.Clone();
+                    oLogMsg.logMsg("PROCESS_MGR_POS_ORD_ONLINE_USERS: Manager " + htManagers.Count.ToString(), LogItemSeverity.Debug);
+                    foreach (DictionaryEntry de in htManagers)
                     {
                         int ManagerID = (int)de.Key;
                         MTM_MGR_STAT oRecord = (MTM_MGR_STAT)de.Value;
@@ -204,14 +204,14 @@ namespace MT5ManagerAPI
             {
                 if (htConnection_Object.ContainsKey(oParam.ManagerIndex))
                 {
-                    CIMTManagerAPI oPAI = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[oParam.ManagerIndex];
-                    UInt32 iTotal = oPAI.SummaryTotal();
+                    CIMTManagerAPI oManager = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[oParam.ManagerIndex];
+                    UInt32 iTotal = oManager.SummaryTotal();
                     // Server indexes run from 0 to SummaryTotal() - 1. Entries whose read does not
                     // return MT_RET_OK are skipped.
                     for (UInt32 i = 0; i < iTotal; i++)
                     {
-                        CIMTSummary oSummary = oPAI.SummaryCreate();
-                        MTRetCode oRet = oPAI.SummaryNext(i, oSummary);
+                        CIMTSummary oSummary = oManager.SummaryCreate();
+                        MTRetCode oRet = oManager.SummaryNext(i, oSummary);
                         if (oRet == MTRetCode.MT_RET_OK)
                         {
                             String sSymbol = oSummary.Symbol();
@@ -247,13 +247,13 @@ namespace MT5ManagerAPI
             {
                 if (htConnection_Object.ContainsKey(oParam.ManagerIndex))
                 {
-                    CIMTManagerAPI oPAI = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[oParam.ManagerIndex];
-                    UInt32 iTotal = oPAI.ExposureTotal();
+                    CIMTManagerAPI oManager = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[oParam.ManagerIndex];
+                    UInt32 iTotal = oManager.ExposureTotal();
                     // Same index walk as the summary, from 0 to ExposureTotal() - 1.
                     for (UInt32 i = 0; i < iTotal; i++)
                     {
-                        CIMTExposure oEx = oPAI.ExposureCreate();
-                        MTRetCode oRet = oPAI.ExposureNext(i, oEx);
+                        CIMTExposure oEx = oManager.ExposureCreate();
+                        MTRetCode oRet = oManager.ExposureNext(i, oEx);
                         if (oRet == MTRetCode.MT_RET_OK)
                         {
                             string sSymbol = oEx.Symbol();
@@ -364,28 +364,28 @@ namespace MT5ManagerAPI
                 // this route.
                 string sName = oRouting.oRouting.Name + "_" + oRouting.ManagerID.ToString();
                 CIMTConRoute oRoute = m_Admin.RouteCreate();
-                bool bNew = false;
+                bool bLoaded = false;
                 MTRetCode oRoutingRet = m_Admin.RouteGet(sName, oRoute);
-                // bNew is set whenever oRoute holds a loaded route, whether existing or copied. It
-                // means there is something to write back, not that the route is new.
+                // bLoaded is set whenever oRoute holds a loaded route, whether existing or copied.
+                // It means there is something to write back, not that the route is new.
                 if (oRoutingRet == MTRetCode.MT_RET_OK)
-                    bNew = true;
+                    bLoaded = true;
                 else
                 {
                     // With no route of this name, the named route is loaded as a template and
                     // renamed. If the template is missing too, nothing is written and the result
                     // is false.
-                    string sCopyTo = "CMS_Prime2";
+                    string sTemplate = "CMS_Prime2";
                     //Prom a copy 
-                    oRoutingRet = m_Admin.RouteGet(sCopyTo, oRoute);
+                    oRoutingRet = m_Admin.RouteGet(sTemplate, oRoute);
                     if (oRoutingRet == MTRetCode.MT_RET_OK)
                     {
-                        bNew = true;
+                        bLoaded = true;
                         oRoute.Name(sName);
 
                     }
                 }
-                if (bNew)
+                if (bLoaded)
                 {
                     //Action Config
                     MetaQuotes.MT5CommonAPI.CIMTConRoute.EnRouteAction oAct = (MetaQuotes.MT5CommonAPI.CIMTConRoute.EnRouteAction)oRouting.oRouting.oAction;
@@ -421,26 +421,26 @@ namespace MT5ManagerAPI
                     }
                     oRoute.Type((CIMTConRoute.EnTypeFlags)iType);
 
-                    // s1 is never advanced, so each pass removes the first dealer until none
+                    // iFirst is never advanced, so each pass removes the first dealer until none
                     // remain. The dealer list is then rebuilt from lstLogin alone, replacing the
                     // template's or old dealers.
-                    uint s1 = 0;
+                    uint iFirst = 0;
                     while (oRoute.DealerTotal() != 0)
                     {
                         CIMTConRouteDealer oDealer = m_Admin.RouteDealerCreate();
-                        MTRetCode oDealerDel = oRoute.DealerNext(s1, oDealer);
+                        MTRetCode oDealerDel = oRoute.DealerNext(iFirst, oDealer);
                         if (oDealerDel == MTRetCode.MT_RET_OK)
                         {
-                            oRoute.DealerDelete(s1);
+                            oRoute.DealerDelete(iFirst);
                         }
                     }
                     // The result of DealerAdd is not checked, so a rejected login is silently left
                     // out.
                     for (int i = 0; i < oRouting.oRouting.lstLogin.Count; i++)
                     {
-                        Int64 oLog = oRouting.oRouting.lstLogin[i];
+                        Int64 iLogin = oRouting.oRouting.lstLogin[i];
                         CIMTConRouteDealer oDealer = m_Admin.RouteDealerCreate();
-                        oDealer.Login((UInt64)oLog);
+                        oDealer.Login((UInt64)iLogin);
                         MTRetCode res1 = oRoute.DealerAdd(oDealer);
                     }
                     CIMTConCondition oRC = m_Admin.RouteConditionCreate();
@@ -476,62 +476,62 @@ namespace MT5ManagerAPI
                             // Value arrives as text. A bad format or an out-of-range number makes
                             // Convert throw, which skips RouteUpdate, so the server route stays
                             // unchanged.
-                            UInt32 oT2 = Convert.ToUInt32(oCond.Value);
-                            oConC.ValueTime(oT2);
+                            UInt32 value = Convert.ToUInt32(oCond.Value);
+                            oConC.ValueTime(value);
                         }
                         //EN_CONDITION_TYPE.EN_COND_BOOL, ValueBool (Convert.ToBoolean(value));
                         if (oCondT == EN_CONDITION_TYPE.EN_COND_BOOL)
                         {
-                            Boolean oT2 = Convert.ToBoolean(oCond.Value);
-                            oConC.ValueBool(oT2);
+                            Boolean value = Convert.ToBoolean(oCond.Value);
+                            oConC.ValueBool(value);
                         }
                         //EN_CONDITION_TYPE.EN_COND_COLOR, ValueColor(Convert.ToUInt32(value));
                         if (oCondT == EN_CONDITION_TYPE.EN_COND_COLOR)
                         {
-                            UInt32 oT2 = Convert.ToUInt32(oCond.Value);
-                            oConC.ValueColor(oT2);
+                            UInt32 value = Convert.ToUInt32(oCond.Value);
+                            oConC.ValueColor(value);
                         }
                         //EN_CONDITION_TYPE.EN_COND_DOUBLE, ValueDouble(Convert.ToDouble(value));
                         if (oCondT == EN_CONDITION_TYPE.EN_COND_DOUBLE)
                         {
-                            Double oT2 = Convert.ToDouble(oCond.Value);
-                            oConC.ValueDouble(oT2);
+                            Double value = Convert.ToDouble(oCond.Value);
+                            oConC.ValueDouble(value);
                         }
                         //EN_CONDITION_TYPE.EN_COND_INT, ValueInt (Convert.ToInt64(value));
                         if (oCondT == EN_CONDITION_TYPE.EN_COND_INT)
                         {
-                            Int64 oT2 = Convert.ToInt64(oCond.Value);
-                            oConC.ValueInt(oT2);
+                            Int64 value = Convert.ToInt64(oCond.Value);
+                            oConC.ValueInt(value);
                         }
                         //EN_CONDITION_TYPE.EN_COND_LEVERAGE, ValueLeverage(Convert.ToInt64(value));
                         if (oCondT == EN_CONDITION_TYPE.EN_COND_LEVERAGE)
                         {
-                            Int64 oT2 = Convert.ToInt64(oCond.Value);
-                            oConC.ValueLeverage(oT2);
+                            Int64 value = Convert.ToInt64(oCond.Value);
+                            oConC.ValueLeverage(value);
                         }
                         //EN_CONDITION_TYPE.EN_COND_MONEY, ValueMoney(Convert.ToDouble(value));
                         if (oCondT == EN_CONDITION_TYPE.EN_COND_MONEY)
                         {
-                            Double oT2 = Convert.ToDouble(oCond.Value);
-                            oConC.ValueMoney(oT2);
+                            Double value = Convert.ToDouble(oCond.Value);
+                            oConC.ValueMoney(value);
                         }
                         //EN_CONDITION_TYPE.EN_COND_STRING, ValueString(value);
                         if (oCondT == EN_CONDITION_TYPE.EN_COND_STRING)
                         {
-                            String oT2 = oCond.Value;
-                            oConC.ValueString(oT2);
+                            String value = oCond.Value;
+                            oConC.ValueString(value);
                         }
                         //EN_CONDITION_TYPE.EN_COND_UINT, ValueUInt(Convert.ToUInt64(value));
                         if (oCondT == EN_CONDITION_TYPE.EN_COND_UINT)
                         {
-                            UInt64 oT2 = Convert.ToUInt64(oCond.Value);
-                            oConC.ValueUInt(oT2);
+                            UInt64 value = Convert.ToUInt64(oCond.Value);
+                            oConC.ValueUInt(value);
                         }
                         //EN_CONDITION_TYPE.EN_COND_VOLUME, ValueVolume(Convert.ToUInt64(value));
                         if (oCondT == EN_CONDITION_TYPE.EN_COND_VOLUME)
                         {
-                            UInt64 oT2 = Convert.ToUInt64(oCond.Value);
-                            oConC.ValueVolume(oT2);
+                            UInt64 value = Convert.ToUInt64(oCond.Value);
+                            oConC.ValueVolume(value);
                         }
                         oRoute.ConditionAdd(oConC);
                     }
