@@ -590,17 +590,17 @@ namespace MT5ManagerAPI
                     oPop.lstTrans = new List<MQ_GW_TRANSLATE>();
                     oPop.lstGrp = new List<string>();
 
-                    CIMTConGateway cRoute = m_Admin.GatewayCreate();
+                    CIMTConGateway cGateway = m_Admin.GatewayCreate();
 
-                    MTRetCode oCode = m_Admin.GatewayNext(i, cRoute);
+                    MTRetCode oCode = m_Admin.GatewayNext(i, cGateway);
                     if (oCode == MTRetCode.MT_RET_OK)
                     {
-                        CIMTConGateway.EnGatewayMode iMode = cRoute.Mode();
+                        CIMTConGateway.EnGatewayMode iMode = cGateway.Mode();
 
-                        uint iGrp = cRoute.GroupTotal();
+                        uint iGrp = cGateway.GroupTotal();
                         for (uint j = 0; j < iGrp; j++)
                         {
-                            string sGrp = cRoute.GroupNext(j);
+                            string sGrp = cGateway.GroupNext(j);
                             oPop.lstGrp.Add(sGrp);
                         }
 
@@ -608,28 +608,28 @@ namespace MT5ManagerAPI
                         oPop.Status = ENABLE_DISABLE.DISABLE;
                         if (iMode == CIMTConGateway.EnGatewayMode.GATEWAY_MODE_ENABLED) oPop.Status = ENABLE_DISABLE.ENABLE;
 
-                        oPop.Name = cRoute.Name();
-                        CIMTConGateway.EnGatewayFlags iFlags = cRoute.Flags();
-                        oPop.Module = cRoute.Module();
-                        oPop._trLogin = cRoute.TradingLogin();
+                        oPop.Name = cGateway.Name();
+                        CIMTConGateway.EnGatewayFlags iFlags = cGateway.Flags();
+                        oPop.Module = cGateway.Module();
+                        oPop._trLogin = cGateway.TradingLogin();
                         // The trading password is copied into the result as the server returns it.
-                        oPop._trPass = cRoute.TradingPassword();
-                        oPop._trServer = cRoute.TradingServer();
-                        string sGetway = cRoute.Gateway();
+                        oPop._trPass = cGateway.TradingPassword();
+                        oPop._trServer = cGateway.TradingServer();
+                        string sGetway = cGateway.Gateway();
 
-                        uint iSym = cRoute.SymbolTotal();
+                        uint iSym = cGateway.SymbolTotal();
                         for (uint j = 0; j < iSym; j++)
                         {
-                            string sSym = cRoute.SymbolNext(j);
+                            string sSym = cGateway.SymbolNext(j);
                             oPop.lstSymbol.Add(sSym);
                         }
 
-                        uint iTran = cRoute.TranslateTotal();
+                        uint iTran = cGateway.TranslateTotal();
                         for (uint j = 0; j < iTran; j++)
                         {
                             var ncMap = m_Admin.GatewayTranslateCreate();
                             // A translation that does not return MT_RET_OK is skipped.
-                            MTRetCode nTemp = cRoute.TranslateNext(j, ncMap);
+                            MTRetCode nTemp = cGateway.TranslateNext(j, ncMap);
                             if (nTemp == MTRetCode.MT_RET_OK)
                             {
                                 MQ_GW_TRANSLATE nMap = new MQ_GW_TRANSLATE();
@@ -642,14 +642,14 @@ namespace MT5ManagerAPI
                             }
                         }
 
-                        uint iParam = cRoute.ParameterTotal();
+                        uint iParam = cGateway.ParameterTotal();
                         for (uint j = 0; j < iParam; j++)
                         {
                             var cParam = m_Admin.GatewayParamCreate();
 
                             // The return code of ParameterNext is not checked, so a failed read
                             // still adds an entry built from whatever cParam holds.
-                            MTRetCode cCode = cRoute.ParameterNext(j, cParam);
+                            MTRetCode cCode = cGateway.ParameterNext(j, cParam);
 
                             MQ_GW_PARAM oTemp = new MQ_GW_PARAM();
 
