@@ -97,7 +97,7 @@ namespace MT5ManagerAPI
                         lock (ht_RL_MGrs_Pos.SyncRoot)
                         if (ht_RL_MGrs_Pos.Contains(ManagerID))
                         {
-                            ht_RL_MGrs_Pos[ManagerID] = (MTM_MGR_STAT)oRecord;
+                            ht_RL_MGrs_Pos[ManagerID] = oRecord;
                             oLogMsg.logMsg("PROCESS_MGR_POS_ORD_ONLINE_USERS: Data Updated ", LogItemSeverity.Debug);
                         }
                         // There is a 100 ms pause between managers and 10 s between rounds. With 5
@@ -316,7 +316,7 @@ namespace MT5ManagerAPI
                     if (res2 == MTRetCode.MT_RET_OK)
                     {
                         oRet.Result = true;
-                        oLogMsg.logMsg("DEL_ADM_ROUTING: Routing " + sName.ToString() + "deleted successfully ", LogItemSeverity.Error);
+                        oLogMsg.logMsg("DEL_ADM_ROUTING: Routing " + sName + "deleted successfully ", LogItemSeverity.Error);
                     }
                 }
             }
@@ -342,7 +342,7 @@ namespace MT5ManagerAPI
                     if (res2 == MTRetCode.MT_RET_OK)
                     {
                         oRet.Result = true;
-                        oLogMsg.logMsg("DEL_ADM_ROUTING_TAG: Routing " + oRouteDel.Tag.ToString() + "deleted successfully ", LogItemSeverity.Error);
+                        oLogMsg.logMsg("DEL_ADM_ROUTING_TAG: Routing " + oRouteDel.Tag + "deleted successfully ", LogItemSeverity.Error);
                     }
                 }
             }

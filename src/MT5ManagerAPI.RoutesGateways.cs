@@ -226,7 +226,7 @@ namespace MT5ManagerAPI
                                         if (iValue == CIMTConCondition.EnConditionType.ROUTE_OPERAND_TYPE_STRING)
                                         {
                                             string value = cCond.ValueString();
-                                            cTmp.Value = value.ToString();
+                                            cTmp.Value = value;
                                         }
 
                                         if (iValue == CIMTConCondition.EnConditionType.ROUTE_OPERAND_TYPE_UINT)
@@ -428,7 +428,7 @@ namespace MT5ManagerAPI
                             if (iValue == CIMTConCondition.EnConditionType.ROUTE_OPERAND_TYPE_STRING)
                             {
                                 string value = cCond.ValueString();
-                                cTmp.Value = value.ToString();
+                                cTmp.Value = value;
                             }
 
                             if (iValue == CIMTConCondition.EnConditionType.ROUTE_OPERAND_TYPE_UINT)
@@ -675,7 +675,7 @@ namespace MT5ManagerAPI
                             // Doubles are formatted with the current culture, as in the routing
                             // conditions.
                             if (iType == CIMTConParam.ParamType.PARAM_DOUBLE) oTemp.Value = cParam.ValueFloat().ToString();
-                            if (iType == CIMTConParam.ParamType.PARAM_GROUPS) oTemp.Value = cParam.ValueGroups().ToString();
+                            if (iType == CIMTConParam.ParamType.PARAM_GROUPS) oTemp.Value = cParam.ValueGroups();
 
                             oPop.lstParam.Add(oTemp);
                         }
