@@ -82,12 +82,6 @@ namespace MT5ManagerAPI
                                 if (iMode == CIMTConRoute.EnRouteMode.ROUTE_MODE_ENABLED) oRoute.oStatus = ENABLE_DISABLE.ENABLE;
                                 else oRoute.oStatus = ENABLE_DISABLE.DISABLE;
 
-                                string strFlag = oFlag.ToString();
-                                string[] arrFlag = strFlag.Split('_');
-
-                                string strReq = oRequest.ToString();
-                                string[] arrReq = strReq.Split('_');
-
                                 if ((int)oFlag == 0) oRoute.lstFlag.Add(0);
                                 // 255 has all eight low bits set, so it is added only when every
                                 // order-type bit from 1 to 128 is present. The single bits below
@@ -306,12 +300,6 @@ namespace MT5ManagerAPI
                     if (iMode == CIMTConRoute.EnRouteMode.ROUTE_MODE_ENABLED) oResp.oStatus = ENABLE_DISABLE.ENABLE;
                     else oResp.oStatus = ENABLE_DISABLE.DISABLE;
 
-                    string strFlag = oFlag.ToString();
-                    string[] arrFlag = strFlag.Split('_');
-
-                    string strReq = oRequest.ToString();
-                    string[] arrReq = strReq.Split('_');
-
                     // The flag and request decoding below matches GET_ADM_ROUTING line for line.
                     // Any change there should be made here too, or the two methods will report the
                     // same route differently.
@@ -483,10 +471,7 @@ namespace MT5ManagerAPI
                 // If the gateway exists, its current settings are loaded into iGateway so that
                 // fields not set below keep their server values. If it does not exist, the object
                 // stays fresh and GatewayUpdate adds it as a new gateway.
-                var gStatus = m_Admin.GatewayGet(sGatewayName, iGateway);
-                bool bFlag = false;
-
-                if (gStatus == MTRetCode.MT_RET_OK) bFlag = true;
+                m_Admin.GatewayGet(sGatewayName, iGateway);
 
                 iGateway.Name(sGatewayName);
                 iGateway.Module(oGateway.Module);
@@ -609,13 +594,11 @@ namespace MT5ManagerAPI
                         if (iMode == CIMTConGateway.EnGatewayMode.GATEWAY_MODE_ENABLED) oPop.Status = ENABLE_DISABLE.ENABLE;
 
                         oPop.Name = cGateway.Name();
-                        CIMTConGateway.EnGatewayFlags iFlags = cGateway.Flags();
                         oPop.Module = cGateway.Module();
                         oPop._trLogin = cGateway.TradingLogin();
                         // The trading password is copied into the result as the server returns it.
                         oPop._trPass = cGateway.TradingPassword();
                         oPop._trServer = cGateway.TradingServer();
-                        string sGetway = cGateway.Gateway();
 
                         uint iSym = cGateway.SymbolTotal();
                         for (uint j = 0; j < iSym; j++)
