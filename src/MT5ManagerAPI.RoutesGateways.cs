@@ -82,12 +82,6 @@ namespace MT5ManagerAPI
                                 if (iMode == CIMTConRoute.EnRouteMode.ROUTE_MODE_ENABLED) oRoute.oStatus = ENABLE_DISABLE.ENABLE;
                                 else oRoute.oStatus = ENABLE_DISABLE.DISABLE;
 
-                                string strFlag = oFlag.ToString();
-                                string[] arrFlag = strFlag.Split('_');
-
-                                string strReq = oRequest.ToString();
-                                string[] arrReq = strReq.Split('_');
-
                                 if ((int)oFlag == 0) oRoute.lstFlag.Add(0);
                                 // 255 has all eight low bits set, so it is added only when every
                                 // order-type bit from 1 to 128 is present. The single bits below
@@ -226,7 +220,7 @@ namespace MT5ManagerAPI
                                         if (iValue == CIMTConCondition.EnConditionType.ROUTE_OPERAND_TYPE_STRING)
                                         {
                                             string value = cCond.ValueString();
-                                            cTmp.Value = value.ToString();
+                                            cTmp.Value = value;
                                         }
 
                                         if (iValue == CIMTConCondition.EnConditionType.ROUTE_OPERAND_TYPE_UINT)
@@ -305,12 +299,6 @@ namespace MT5ManagerAPI
 
                     if (iMode == CIMTConRoute.EnRouteMode.ROUTE_MODE_ENABLED) oResp.oStatus = ENABLE_DISABLE.ENABLE;
                     else oResp.oStatus = ENABLE_DISABLE.DISABLE;
-
-                    string strFlag = oFlag.ToString();
-                    string[] arrFlag = strFlag.Split('_');
-
-                    string strReq = oRequest.ToString();
-                    string[] arrReq = strReq.Split('_');
 
                     // The flag and request decoding below matches GET_ADM_ROUTING line for line.
                     // Any change there should be made here too, or the two methods will report the
@@ -428,7 +416,7 @@ namespace MT5ManagerAPI
                             if (iValue == CIMTConCondition.EnConditionType.ROUTE_OPERAND_TYPE_STRING)
                             {
                                 string value = cCond.ValueString();
-                                cTmp.Value = value.ToString();
+                                cTmp.Value = value;
                             }
 
                             if (iValue == CIMTConCondition.EnConditionType.ROUTE_OPERAND_TYPE_UINT)
@@ -483,10 +471,7 @@ namespace MT5ManagerAPI
                 // If the gateway exists, its current settings are loaded into iGateway so that
                 // fields not set below keep their server values. If it does not exist, the object
                 // stays fresh and GatewayUpdate adds it as a new gateway.
-                var gStatus = m_Admin.GatewayGet(sGatewayName, iGateway);
-                bool bFlag = false;
-
-                if (gStatus == MTRetCode.MT_RET_OK) bFlag = true;
+                m_Admin.GatewayGet(sGatewayName, iGateway);
 
                 iGateway.Name(sGatewayName);
                 iGateway.Module(oGateway.Module);
@@ -590,17 +575,17 @@ namespace MT5ManagerAPI
                     oPop.lstTrans = new List<MQ_GW_TRANSLATE>();
                     oPop.lstGrp = new List<string>();
 
-                    CIMTConGateway cRoute = m_Admin.GatewayCreate();
+                    CIMTConGateway cGateway = m_Admin.GatewayCreate();
 
-                    MTRetCode oCode = m_Admin.GatewayNext(i, cRoute);
+                    MTRetCode oCode = m_Admin.GatewayNext(i, cGateway);
                     if (oCode == MTRetCode.MT_RET_OK)
                     {
-                        CIMTConGateway.EnGatewayMode iMode = cRoute.Mode();
+                        CIMTConGateway.EnGatewayMode iMode = cGateway.Mode();
 
-                        uint iGrp = cRoute.GroupTotal();
+                        uint iGrp = cGateway.GroupTotal();
                         for (uint j = 0; j < iGrp; j++)
                         {
-                            string sGrp = cRoute.GroupNext(j);
+                            string sGrp = cGateway.GroupNext(j);
                             oPop.lstGrp.Add(sGrp);
                         }
 
@@ -608,28 +593,26 @@ namespace MT5ManagerAPI
                         oPop.Status = ENABLE_DISABLE.DISABLE;
                         if (iMode == CIMTConGateway.EnGatewayMode.GATEWAY_MODE_ENABLED) oPop.Status = ENABLE_DISABLE.ENABLE;
 
-                        oPop.Name = cRoute.Name();
-                        CIMTConGateway.EnGatewayFlags iFlags = cRoute.Flags();
-                        oPop.Module = cRoute.Module();
-                        oPop._trLogin = cRoute.TradingLogin();
+                        oPop.Name = cGateway.Name();
+                        oPop.Module = cGateway.Module();
+                        oPop._trLogin = cGateway.TradingLogin();
                         // The trading password is copied into the result as the server returns it.
-                        oPop._trPass = cRoute.TradingPassword();
-                        oPop._trServer = cRoute.TradingServer();
-                        string sGetway = cRoute.Gateway();
+                        oPop._trPass = cGateway.TradingPassword();
+                        oPop._trServer = cGateway.TradingServer();
 
-                        uint iSym = cRoute.SymbolTotal();
+                        uint iSym = cGateway.SymbolTotal();
                         for (uint j = 0; j < iSym; j++)
                         {
-                            string sSym = cRoute.SymbolNext(j);
+                            string sSym = cGateway.SymbolNext(j);
                             oPop.lstSymbol.Add(sSym);
                         }
 
-                        uint iTran = cRoute.TranslateTotal();
+                        uint iTran = cGateway.TranslateTotal();
                         for (uint j = 0; j < iTran; j++)
                         {
                             var ncMap = m_Admin.GatewayTranslateCreate();
                             // A translation that does not return MT_RET_OK is skipped.
-                            MTRetCode nTemp = cRoute.TranslateNext(j, ncMap);
+                            MTRetCode nTemp = cGateway.TranslateNext(j, ncMap);
                             if (nTemp == MTRetCode.MT_RET_OK)
                             {
                                 MQ_GW_TRANSLATE nMap = new MQ_GW_TRANSLATE();
@@ -642,14 +625,14 @@ namespace MT5ManagerAPI
                             }
                         }
 
-                        uint iParam = cRoute.ParameterTotal();
+                        uint iParam = cGateway.ParameterTotal();
                         for (uint j = 0; j < iParam; j++)
                         {
                             var cParam = m_Admin.GatewayParamCreate();
 
                             // The return code of ParameterNext is not checked, so a failed read
                             // still adds an entry built from whatever cParam holds.
-                            MTRetCode cCode = cRoute.ParameterNext(j, cParam);
+                            MTRetCode cCode = cGateway.ParameterNext(j, cParam);
 
                             MQ_GW_PARAM oTemp = new MQ_GW_PARAM();
 
@@ -675,7 +658,7 @@ namespace MT5ManagerAPI
                             // Doubles are formatted with the current culture, as in the routing
                             // conditions.
                             if (iType == CIMTConParam.ParamType.PARAM_DOUBLE) oTemp.Value = cParam.ValueFloat().ToString();
-                            if (iType == CIMTConParam.ParamType.PARAM_GROUPS) oTemp.Value = cParam.ValueGroups().ToString();
+                            if (iType == CIMTConParam.ParamType.PARAM_GROUPS) oTemp.Value = cParam.ValueGroups();
 
                             oPop.lstParam.Add(oTemp);
                         }
