@@ -69,7 +69,7 @@ namespace MT5ManagerAPI
                             cgrp.MarginFreeMode(symbolAdd.oMarginFreeMode);
                             cgrp.MarginFreeProfitMode((uint)symbolAdd.oMarginFreeModePL);
 
-                            Hashtable htbl = new Hashtable();
+                            Hashtable htSymbols = new Hashtable();
 
                             for (int i = 0; i < symbolAdd.lstSymbols.Count; i++)
                             {
@@ -77,17 +77,17 @@ namespace MT5ManagerAPI
                                 // A symbol listed more than once keeps the settings of its last
                                 // occurrence, because a later entry overwrites the earlier one in
                                 // the table.
-                                if (!htbl.Contains(oInf.Symbol))
-                                    htbl.Add(oInf.Symbol, oInf);
+                                if (!htSymbols.Contains(oInf.Symbol))
+                                    htSymbols.Add(oInf.Symbol, oInf);
                                 else
-                                    htbl[oInf.Symbol] = oInf;
-                                oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS:  Added " + oInf.Symbol.ToString(), LogItemSeverity.Standard);
+                                    htSymbols[oInf.Symbol] = oInf;
+                                oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS:  Added " + oInf.Symbol, LogItemSeverity.Standard);
 
                             }
 
 
-                            ArrayList al = new ArrayList();
-                            Hashtable htbl2 = new Hashtable();
+                            ArrayList arrRemove = new ArrayList();
+                            Hashtable htSymbolIndex = new Hashtable();
 
 
 
@@ -96,25 +96,25 @@ namespace MT5ManagerAPI
                             for (uint i = 0; i < l; i++)
                             {
                                 CIMTConGroupSymbol od = m_Admin.GroupSymbolCreate();
-                                MTRetCode r = cgrp.SymbolNext(i, od);
+                                cgrp.SymbolNext(i, od);
                                 string Sym = od.Path();
-                                oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS:  Added 2 " + Sym.ToString(), LogItemSeverity.Standard);
+                                oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS:  Added 2 " + Sym, LogItemSeverity.Standard);
                                 // Any entry already in the group whose path is not among the
                                 // requested symbols is queued for removal. After this call the
                                 // group holds only the requested symbols.
-                                if (!htbl.Contains(Sym))
-                                    al.Add(i);
+                                if (!htSymbols.Contains(Sym))
+                                    arrRemove.Add(i);
                             }
 
-                            oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS: Total Sym " + l.ToString() + ", Remove " + al.Count.ToString(), LogItemSeverity.Standard);
+                            oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS: Total Sym " + l.ToString() + ", Remove " + arrRemove.Count.ToString(), LogItemSeverity.Standard);
 
                             // Indices are removed from the highest down because deleting a symbol
                             // shifts every later entry one place lower. With indices 1 and 3
                             // queued, deleting 3 first leaves 1 still pointing at the right entry,
                             // while deleting 1 first would make the old entry 3 sit at 2.
-                            for (int i = al.Count - 1; i >= 0; i--)
+                            for (int i = arrRemove.Count - 1; i >= 0; i--)
                             {
-                                uint j = (uint)al[i];
+                                uint j = (uint)arrRemove[i];
                                 cgrp.SymbolDelete(j);
                                 oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS: deleted ", LogItemSeverity.Standard);
 
@@ -129,16 +129,16 @@ namespace MT5ManagerAPI
                             for (uint i = 0; i < l; i++)
                             {
                                 CIMTConGroupSymbol od = m_Admin.GroupSymbolCreate();
-                                MTRetCode r = cgrp.SymbolNext(i, od);
+                                cgrp.SymbolNext(i, od);
                                 string Sym = od.Path();
-                                if (!htbl2.Contains(Sym))
-                                    htbl2.Add(Sym, i);
+                                if (!htSymbolIndex.Contains(Sym))
+                                    htSymbolIndex.Add(Sym, i);
                             }
 
 
 
 
-                            foreach (DictionaryEntry d in htbl)
+                            foreach (DictionaryEntry d in htSymbols)
                             {
                                 uint ind = 0;
                                 string Sym = (string)d.Key;
@@ -150,7 +150,7 @@ namespace MT5ManagerAPI
                                 // configured in the group. In that case a fresh entry is built and
                                 // its path is set here. The index stays 0, but it is only used for
                                 // updates.
-                                if ((uint)r != 0)
+                                if (r != MTRetCode.MT_RET_OK)
                                 {
                                     od.Path(Sym);
                                     oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS: Add " + Sym + " @ " + ind.ToString(), LogItemSeverity.Standard);
@@ -160,8 +160,8 @@ namespace MT5ManagerAPI
                                     // An existing entry is updated in place at the position
                                     // recorded after the removals. If the path were somehow
                                     // missing from that map, the index would stay 0.
-                                    if (htbl2.Contains(Sym))
-                                        ind = (uint)htbl2[Sym];
+                                    if (htSymbolIndex.Contains(Sym))
+                                        ind = (uint)htSymbolIndex[Sym];
                                     IsUpdate = true;
                                     oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS: Modify " + r.ToString(), LogItemSeverity.Standard);
                                 }
@@ -212,40 +212,40 @@ namespace MT5ManagerAPI
                                 // the intended mask when every listed value is a distinct single
                                 // bit and none is repeated. For example, flags 1 and 2 sum to 3,
                                 // but listing 2 twice gives 4, which is a different flag.
-                                int q = 0;
+                                int iFlags = 0;
 
                                 for (int i = 0; i < in1.fillFlag.Count; i++)
                                 {
                                     int fill = (int)in1.fillFlag[i];
-                                    q = q + fill;
+                                    iFlags = iFlags + fill;
 
                                 }
 
 
-                                od.FillFlags((CIMTConSymbol.EnFillingFlags)q);
+                                od.FillFlags((CIMTConSymbol.EnFillingFlags)iFlags);
 
-                                q = 0;
+                                iFlags = 0;
 
                                 for (int i = 0; i < in1.expireFlags.Count; i++)
                                 {
                                     int exp1 = (int)in1.expireFlags[i];
-                                    q = q + exp1;
+                                    iFlags = iFlags + exp1;
 
                                 }
 
 
 
-                                od.ExpirFlags((CIMTConSymbol.EnExpirationFlags)q);
+                                od.ExpirFlags((CIMTConSymbol.EnExpirationFlags)iFlags);
 
-                                q = 0;
+                                iFlags = 0;
                                 for (int i = 0; i < in1.ordFlag.Count; i++)
                                 {
                                     int ord = (int)in1.ordFlag[i];
-                                    q = q + ord;
+                                    iFlags = iFlags + ord;
 
                                 }
 
-                                od.OrderFlags((CIMTConSymbol.EnOrderFlags)q);
+                                od.OrderFlags((CIMTConSymbol.EnOrderFlags)iFlags);
 
                                 // The eight initial margin rates are written by index in a fixed
                                 // order: market buy and sell, limit, stop (ST), then stop-limit (SL).
@@ -295,18 +295,16 @@ namespace MT5ManagerAPI
                                     return oRet;
                                 }
                                 else
-                                    oLogMsg.logMsg("Configured group symbol " + Sym.ToString(), LogItemSeverity.Standard);
+                                    oLogMsg.logMsg("Configured group symbol " + Sym, LogItemSeverity.Standard);
 
 
                             }
 
-                            uint ed212 = cgrp.SymbolTotal();
-
                             // Nothing reaches the server until GroupUpdate runs, because all
                             // symbol and flag changes are made on the local group object. The
                             // method reports success only when this call returns OK.
-                            MTRetCode anet = m_Admin.GroupUpdate(cgrp);
-                            if (anet == MTRetCode.MT_RET_OK)
+                            MTRetCode update = m_Admin.GroupUpdate(cgrp);
+                            if (update == MTRetCode.MT_RET_OK)
                             {
                                 oLogMsg.logMsg("Group Updated successfully ", LogItemSeverity.Standard);
                                 oRet.Result = true;
@@ -314,7 +312,7 @@ namespace MT5ManagerAPI
                             }
                             else
                             {
-                                oLogMsg.logMsg("Failed to update group #" + anet.ToString(), LogItemSeverity.Error);
+                                oLogMsg.logMsg("Failed to update group #" + update.ToString(), LogItemSeverity.Error);
 
                             }
 
@@ -323,7 +321,7 @@ namespace MT5ManagerAPI
 
                 }
                 else
-                    oLogMsg.logMsg("Failed to get group #" + symbolAdd.Group.ToString(), LogItemSeverity.Error);
+                    oLogMsg.logMsg("Failed to get group #" + symbolAdd.Group, LogItemSeverity.Error);
 
             }
             catch (Exception ex)
@@ -378,8 +376,8 @@ namespace MT5ManagerAPI
                     }
 
 
-                    MTRetCode anet = m_Admin.GroupUpdate(cgrp);
-                    if (anet == MTRetCode.MT_RET_OK)
+                    MTRetCode update = m_Admin.GroupUpdate(cgrp);
+                    if (update == MTRetCode.MT_RET_OK)
                     {
                         oLogMsg.logMsg("Group Updated successfully ", LogItemSeverity.Standard);
                         oRet.Result = true;
@@ -387,7 +385,7 @@ namespace MT5ManagerAPI
                     }
                     else
                     {
-                        oLogMsg.logMsg("Failed to update group #" + anet.ToString(), LogItemSeverity.Error);
+                        oLogMsg.logMsg("Failed to update group #" + update.ToString(), LogItemSeverity.Error);
 
                     }
 
@@ -442,7 +440,7 @@ namespace MT5ManagerAPI
                             if (com == MTRetCode.MT_RET_OK)
                             {
                                 string name = con.Name();
-                                oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Commname " + name.ToString(), LogItemSeverity.Error);
+                                oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Commname " + name, LogItemSeverity.Error);
                             }
                             else {
                                 oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Commname Failed", LogItemSeverity.Error);
@@ -498,25 +496,24 @@ namespace MT5ManagerAPI
                         // leaves the commission with no tiers.
                         for (int i = 0; i < grpAdd.oGrpComm.lstCommTier.Count; i++)
                         {
-                            CIMTConCommTier iOpt = m_Admin.GroupTierCreate();
+                            CIMTConCommTier oTier = m_Admin.GroupTierCreate();
                             MTM_GRP_COMM_TIER oCommTier = grpAdd.oGrpComm.lstCommTier[i];
 
-                            iOpt.RangeFrom(oCommTier.From);
-                            iOpt.RangeTo(oCommTier.To);
-                            iOpt.Maximal(oCommTier.Max);
-                            iOpt.Minimal(oCommTier.Min);
-                            iOpt.Value(oCommTier.Commisison);
-                            iOpt.Mode(oCommTier.Mode);
-                            iOpt.Type(oCommTier.Type);
-                            iOpt.Currency(oCommTier.Currency);
+                            oTier.RangeFrom(oCommTier.From);
+                            oTier.RangeTo(oCommTier.To);
+                            oTier.Maximal(oCommTier.Max);
+                            oTier.Minimal(oCommTier.Min);
+                            oTier.Value(oCommTier.Commisison);
+                            oTier.Mode(oCommTier.Mode);
+                            oTier.Type(oCommTier.Type);
+                            oTier.Currency(oCommTier.Currency);
 
-                            MTRetCode res2 = con.TierAdd(iOpt);
+                            MTRetCode res2 = con.TierAdd(oTier);
 
                             if (res2 == MTRetCode.MT_RET_OK)
                                 oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Tier added ", LogItemSeverity.Error);
 
 
-                            uint l1 = con.TierTotal();
                         }
                         // A commission the server refuses to add or update ends the call with false
                         // before the group update, so nothing is saved.
@@ -535,28 +532,26 @@ namespace MT5ManagerAPI
                         {
 
 
-                            uint add2 = cgrp.CommissionTotal();
+                            uint iTotalComm = cgrp.CommissionTotal();
                             // The modified commission is written back over every entry whose name
                             // matches, ignoring case, at that entry's own index.
-                            for (int i = 0; i < (long)add2; i++)
+                            for (int i = 0; i < (long)iTotalComm; i++)
                             {
 
-                                CIMTConCommission od = m_Admin.GroupCommissionCreate();
-                                MTRetCode res3 = cgrp.CommissionNext((uint)i, od);
+                                CIMTConCommission oComm = m_Admin.GroupCommissionCreate();
+                                MTRetCode res3 = cgrp.CommissionNext((uint)i, oComm);
                                 if (res3 == MTRetCode.MT_RET_OK)
                                 {
-                                    string G1 = od.Name().ToUpper();
-                                    string G2 = grpAdd.oGrpComm.Name.ToUpper();
+                                    string sCommName = oComm.Name().ToUpper();
+                                    string sReqName = grpAdd.oGrpComm.Name.ToUpper();
 
-                                    if (G1 == G2)
+                                    if (sCommName == sReqName)
                                     {
 
-                                        uint res4 = con.TierTotal();
-
-                                        MTRetCode anet1 = cgrp.CommissionUpdate((uint)i, con);
-                                        if (anet1 == MTRetCode.MT_RET_OK)
+                                        MTRetCode commUpdate = cgrp.CommissionUpdate((uint)i, con);
+                                        if (commUpdate == MTRetCode.MT_RET_OK)
                                         {
-                                            oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Commission Updated for " + G1, LogItemSeverity.Error);
+                                            oLogMsg.logMsg("ADD_ADM_GROUP_COMMISSION: Commission Updated for " + sCommName, LogItemSeverity.Error);
                                         }
                                         else
                                             return oRet;
@@ -571,8 +566,8 @@ namespace MT5ManagerAPI
                      
 
 
-                        MTRetCode anet = m_Admin.GroupUpdate(cgrp);
-                        if (anet == MTRetCode.MT_RET_OK)
+                        MTRetCode update = m_Admin.GroupUpdate(cgrp);
+                        if (update == MTRetCode.MT_RET_OK)
                         {
                             oLogMsg.logMsg("Group Updated successfully ", LogItemSeverity.Standard);
                             oRet.Result = true;
@@ -580,7 +575,7 @@ namespace MT5ManagerAPI
                         }
                         else
                         {
-                            oLogMsg.logMsg("Failed to update group #" + anet.ToString(), LogItemSeverity.Error);
+                            oLogMsg.logMsg("Failed to update group #" + update.ToString(), LogItemSeverity.Error);
 
                         }
 
@@ -653,11 +648,11 @@ namespace MT5ManagerAPI
                     uint tol = cgrp.SymbolTotal();
                     for (uint i = 0; i < tol; i++)
                     {
-                        CIMTConGroupSymbol od = m_Admin.GroupSymbolCreate();
-                        MTRetCode r = cgrp.SymbolNext(i, od);
+                        CIMTConGroupSymbol oGrpSymbol = m_Admin.GroupSymbolCreate();
+                        MTRetCode r = cgrp.SymbolNext(i, oGrpSymbol);
                         if (r == MTRetCode.MT_RET_OK)
                         {
-                            string path = od.Path();
+                            string path = oGrpSymbol.Path();
 
                             // The path comparison is case-sensitive. After a delete the loop
                             // carries on with the indices it started with, so the next entry moves
@@ -665,8 +660,8 @@ namespace MT5ManagerAPI
                             if (Security == path)
                             {
                                 cgrp.SymbolDelete(i);
-                                MTRetCode anet = m_Admin.GroupUpdate(cgrp);
-                                if (anet == MTRetCode.MT_RET_OK)
+                                MTRetCode update = m_Admin.GroupUpdate(cgrp);
+                                if (update == MTRetCode.MT_RET_OK)
                                 {
                                     oRet.Result = true;
                                     oRet.MSG_USER = "Symbol deleted from group successfully ";
