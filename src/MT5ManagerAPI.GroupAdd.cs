@@ -121,12 +121,12 @@ namespace MT5ManagerAPI
                                 // Only index 0 of the initial margin rates is set, here and again
                                 // below; the other indexes keep whatever a freshly created group
                                 // symbol holds.
-                                oGrpSymbol.MarginRateInitial(0, (double)oSymbol.MarginRateInitial); //Initial margin rate
+                                oGrpSymbol.MarginRateInitial(0, oSymbol.MarginRateInitial); //Initial margin rate
                                 oGrpSymbol.MarginRateLiquidity((double)oSymbol.MarginRateLiquidity); //Liquidity margin rate
                                 oGrpSymbol.MarginInitial((double)oSymbol.MarginInitial); //Initial margin
                                 oGrpSymbol.MarginMaintenance((double)oSymbol.MarginMaintenance); //Maintenance margin
                                 oGrpSymbol.MarginRateCurrency((double)oSymbol.MarginRateCurrency);//Currency margin rate
-                                oGrpSymbol.MarginRateInitial(0, (double)oSymbol.MarginRateInitial);//Buy initial margin rate
+                                oGrpSymbol.MarginRateInitial(0, oSymbol.MarginRateInitial);//Buy initial margin rate
                                 oGrpSymbol.FreezeLevel(oSymbol.FreezeLevel); //freeze level
                                 oGrpSymbol.SpreadDiff(oSymbol.SpreadDiff); //Spread
                                 oGrpSymbol.SpreadDiffBalance(oSymbol.SpreadDiffBal); //Spread balance
@@ -137,15 +137,15 @@ namespace MT5ManagerAPI
                                 oGrpSymbol.VolumeMin((ulong)oSymbol.VolMin); //Minimal order volume
                                 oGrpSymbol.VolumeStep((ulong)oSymbol.VolStep);
                                 oGrpSymbol.SwapMode(oSymbol.SwapMode);
-                                oGrpSymbol.SwapLong((double)oSymbol.Swap_Long); //Swap for buy position
-                                oGrpSymbol.SwapShort((double)oSymbol.Swap_Short); //Swap for sell position
-                                oGrpSymbol.SwapRateMonday((double)oSymbol.Swap_Monday); //Monday
-                                oGrpSymbol.SwapRateTuesday((double)oSymbol.Swap_Tuesday); //Tuesday
-                                oGrpSymbol.SwapRateWednesday((double)oSymbol.Swap_Wednesday); //Wednesday
-                                oGrpSymbol.SwapRateThursday((double)oSymbol.Swap_Thursday); //Thursday
-                                oGrpSymbol.SwapRateFriday((double)oSymbol.Swap_Friday); //Friday
-                                oGrpSymbol.SwapRateSunday((double)oSymbol.Swap_Sunday); //Sunday
-                                oGrpSymbol.SwapRateSaturday((double)oSymbol.Swap_Saturday); //Saturday
+                                oGrpSymbol.SwapLong(oSymbol.Swap_Long); //Swap for buy position
+                                oGrpSymbol.SwapShort(oSymbol.Swap_Short); //Swap for sell position
+                                oGrpSymbol.SwapRateMonday(oSymbol.Swap_Monday); //Monday
+                                oGrpSymbol.SwapRateTuesday(oSymbol.Swap_Tuesday); //Tuesday
+                                oGrpSymbol.SwapRateWednesday(oSymbol.Swap_Wednesday); //Wednesday
+                                oGrpSymbol.SwapRateThursday(oSymbol.Swap_Thursday); //Thursday
+                                oGrpSymbol.SwapRateFriday(oSymbol.Swap_Friday); //Friday
+                                oGrpSymbol.SwapRateSunday(oSymbol.Swap_Sunday); //Sunday
+                                oGrpSymbol.SwapRateSaturday(oSymbol.Swap_Saturday); //Saturday
                                 oGrpSymbol.StopsLevel(oSymbol.StopsLevel);
                                 oGrpSymbol.PermissionsFlags();
                                 oGrpSymbol.REFlagsDefault();
