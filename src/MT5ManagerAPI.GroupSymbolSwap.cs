@@ -56,8 +56,8 @@ namespace MT5ManagerAPI
                             MTRetCode pRetcode = oGroup.SymbolUpdate(i, cSymbol);
                             if (pRetcode == MTRetCode.MT_RET_OK)
                             {
-                                MTRetCode add = m_Admin.GroupUpdate(oGroup);
-                                if (add == MTRetCode.MT_RET_OK)
+                                MTRetCode update = m_Admin.GroupUpdate(oGroup);
+                                if (update == MTRetCode.MT_RET_OK)
                                 {
                                     oLogMsg.logMsg("ADD_EDIT_MGR_GRP_SYMBOL_SWAP: Group swap updated successfully " + sPath, LogItemSeverity.Debug);
                                     oRet.Result = true;
@@ -65,7 +65,7 @@ namespace MT5ManagerAPI
                                 }
                                 else
                                 {
-                                    oLogMsg.logMsg("Failed to update group #" + add.ToString(), LogItemSeverity.Exception);
+                                    oLogMsg.logMsg("Failed to update group #" + update.ToString(), LogItemSeverity.Exception);
                                 }
 
                             }

@@ -167,8 +167,8 @@ namespace MT5ManagerAPI
                         string sGrp = oReq.lstGrp[i];
 
                         CIMTConManager mgr = m_Admin.ManagerCreate();
-                        MTRetCode rMgrRECode = m_Admin.GroupGet(sGrp, oGrp);
-                        if (rMgrRECode == MTRetCode.MT_RET_OK)
+                        MTRetCode rGrpCode = m_Admin.GroupGet(sGrp, oGrp);
+                        if (rGrpCode == MTRetCode.MT_RET_OK)
                         {
                             if (!arrGrp.Contains(sGrp))
                                 arrGrp.Add(sGrp);
@@ -519,8 +519,8 @@ namespace MT5ManagerAPI
                             oUserInfo.Leverage = (int)oAcc.MarginLeverage();
 
                             CIMTUser oUser = m_Manager.UserCreate();
-                            MTRetCode m_REcde = m_Manager.UserRequest(oAcc.Login(), oUser);
-                            if (m_REcde == MTRetCode.MT_RET_OK)
+                            MTRetCode Ret_User = m_Manager.UserRequest(oAcc.Login(), oUser);
+                            if (Ret_User == MTRetCode.MT_RET_OK)
                             {
                                 oUserInfo.First = oUser.Name();
                                 oUserInfo.EmailID = oUser.EMail();
