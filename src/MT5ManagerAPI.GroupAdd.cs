@@ -99,7 +99,7 @@ namespace MT5ManagerAPI
                             // Every symbol rule inherited from the template is removed, so the
                             // group ends up with exactly the deduplicated list. The return code is
                             // not checked.
-                            MTRetCode check = lGroup.SymbolClear();
+                            lGroup.SymbolClear();
                             // Logged after the clear, so tot is expected to be 0 here; "arr" is
                             // the count before deduplication.
                             uint tot = lGroup.SymbolTotal();

@@ -166,7 +166,6 @@ namespace MT5ManagerAPI
                     {
                         string sGrp = oReq.lstGrp[i];
 
-                        CIMTConManager mgr = m_Admin.ManagerCreate();
                         MTRetCode rGrpCode = m_Admin.GroupGet(sGrp, oGrp);
                         if (rGrpCode == MTRetCode.MT_RET_OK)
                         {
