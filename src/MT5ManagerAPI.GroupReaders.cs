@@ -166,37 +166,37 @@ namespace MT5ManagerAPI
                                 _grp_smb_info.Liquidity_M = oGrpSmbInfo.MarginRateLiquidity();
                                 _grp_smb_info.Currency_M = oGrpSmbInfo.MarginRateCurrency();
 
-                                MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags T1 = oGrpSmbInfo.FillFlags();
+                                MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags oFillFlag = oGrpSmbInfo.FillFlags();
                                 {
                                     _grp_smb_info.fillFlag = new List<EnFillingFlags>();
-                                    if (((int)T1 & (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) == (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_FOK);
-                                    if (((int)T1 & (int)0x02) == 0x02) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RETURN);
-                                    if (((int)T1 & (int)0x04) == 0x04) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RM);
+                                    if (((int)oFillFlag & (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) == (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_FOK);
+                                    if (((int)oFillFlag & (int)0x02) == 0x02) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RETURN);
+                                    if (((int)oFillFlag & (int)0x04) == 0x04) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RM);
                                     // FULLORPARTIAL is added only when all of the 0x01, 0x02 and
                                     // 0x04 bits are set. For example, flags 0x07 also add RETURN,
                                     // RM and IOC, so this list can hold several overlapping
                                     // entries.
-                                    if (((int)T1 & (int)0x07) == 0x07) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_FULLORPARTIAL);
-                                    if (((int)T1 & (int)0x01) == (int)0x01) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_IOC);
+                                    if (((int)oFillFlag & (int)0x07) == 0x07) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_FULLORPARTIAL);
+                                    if (((int)oFillFlag & (int)0x01) == (int)0x01) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_IOC);
 
 
                                 }
 
-                                CIMTConSymbol.EnExpirationFlags T = oGrpSmbInfo.ExpirFlags();
+                                CIMTConSymbol.EnExpirationFlags oExpirFlag = oGrpSmbInfo.ExpirFlags();
                                 {
                                     _grp_smb_info.expireFlags = new List<EnExpirationFlags>();
-                                    if (((int)T & (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) == (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_GTC);
+                                    if (((int)oExpirFlag & (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) == (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_GTC);
 
-                                    if (((int)T & (int)0x04) == 0x04) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED);
-                                    if (((int)T & (int)0x08) == 0x08) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED_DAY);
-                                    if (((int)T & (int)0x02) == (int)0x02) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_DAY);
+                                    if (((int)oExpirFlag & (int)0x04) == 0x04) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED);
+                                    if (((int)oExpirFlag & (int)0x08) == 0x08) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED_DAY);
+                                    if (((int)oExpirFlag & (int)0x02) == (int)0x02) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_DAY);
 
                                     // EXPIRATIONS_ALLOWED needs all four low bits, 0x0F, so it is
                                     // listed on top of the single-bit entries, not in place of
                                     // them.
-                                    if (((int)T & 0x0F) == 0x0F) _grp_smb_info.expireFlags.Add(EnExpirationFlags.EXPIRATIONS_ALLOWED);
+                                    if (((int)oExpirFlag & 0x0F) == 0x0F) _grp_smb_info.expireFlags.Add(EnExpirationFlags.EXPIRATIONS_ALLOWED);
 
-                                    if (((int)T & (int)0x01) == (int)0x01) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED_FILL);
+                                    if (((int)oExpirFlag & (int)0x01) == (int)0x01) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED_FILL);
 
                                 }
 
@@ -304,15 +304,15 @@ namespace MT5ManagerAPI
                 if (htConnection_Object.ContainsKey((int)ManagerIndex))
                 {
 
-                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI m_manager = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
+                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI oMgr = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
 
-                    uint Count = m_manager.GroupTotal();
+                    uint Count = oMgr.GroupTotal();
                     for (uint i = 0; i < Count; i++)
                     {
 
-                        MetaQuotes.MT5CommonAPI.CIMTConGroup oGrp = m_manager.GroupCreate();
+                        MetaQuotes.MT5CommonAPI.CIMTConGroup oGrp = oMgr.GroupCreate();
 
-                        MetaQuotes.MT5CommonAPI.MTRetCode _op = m_manager.GroupNext(i, oGrp);
+                        MetaQuotes.MT5CommonAPI.MTRetCode _op = oMgr.GroupNext(i, oGrp);
                         if (_op == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
                         {
                             GROUP_INFO _groups = new GROUP_INFO();
@@ -358,15 +358,15 @@ namespace MT5ManagerAPI
                 if (htConnection_Object.ContainsKey((int)ManagerIndex))
                 {
 
-                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI m_manager = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
+                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI oMgr = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
 
-                    uint Count = m_manager.GroupTotal();
+                    uint Count = oMgr.GroupTotal();
                     for (uint i = 0; i < Count; i++)
                     {
 
-                        MetaQuotes.MT5CommonAPI.CIMTConGroup oGrp = m_manager.GroupCreate();
+                        MetaQuotes.MT5CommonAPI.CIMTConGroup oGrp = oMgr.GroupCreate();
 
-                        MetaQuotes.MT5CommonAPI.MTRetCode _op = m_manager.GroupNext(i, oGrp);
+                        MetaQuotes.MT5CommonAPI.MTRetCode _op = oMgr.GroupNext(i, oGrp);
                         if (_op == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
                         {
                             string _groups = oGrp.Group();
@@ -424,9 +424,9 @@ namespace MT5ManagerAPI
                             if (_op1 == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
                             {
                                 MetaQuotes.MT5CommonAPI.CIMTUser[] _ay_users = oUser.ToArray();
-                                for (int yu = 0; yu < _ay_users.Length; yu++)
+                                for (int j = 0; j < _ay_users.Length; j++)
                                 {
-                                    MetaQuotes.MT5CommonAPI.CIMTUser _item = _ay_users[yu];
+                                    MetaQuotes.MT5CommonAPI.CIMTUser _item = _ay_users[j];
 
                                     MT_USERS lst_Users = new MT_USERS();
                                     // The full name is built as first name, a space, then last
@@ -443,15 +443,15 @@ namespace MT5ManagerAPI
                                     lst_Users.GP = _item.Group();
                                     lst_Users.AC = (long)_item.Login();
 
-                                    var crdtm = _item.Registration();
+                                    var _reg_sec = _item.Registration();
                                     // Registration and last access are counted in seconds from
                                     // dtConstant. For example, 86400 gives dtConstant plus one
                                     // day, formatted to millisecond precision with dots between
                                     // the date parts.
-                                    DateTime _regn = dtConstant.AddSeconds((double)crdtm);
+                                    DateTime _regn = dtConstant.AddSeconds((double)_reg_sec);
                                     lst_Users.Re = _regn.ToString("yyyy.MM.dd HH:mm:ss.fff");
-                                    var lga = _item.LastAccess();
-                                    DateTime _lastacc = dtConstant.AddSeconds((double)lga);
+                                    var _lastacc_sec = _item.LastAccess();
+                                    DateTime _lastacc = dtConstant.AddSeconds((double)_lastacc_sec);
                                     lst_Users.LA = _lastacc.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                     _Users.Add(lst_Users);
 
@@ -767,17 +767,17 @@ namespace MT5ManagerAPI
                         MQ_USR_LOGS _log = new MQ_USR_LOGS();
                         _log.Src = _item.source;
                         _log.Msg = _item.message;
-                        int _Chk_uLGN = (_log.Msg).IndexOf(_match);
+                        int _matchIndex = (_log.Msg).IndexOf(_match);
                         // An entry is kept only when the account number first appears within the
                         // first ten characters of the message. For example, account 12345 at index
                         // 1 is kept, but at index 10 it is dropped. Text that only contains the
                         // number later on does not count.
-                        if (_Chk_uLGN > -1 && _Chk_uLGN < 10)
+                        if (_matchIndex > -1 && _matchIndex < 10)
                         {
                             // The entry time is converted from seconds after dtConstant to
                             // "yyyy-MM-dd HH:mm:ss".
-                            DateTime _LastAccess = dtConstant.AddSeconds(_item.datetime);
-                            _log.Tm = _LastAccess.ToString("yyyy-MM-dd HH:mm:ss");
+                            DateTime _EntryTime = dtConstant.AddSeconds(_item.datetime);
+                            _log.Tm = _EntryTime.ToString("yyyy-MM-dd HH:mm:ss");
                             _Logs.Add(_log);
                         }
                     }
@@ -798,7 +798,7 @@ namespace MT5ManagerAPI
         /// </summary>
         public List<MQ_SERVINFO> GET_ADM_SERVERS()
         {
-            List<MQ_SERVINFO> _Logs = new List<MQ_SERVINFO>();
+            List<MQ_SERVINFO> _ServInfo = new List<MQ_SERVINFO>();
 
             try
             {
@@ -810,8 +810,8 @@ namespace MT5ManagerAPI
                 {
                     MetaQuotes.MT5CommonAPI.CIMTConServer _Server = m_Admin.NetServerCreate();
 
-                    MetaQuotes.MT5CommonAPI.MTRetCode x_x = v_Admin.NetServerNext(i, _Server);
-                    if (x_x == MTRetCode.MT_RET_OK)
+                    MetaQuotes.MT5CommonAPI.MTRetCode _ret = v_Admin.NetServerNext(i, _Server);
+                    if (_ret == MTRetCode.MT_RET_OK)
                     {
                         MQ_SERVINFO _item = new MQ_SERVINFO();
 
@@ -824,7 +824,7 @@ namespace MT5ManagerAPI
                         _item.CPU_Usage = (int)_Server.CPUUsageMax();
                         _item.CPU_Cred = (int)_Server.CPUUsageCritical();
                         _item.ServID = (long)_Server.Id();
-                        _Logs.Add(_item);
+                        _ServInfo.Add(_item);
                     }
                 }
             }
@@ -833,7 +833,7 @@ namespace MT5ManagerAPI
                 oLogMsg.logMsg("GET_ADM_SERVERS " + e.Message.ToString(), LogItemSeverity.ERROR);
             }
 
-            return _Logs;
+            return _ServInfo;
         }
     }
 }
