@@ -59,9 +59,7 @@ namespace MT5ManagerAPI
                                 _Grp.StopOut = oGrp.MarginStopOut();
                                 _Grp.SoMode = oGrp.MarginSOMode();
 
-                                CIMTConGroup.EnTradeFlags _Deposit_LimitFlg = oGrp.TradeFlags();
-
-                                ulong _tradeFlags = (ulong)_Deposit_LimitFlg;
+                                ulong _tradeFlags = (ulong)oGrp.TradeFlags();
                                 // All three settings start disabled so that each bit test below
                                 // only has to switch on the one it covers.
                                 _Grp.CO_NEG_BALANCE = ENABLE_DISABLE.DISABLE;
@@ -96,7 +94,7 @@ namespace MT5ManagerAPI
                             for (uint Smb = 0; Smb < _Symbols_Count; Smb++)
                             {
                                 CIMTConGroupSymbol oGrpSmbInfo = m_Admin.GroupSymbolCreate();
-                                MetaQuotes.MT5CommonAPI.MTRetCode _op1 = oGrp.SymbolNext(Smb, oGrpSmbInfo);
+                                oGrp.SymbolNext(Smb, oGrpSmbInfo);
 
                                 MTM_GRP_SYMBOL_INFO _grp_smb_info = new MTM_GRP_SYMBOL_INFO();
                                 _grp_smb_info.Symbol = oGrpSmbInfo.Path();
@@ -105,13 +103,6 @@ namespace MT5ManagerAPI
                                 _grp_smb_info.expireFlags = new List<EnExpirationFlags>();
                                 _grp_smb_info.ordFlag = new List<EnOrderFlags>();
                                 _grp_smb_info.fillFlag = new List<EnFillingFlags>();
-
-                                uint _IE_Slip_Loss = oGrpSmbInfo.IESlipLosing();
-                                uint _IE_Slip_Prof = oGrpSmbInfo.IESlipProfit();
-                                uint _IE_TimeOut = oGrpSmbInfo.IETimeout();
-                                uint _IE_CheckMode = oGrpSmbInfo.IECheckMode();
-
-                                CIMTConGroupSymbol.EnREFlags _oReqEnable = oGrpSmbInfo.REFlags();
 
                                 _grp_smb_info.FreezeLevel = oGrpSmbInfo.FreezeLevel();
                                 // These casts to long drop any fractional part. For example, a
@@ -170,14 +161,14 @@ namespace MT5ManagerAPI
                                 {
                                     _grp_smb_info.fillFlag = new List<EnFillingFlags>();
                                     if (((int)oFillFlag & (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) == (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_FOK);
-                                    if (((int)oFillFlag & (int)0x02) == 0x02) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RETURN);
-                                    if (((int)oFillFlag & (int)0x04) == 0x04) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RM);
+                                    if (((int)oFillFlag & 0x02) == 0x02) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RETURN);
+                                    if (((int)oFillFlag & 0x04) == 0x04) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RM);
                                     // FULLORPARTIAL is added only when all of the 0x01, 0x02 and
                                     // 0x04 bits are set. For example, flags 0x07 also add RETURN,
                                     // RM and IOC, so this list can hold several overlapping
                                     // entries.
-                                    if (((int)oFillFlag & (int)0x07) == 0x07) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_FULLORPARTIAL);
-                                    if (((int)oFillFlag & (int)0x01) == (int)0x01) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_IOC);
+                                    if (((int)oFillFlag & 0x07) == 0x07) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_FULLORPARTIAL);
+                                    if (((int)oFillFlag & 0x01) == 0x01) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_IOC);
 
 
                                 }
@@ -187,16 +178,16 @@ namespace MT5ManagerAPI
                                     _grp_smb_info.expireFlags = new List<EnExpirationFlags>();
                                     if (((int)oExpirFlag & (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) == (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_GTC);
 
-                                    if (((int)oExpirFlag & (int)0x04) == 0x04) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED);
-                                    if (((int)oExpirFlag & (int)0x08) == 0x08) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED_DAY);
-                                    if (((int)oExpirFlag & (int)0x02) == (int)0x02) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_DAY);
+                                    if (((int)oExpirFlag & 0x04) == 0x04) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED);
+                                    if (((int)oExpirFlag & 0x08) == 0x08) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED_DAY);
+                                    if (((int)oExpirFlag & 0x02) == 0x02) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_DAY);
 
                                     // EXPIRATIONS_ALLOWED needs all four low bits, 0x0F, so it is
                                     // listed on top of the single-bit entries, not in place of
                                     // them.
                                     if (((int)oExpirFlag & 0x0F) == 0x0F) _grp_smb_info.expireFlags.Add(EnExpirationFlags.EXPIRATIONS_ALLOWED);
 
-                                    if (((int)oExpirFlag & (int)0x01) == (int)0x01) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED_FILL);
+                                    if (((int)oExpirFlag & 0x01) == 0x01) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED_FILL);
 
                                 }
 
@@ -301,10 +292,10 @@ namespace MT5ManagerAPI
             {
                 // The connection table is keyed by int, so the index is boxed as int to match the
                 // stored keys.
-                if (htConnection_Object.ContainsKey((int)ManagerIndex))
+                if (htConnection_Object.ContainsKey(ManagerIndex))
                 {
 
-                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI oMgr = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
+                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI oMgr = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[ManagerIndex];
 
                     uint Count = oMgr.GroupTotal();
                     for (uint i = 0; i < Count; i++)
@@ -355,10 +346,10 @@ namespace MT5ManagerAPI
 
             try
             {
-                if (htConnection_Object.ContainsKey((int)ManagerIndex))
+                if (htConnection_Object.ContainsKey(ManagerIndex))
                 {
 
-                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI oMgr = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
+                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI oMgr = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[ManagerIndex];
 
                     uint Count = oMgr.GroupTotal();
                     for (uint i = 0; i < Count; i++)
@@ -472,9 +463,9 @@ namespace MT5ManagerAPI
                 // On any exception, the stored manager info is used to try to reconnect, and the
                 // users gathered so far are still returned. A Result greater than 0 counts as
                 // reconnected.
-                if (htMgrIndex_Manager_Index.Contains((int)ManagerIndex))
+                if (htMgrIndex_Manager_Index.Contains(ManagerIndex))
                 {
-                    MT_MANAGER_INFO oManager = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[(int)ManagerIndex];
+                    MT_MANAGER_INFO oManager = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[ManagerIndex];
                     Ret_INT _ret = INITIAL_ADD_MANAGER(oManager);
                     if (_ret.Result > 0)
                     {
@@ -512,7 +503,7 @@ namespace MT5ManagerAPI
                     for (uint Smb = 0; Smb < _Symbols_Count; Smb++)
                     {
                         CIMTConGroupSymbol oGrpSmbInfo = m_Admin.GroupSymbolCreate();
-                        MetaQuotes.MT5CommonAPI.MTRetCode _op1 = oGrp.SymbolNext(Smb, oGrpSmbInfo);
+                        oGrp.SymbolNext(Smb, oGrpSmbInfo);
 
                         string _sym = oGrpSmbInfo.Path();
                         if (_sym.ToUpper() == _Symbol.ToUpper())
@@ -559,12 +550,11 @@ namespace MT5ManagerAPI
                             MetaQuotes.MT5CommonAPI.MTRetCode _op1 = oGrp.SymbolNext(Smb, oGrpSmbInfo);
 
                             string _sym = oGrpSmbInfo.Path();
-                            string[] _items = _sym.ToString().Split('\\');
+                            string[] _items = _sym.Split('\\');
                             if (_items.Length > 1)
                             {
                                 // A pair is added only when SymbolNext read this index.
-                                MetaQuotes.MT5CommonAPI.MTRetCode _op = _op1;
-                                if (_op == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
+                                if (_op1 == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
                                 {
                                     string _secu = _items[_items.Length - 2];
                                     string _Symbol = _items[_items.Length - 1];
@@ -716,9 +706,7 @@ namespace MT5ManagerAPI
 
             try
             {
-                MetaQuotes.MT5ManagerAPI.CIMTAdminAPI v_Admin = m_Admin;
-
-                uint Count = v_Admin.GroupTotal();
+                uint Count = m_Admin.GroupTotal();
                 for (uint i = 0; i < Count; i++)
                 {
                     MetaQuotes.MT5CommonAPI.CIMTConGroup oGrp = m_Admin.GroupCreate();
