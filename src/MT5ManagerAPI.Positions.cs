@@ -25,18 +25,17 @@ namespace MT5ManagerAPI
         uint total = m_Admin.NetServerTotal();
         for (uint i = 0; i < total; i++)
         {
-          MetaQuotes.MT5CommonAPI.CIMTConServer names = m_Admin.NetServerCreate();
-          MTRetCode retCode = m_Admin.NetServerNext(i, names);
+          MetaQuotes.MT5CommonAPI.CIMTConServer oServer = m_Admin.NetServerCreate();
+          MTRetCode retCode = m_Admin.NetServerNext(i, oServer);
 
           if (retCode == MTRetCode.MT_RET_OK)
           {
-            string IP = names.Address();
-            string ServerName = names.Name();
+            string ServerName = oServer.Name();
 
             // The match is an exact, case-sensitive comparison against the server's display name.
             if (ServerName == "Main Trade Server")
             {
-              MTRetCode res = m_Admin.NetServerRestart(names.Id());
+              m_Admin.NetServerRestart(oServer.Id());
               oRet_Bool.Result = true;
             }
 
@@ -86,8 +85,8 @@ namespace MT5ManagerAPI
         if (htMgrIndex_Manager_Index.Contains(ManagerIndex))
         {
           //Reintiliasie .
-          MT_MANAGER_INFO oMsg = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[ManagerIndex];
-          Ret_INT resIni = INITIAL_ADD_MANAGER(oMsg);
+          MT_MANAGER_INFO oMgrInfo = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[ManagerIndex];
+          Ret_INT resIni = INITIAL_ADD_MANAGER(oMgrInfo);
           if (resIni.Result > 0)
             oLogMsg.logMsg("GET_OPENED_BY_USER: Reconnected " + k.Message.ToString(), LogItemSeverity.Error_Level);
           else
@@ -138,9 +137,7 @@ namespace MT5ManagerAPI
                 oTrans.OrderId = (int)oPosition.Position();
 
                 oTrans.Open_Time_Sec = (int)oPosition.TimeCreate();
-                DateTime oDT = dtConstant.AddSeconds(oTrans.Open_Time_Sec);
-                // Open_Time holds the raw seconds as text, not a formatted date. The oDT value
-                // above is not used.
+                // Open_Time holds the raw seconds as text, not a formatted date.
                 oTrans.Open_Time = Convert.ToString(oTrans.Open_Time_Sec);
                 uint Action = oPosition.Action();
                 // The position action value maps straight onto BUY_SELL through a short cast. That
@@ -164,8 +161,8 @@ namespace MT5ManagerAPI
         if (htMgrIndex_Manager_Index.Contains(ManagerIndex))
         {
           //Reintiliasie .
-          MT_MANAGER_INFO oMsg = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[ManagerIndex];
-          Ret_INT resIni = INITIAL_ADD_MANAGER(oMsg);
+          MT_MANAGER_INFO oMgrInfo = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[ManagerIndex];
+          Ret_INT resIni = INITIAL_ADD_MANAGER(oMgrInfo);
           if (resIni.Result > 0)
             oLogMsg.logMsg("GET_OPENED_BY_USER: Reconnected " + k.Message.ToString(), LogItemSeverity.Error_Level);
           else
@@ -242,9 +239,6 @@ namespace MT5ManagerAPI
               MTRetCode oResult = oMan.DealRequest((ulong)Account, Convert.ToInt64(ts.TotalSeconds), Convert.ToInt64(ts1.TotalSeconds), arr);
               if (oResult == MTRetCode.MT_RET_OK)
               {
-
-                Hashtable htRepno_Position = new Hashtable();
-
 
                 CIMTDeal[] positions = arr.ToArray();
                 for (int i = 0; i < positions.Length; i++)
@@ -440,11 +434,7 @@ namespace MT5ManagerAPI
                     CIMTDeal.EnEntryFlag entryFlag = (CIMTDeal.EnEntryFlag)Entry;
                     oDeal.PositionID = (long)oPosition.PositionID();
                     uint Action = oPosition.Action();
-                    int s_p = (int)entryFlag;
                     oDeal.Buy_Sell = (BUY_SELL_I)(short)Action;
-                    // en_eflag holds the deal action cast to the entry-flag enum and is not read
-                    // afterwards. Use entryFlag for the real entry direction.
-                    CIMTDeal.EnEntryFlag en_eflag = (CIMTDeal.EnEntryFlag)Action;
 
                     oDeal.OrderID = (long)oPosition.Order();
                     oDeal.DealID = (long)oPosition.Deal();
@@ -493,10 +483,10 @@ namespace MT5ManagerAPI
                           // rounded to 5 places. Example: 0.10 lot closed at 1.2000, then 0.30 at
                           // 1.2100, gives (0.10*1.2000 + 0.30*1.2100) / 0.40 = 1.2075, with LtC
                           // becoming 0.40.
-                          Double LtC = (oPos.LtC * oPos.Cl + oDeal.Price * volume_round) / (oPos.LtC + volume_round);
+                          Double avg_close = (oPos.LtC * oPos.Cl + oDeal.Price * volume_round) / (oPos.LtC + volume_round);
 
-                          LtC = Math.Round(LtC, 5);
-                          oPos.Cl = LtC;
+                          avg_close = Math.Round(avg_close, 5);
+                          oPos.Cl = avg_close;
                           oPos.LtC = oPos.LtC + volume_round;
                           oPos.dtCl.Tm_Str = oDeal.Timestamp;
                           oPos.Pr = oPos.Pr + oDeal.Profit;
@@ -555,9 +545,9 @@ namespace MT5ManagerAPI
 
           // Only positions with some closed volume are reported. Positions opened in the range and
           // still fully open are left out.
-          foreach (DictionaryEntry sd in htRepno_Position)
+          foreach (DictionaryEntry oEntry in htRepno_Position)
           {
-            MQ_USER_POS oPos = (MQ_USER_POS)sd.Value;
+            MQ_USER_POS oPos = (MQ_USER_POS)oEntry.Value;
             if (oPos.LtC > 0)
               oUsrHist.lstPos.Add(oPos);
           }
@@ -697,10 +687,10 @@ namespace MT5ManagerAPI
           CIMTManagerAPI oMan = (CIMTManagerAPI)htConnection_Object[ManagerIndex];
           for (int j = 0; j < lstGrp.Count; j++)
           {
-            string newg = lstGrp[j];
+            string strGrp = lstGrp[j];
             CIMTPositionArray positions = oMan.PositionCreateArray();
 
-            MTRetCode oResult = oMan.PositionRequestByGroup(newg, positions);
+            MTRetCode oResult = oMan.PositionRequestByGroup(strGrp, positions);
             if (oResult == MTRetCode.MT_RET_OK)
             {
               CIMTPosition[] arr = positions.ToArray();
