@@ -196,14 +196,14 @@ namespace MT5ManagerAPI
                                 CIMTConSymbol.EnOrderFlags oFlag = oGrpSmbInfo.OrderFlags();
                                 {
                                     _grp_smb_info.ordFlag = new List<EnOrderFlags>();
-                                    if (((int)oFlag & (int)0x01) == (int)0x01) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_MARKET);
-                                    if (((int)oFlag & (int)0x02) == (int)0x02) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_LIMIT);
-                                    if (((int)oFlag & (int)0x04) == (int)0x04) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_STOP);
-                                    if (((int)oFlag & (int)0x08) == (int)0x08) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_STOP_LIMIT);
-                                    if (((int)oFlag & (int)0x10) == (int)0x10) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_SELL_BY);
+                                    if (((int)oFlag & 0x01) == 0x01) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_MARKET);
+                                    if (((int)oFlag & 0x02) == 0x02) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_LIMIT);
+                                    if (((int)oFlag & 0x04) == 0x04) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_STOP);
+                                    if (((int)oFlag & 0x08) == 0x08) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_STOP_LIMIT);
+                                    if (((int)oFlag & 0x10) == 0x10) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_SELL_BY);
 
-                                    if (((int)oFlag & (int)0x20) == (int)0x20) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_SLTP);
-                                    if (((int)oFlag & (int)0x40) == (int)0x40) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_TRAILING);
+                                    if (((int)oFlag & 0x20) == 0x20) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_SLTP);
+                                    if (((int)oFlag & 0x40) == 0x40) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_TRAILING);
                                 }
 
                                 _Grp.lstSymbols.Add(_grp_smb_info);
