@@ -59,9 +59,7 @@ namespace MT5ManagerAPI
                                 _Grp.StopOut = oGrp.MarginStopOut();
                                 _Grp.SoMode = oGrp.MarginSOMode();
 
-                                CIMTConGroup.EnTradeFlags _Deposit_LimitFlg = oGrp.TradeFlags();
-
-                                ulong _tradeFlags = (ulong)_Deposit_LimitFlg;
+                                ulong _tradeFlags = (ulong)oGrp.TradeFlags();
                                 // All three settings start disabled so that each bit test below
                                 // only has to switch on the one it covers.
                                 _Grp.CO_NEG_BALANCE = ENABLE_DISABLE.DISABLE;
@@ -96,7 +94,7 @@ namespace MT5ManagerAPI
                             for (uint Smb = 0; Smb < _Symbols_Count; Smb++)
                             {
                                 CIMTConGroupSymbol oGrpSmbInfo = m_Admin.GroupSymbolCreate();
-                                MetaQuotes.MT5CommonAPI.MTRetCode _op1 = oGrp.SymbolNext(Smb, oGrpSmbInfo);
+                                oGrp.SymbolNext(Smb, oGrpSmbInfo);
 
                                 MTM_GRP_SYMBOL_INFO _grp_smb_info = new MTM_GRP_SYMBOL_INFO();
                                 _grp_smb_info.Symbol = oGrpSmbInfo.Path();
@@ -105,13 +103,6 @@ namespace MT5ManagerAPI
                                 _grp_smb_info.expireFlags = new List<EnExpirationFlags>();
                                 _grp_smb_info.ordFlag = new List<EnOrderFlags>();
                                 _grp_smb_info.fillFlag = new List<EnFillingFlags>();
-
-                                uint _IE_Slip_Loss = oGrpSmbInfo.IESlipLosing();
-                                uint _IE_Slip_Prof = oGrpSmbInfo.IESlipProfit();
-                                uint _IE_TimeOut = oGrpSmbInfo.IETimeout();
-                                uint _IE_CheckMode = oGrpSmbInfo.IECheckMode();
-
-                                CIMTConGroupSymbol.EnREFlags _oReqEnable = oGrpSmbInfo.REFlags();
 
                                 _grp_smb_info.FreezeLevel = oGrpSmbInfo.FreezeLevel();
                                 // These casts to long drop any fractional part. For example, a
@@ -166,37 +157,37 @@ namespace MT5ManagerAPI
                                 _grp_smb_info.Liquidity_M = oGrpSmbInfo.MarginRateLiquidity();
                                 _grp_smb_info.Currency_M = oGrpSmbInfo.MarginRateCurrency();
 
-                                MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags T1 = oGrpSmbInfo.FillFlags();
+                                MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags oFillFlag = oGrpSmbInfo.FillFlags();
                                 {
                                     _grp_smb_info.fillFlag = new List<EnFillingFlags>();
-                                    if (((int)T1 & (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) == (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_FOK);
-                                    if (((int)T1 & (int)0x02) == 0x02) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RETURN);
-                                    if (((int)T1 & (int)0x04) == 0x04) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RM);
+                                    if (((int)oFillFlag & (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) == (int)CIMTConSymbol.EnFillingFlags.SYMBOL_FILLING_FOK) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_FOK);
+                                    if (((int)oFillFlag & 0x02) == 0x02) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RETURN);
+                                    if (((int)oFillFlag & 0x04) == 0x04) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_RM);
                                     // FULLORPARTIAL is added only when all of the 0x01, 0x02 and
                                     // 0x04 bits are set. For example, flags 0x07 also add RETURN,
                                     // RM and IOC, so this list can hold several overlapping
                                     // entries.
-                                    if (((int)T1 & (int)0x07) == 0x07) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_FULLORPARTIAL);
-                                    if (((int)T1 & (int)0x01) == (int)0x01) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_IOC);
+                                    if (((int)oFillFlag & 0x07) == 0x07) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_FULLORPARTIAL);
+                                    if (((int)oFillFlag & 0x01) == 0x01) _grp_smb_info.fillFlag.Add(EnFillingFlags.ORDER_FILL_IOC);
 
 
                                 }
 
-                                CIMTConSymbol.EnExpirationFlags T = oGrpSmbInfo.ExpirFlags();
+                                CIMTConSymbol.EnExpirationFlags oExpirFlag = oGrpSmbInfo.ExpirFlags();
                                 {
                                     _grp_smb_info.expireFlags = new List<EnExpirationFlags>();
-                                    if (((int)T & (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) == (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_GTC);
+                                    if (((int)oExpirFlag & (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) == (int)CIMTConSymbol.EnExpirationFlags.EXPIRATION_FLAG_GTC) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_GTC);
 
-                                    if (((int)T & (int)0x04) == 0x04) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED);
-                                    if (((int)T & (int)0x08) == 0x08) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED_DAY);
-                                    if (((int)T & (int)0x02) == (int)0x02) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_DAY);
+                                    if (((int)oExpirFlag & 0x04) == 0x04) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED);
+                                    if (((int)oExpirFlag & 0x08) == 0x08) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED_DAY);
+                                    if (((int)oExpirFlag & 0x02) == 0x02) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_DAY);
 
                                     // EXPIRATIONS_ALLOWED needs all four low bits, 0x0F, so it is
                                     // listed on top of the single-bit entries, not in place of
                                     // them.
-                                    if (((int)T & 0x0F) == 0x0F) _grp_smb_info.expireFlags.Add(EnExpirationFlags.EXPIRATIONS_ALLOWED);
+                                    if (((int)oExpirFlag & 0x0F) == 0x0F) _grp_smb_info.expireFlags.Add(EnExpirationFlags.EXPIRATIONS_ALLOWED);
 
-                                    if (((int)T & (int)0x01) == (int)0x01) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED_FILL);
+                                    if (((int)oExpirFlag & 0x01) == 0x01) _grp_smb_info.expireFlags.Add(EnExpirationFlags.TIME_SPECIFIED_FILL);
 
                                 }
 
@@ -205,14 +196,14 @@ namespace MT5ManagerAPI
                                 CIMTConSymbol.EnOrderFlags oFlag = oGrpSmbInfo.OrderFlags();
                                 {
                                     _grp_smb_info.ordFlag = new List<EnOrderFlags>();
-                                    if (((int)oFlag & (int)0x01) == (int)0x01) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_MARKET);
-                                    if (((int)oFlag & (int)0x02) == (int)0x02) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_LIMIT);
-                                    if (((int)oFlag & (int)0x04) == (int)0x04) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_STOP);
-                                    if (((int)oFlag & (int)0x08) == (int)0x08) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_STOP_LIMIT);
-                                    if (((int)oFlag & (int)0x10) == (int)0x10) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_SELL_BY);
+                                    if (((int)oFlag & 0x01) == 0x01) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_MARKET);
+                                    if (((int)oFlag & 0x02) == 0x02) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_LIMIT);
+                                    if (((int)oFlag & 0x04) == 0x04) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_STOP);
+                                    if (((int)oFlag & 0x08) == 0x08) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_STOP_LIMIT);
+                                    if (((int)oFlag & 0x10) == 0x10) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_SELL_BY);
 
-                                    if (((int)oFlag & (int)0x20) == (int)0x20) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_SLTP);
-                                    if (((int)oFlag & (int)0x40) == (int)0x40) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_TRAILING);
+                                    if (((int)oFlag & 0x20) == 0x20) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_SLTP);
+                                    if (((int)oFlag & 0x40) == 0x40) _grp_smb_info.ordFlag.Add(EnOrderFlags.ORDER_FLAG_TRAILING);
                                 }
 
                                 _Grp.lstSymbols.Add(_grp_smb_info);
@@ -301,18 +292,18 @@ namespace MT5ManagerAPI
             {
                 // The connection table is keyed by int, so the index is boxed as int to match the
                 // stored keys.
-                if (htConnection_Object.ContainsKey((int)ManagerIndex))
+                if (htConnection_Object.ContainsKey(ManagerIndex))
                 {
 
-                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI m_manager = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
+                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI oMgr = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[ManagerIndex];
 
-                    uint Count = m_manager.GroupTotal();
+                    uint Count = oMgr.GroupTotal();
                     for (uint i = 0; i < Count; i++)
                     {
 
-                        MetaQuotes.MT5CommonAPI.CIMTConGroup oGrp = m_manager.GroupCreate();
+                        MetaQuotes.MT5CommonAPI.CIMTConGroup oGrp = oMgr.GroupCreate();
 
-                        MetaQuotes.MT5CommonAPI.MTRetCode _op = m_manager.GroupNext(i, oGrp);
+                        MetaQuotes.MT5CommonAPI.MTRetCode _op = oMgr.GroupNext(i, oGrp);
                         if (_op == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
                         {
                             GROUP_INFO _groups = new GROUP_INFO();
@@ -355,18 +346,18 @@ namespace MT5ManagerAPI
 
             try
             {
-                if (htConnection_Object.ContainsKey((int)ManagerIndex))
+                if (htConnection_Object.ContainsKey(ManagerIndex))
                 {
 
-                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI m_manager = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
+                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI oMgr = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[ManagerIndex];
 
-                    uint Count = m_manager.GroupTotal();
+                    uint Count = oMgr.GroupTotal();
                     for (uint i = 0; i < Count; i++)
                     {
 
-                        MetaQuotes.MT5CommonAPI.CIMTConGroup oGrp = m_manager.GroupCreate();
+                        MetaQuotes.MT5CommonAPI.CIMTConGroup oGrp = oMgr.GroupCreate();
 
-                        MetaQuotes.MT5CommonAPI.MTRetCode _op = m_manager.GroupNext(i, oGrp);
+                        MetaQuotes.MT5CommonAPI.MTRetCode _op = oMgr.GroupNext(i, oGrp);
                         if (_op == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
                         {
                             string _groups = oGrp.Group();
@@ -424,9 +415,9 @@ namespace MT5ManagerAPI
                             if (_op1 == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
                             {
                                 MetaQuotes.MT5CommonAPI.CIMTUser[] _ay_users = oUser.ToArray();
-                                for (int yu = 0; yu < _ay_users.Length; yu++)
+                                for (int j = 0; j < _ay_users.Length; j++)
                                 {
-                                    MetaQuotes.MT5CommonAPI.CIMTUser _item = _ay_users[yu];
+                                    MetaQuotes.MT5CommonAPI.CIMTUser _item = _ay_users[j];
 
                                     MT_USERS lst_Users = new MT_USERS();
                                     // The full name is built as first name, a space, then last
@@ -443,15 +434,15 @@ namespace MT5ManagerAPI
                                     lst_Users.GP = _item.Group();
                                     lst_Users.AC = (long)_item.Login();
 
-                                    var crdtm = _item.Registration();
+                                    var _reg_sec = _item.Registration();
                                     // Registration and last access are counted in seconds from
                                     // dtConstant. For example, 86400 gives dtConstant plus one
                                     // day, formatted to millisecond precision with dots between
                                     // the date parts.
-                                    DateTime _regn = dtConstant.AddSeconds((double)crdtm);
+                                    DateTime _regn = dtConstant.AddSeconds((double)_reg_sec);
                                     lst_Users.Re = _regn.ToString("yyyy.MM.dd HH:mm:ss.fff");
-                                    var lga = _item.LastAccess();
-                                    DateTime _lastacc = dtConstant.AddSeconds((double)lga);
+                                    var _lastacc_sec = _item.LastAccess();
+                                    DateTime _lastacc = dtConstant.AddSeconds((double)_lastacc_sec);
                                     lst_Users.LA = _lastacc.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                     _Users.Add(lst_Users);
 
@@ -472,9 +463,9 @@ namespace MT5ManagerAPI
                 // On any exception, the stored manager info is used to try to reconnect, and the
                 // users gathered so far are still returned. A Result greater than 0 counts as
                 // reconnected.
-                if (htMgrIndex_Manager_Index.Contains((int)ManagerIndex))
+                if (htMgrIndex_Manager_Index.Contains(ManagerIndex))
                 {
-                    MT_MANAGER_INFO oManager = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[(int)ManagerIndex];
+                    MT_MANAGER_INFO oManager = (MT_MANAGER_INFO)htMgrIndex_Manager_Index[ManagerIndex];
                     Ret_INT _ret = INITIAL_ADD_MANAGER(oManager);
                     if (_ret.Result > 0)
                     {
@@ -512,7 +503,7 @@ namespace MT5ManagerAPI
                     for (uint Smb = 0; Smb < _Symbols_Count; Smb++)
                     {
                         CIMTConGroupSymbol oGrpSmbInfo = m_Admin.GroupSymbolCreate();
-                        MetaQuotes.MT5CommonAPI.MTRetCode _op1 = oGrp.SymbolNext(Smb, oGrpSmbInfo);
+                        oGrp.SymbolNext(Smb, oGrpSmbInfo);
 
                         string _sym = oGrpSmbInfo.Path();
                         if (_sym.ToUpper() == _Symbol.ToUpper())
@@ -559,12 +550,11 @@ namespace MT5ManagerAPI
                             MetaQuotes.MT5CommonAPI.MTRetCode _op1 = oGrp.SymbolNext(Smb, oGrpSmbInfo);
 
                             string _sym = oGrpSmbInfo.Path();
-                            string[] _items = _sym.ToString().Split('\\');
+                            string[] _items = _sym.Split('\\');
                             if (_items.Length > 1)
                             {
                                 // A pair is added only when SymbolNext read this index.
-                                MetaQuotes.MT5CommonAPI.MTRetCode _op = _op1;
-                                if (_op == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
+                                if (_op1 == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
                                 {
                                     string _secu = _items[_items.Length - 2];
                                     string _Symbol = _items[_items.Length - 1];
@@ -716,9 +706,7 @@ namespace MT5ManagerAPI
 
             try
             {
-                MetaQuotes.MT5ManagerAPI.CIMTAdminAPI v_Admin = m_Admin;
-
-                uint Count = v_Admin.GroupTotal();
+                uint Count = m_Admin.GroupTotal();
                 for (uint i = 0; i < Count; i++)
                 {
                     MetaQuotes.MT5CommonAPI.CIMTConGroup oGrp = m_Admin.GroupCreate();
@@ -767,17 +755,17 @@ namespace MT5ManagerAPI
                         MQ_USR_LOGS _log = new MQ_USR_LOGS();
                         _log.Src = _item.source;
                         _log.Msg = _item.message;
-                        int _Chk_uLGN = (_log.Msg).IndexOf(_match);
+                        int _matchIndex = (_log.Msg).IndexOf(_match);
                         // An entry is kept only when the account number first appears within the
                         // first ten characters of the message. For example, account 12345 at index
                         // 1 is kept, but at index 10 it is dropped. Text that only contains the
                         // number later on does not count.
-                        if (_Chk_uLGN > -1 && _Chk_uLGN < 10)
+                        if (_matchIndex > -1 && _matchIndex < 10)
                         {
                             // The entry time is converted from seconds after dtConstant to
                             // "yyyy-MM-dd HH:mm:ss".
-                            DateTime _LastAccess = dtConstant.AddSeconds(_item.datetime);
-                            _log.Tm = _LastAccess.ToString("yyyy-MM-dd HH:mm:ss");
+                            DateTime _EntryTime = dtConstant.AddSeconds(_item.datetime);
+                            _log.Tm = _EntryTime.ToString("yyyy-MM-dd HH:mm:ss");
                             _Logs.Add(_log);
                         }
                     }
@@ -798,7 +786,7 @@ namespace MT5ManagerAPI
         /// </summary>
         public List<MQ_SERVINFO> GET_ADM_SERVERS()
         {
-            List<MQ_SERVINFO> _Logs = new List<MQ_SERVINFO>();
+            List<MQ_SERVINFO> _ServInfo = new List<MQ_SERVINFO>();
 
             try
             {
@@ -810,8 +798,8 @@ namespace MT5ManagerAPI
                 {
                     MetaQuotes.MT5CommonAPI.CIMTConServer _Server = m_Admin.NetServerCreate();
 
-                    MetaQuotes.MT5CommonAPI.MTRetCode x_x = v_Admin.NetServerNext(i, _Server);
-                    if (x_x == MTRetCode.MT_RET_OK)
+                    MetaQuotes.MT5CommonAPI.MTRetCode _ret = v_Admin.NetServerNext(i, _Server);
+                    if (_ret == MTRetCode.MT_RET_OK)
                     {
                         MQ_SERVINFO _item = new MQ_SERVINFO();
 
@@ -824,7 +812,7 @@ namespace MT5ManagerAPI
                         _item.CPU_Usage = (int)_Server.CPUUsageMax();
                         _item.CPU_Cred = (int)_Server.CPUUsageCritical();
                         _item.ServID = (long)_Server.Id();
-                        _Logs.Add(_item);
+                        _ServInfo.Add(_item);
                     }
                 }
             }
@@ -833,7 +821,7 @@ namespace MT5ManagerAPI
                 oLogMsg.logMsg("GET_ADM_SERVERS " + e.Message.ToString(), LogItemSeverity.ERROR);
             }
 
-            return _Logs;
+            return _ServInfo;
         }
     }
 }
