@@ -220,7 +220,6 @@ namespace MT5ManagerAPI
                                             // therefore number buy and sell the same way the
                                             // platform does.
                                             y.Buy_Sell = (StructNxLib.BUY_SELL_I)((Int16)_ACT);
-                                            MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag _enB_S = (MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag)((int)_ACT);
 
                                             y.OrderID = (long)dl.Order();
                                             y.PositionID = (long)dl.PositionID();
@@ -228,7 +227,6 @@ namespace MT5ManagerAPI
                                             y.Comment = dl.Comment();
 
 
-                                            double _Vol = Convert.ToDouble((Int32)dl.Volume()) / 10000.0;
                                             y.Commission = dl.Commission();
                                             y.Price = Convert.ToDouble(dl.Price());
                                             y.Symbol = dl.Symbol();
@@ -343,20 +341,20 @@ namespace MT5ManagerAPI
                                             // The position id is used as a deal ticket to fetch a
                                             // second deal. Its price and time fill the open side
                                             // of the row.
-                                            MetaQuotes.MT5CommonAPI.CIMTDeal dx = GET_DEAL_INFO_v2((int)_PositionID, MT4Accont, ManagerIndex);
+                                            MetaQuotes.MT5CommonAPI.CIMTDeal dlOpen = GET_DEAL_INFO_v2((int)_PositionID, MT4Accont, ManagerIndex);
 
                                             // The helper returns null only when no connection
                                             // exists. Otherwise it returns a deal object whether
                                             // or not the request found anything.
-                                            if (dx != null)
+                                            if (dlOpen != null)
                                             {
-                                                y.Open_Price = dx.Price();
+                                                y.Open_Price = dlOpen.Price();
                                                 // A missing or zero open price falls back to the
                                                 // position price carried on the closing deal.
                                                 if (y.Open_Price <= 0)
                                                     y.Open_Price = dl.PricePosition();
 
-                                                double _dblTimeSpan = Convert.ToDouble(dx.Time());
+                                                double _dblTimeSpan = Convert.ToDouble(dlOpen.Time());
                                                 DateTime _dt = dtConstant.AddSeconds(_dblTimeSpan);
                                                 y.Open_Time = _dt.ToString("yyyy-MM-dd HH:mm:ss");
                                                 // Open_Time_Sec keeps the raw seconds from
@@ -493,12 +491,11 @@ namespace MT5ManagerAPI
                         for (int i = 0; i < ali_Deals.Length; i++)
                         {
                             MetaQuotes.MT5CommonAPI.CIMTDeal dl = ali_Deals[i];
-                            int _DealId = Convert.ToInt32(dl.Order());
-                            if (_DealId == 1132935)
+                            int _OrderId = Convert.ToInt32(dl.Order());
+                            if (_OrderId == 1132935)
                             {
 
                                 int _PositionId = Convert.ToInt32(dl.PositionID());
-                                int jj = 100;
                             }
 
 
