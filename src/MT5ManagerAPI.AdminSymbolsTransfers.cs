@@ -58,13 +58,13 @@ namespace MT5ManagerAPI
 						oSymbolData.GTCMode = m_Symbol.GTCMode();
 						oSymbolData.ShortPos = m_Symbol.SwapShort();
 						oSymbolData.LongPos = m_Symbol.SwapLong();
-						oSymbolData.Swap_Friday =(double) m_Symbol.SwapRateFriday();
-						oSymbolData.Swap_Monday =(double) m_Symbol.SwapRateMonday();
-						oSymbolData.Swap_Tuesday =(double) m_Symbol.SwapRateTuesday();
-						oSymbolData.Swap_Wednesday =(double) m_Symbol.SwapRateWednesday();
-						oSymbolData.Swap_Thursday =(double) m_Symbol.SwapRateThursday();
-						oSymbolData.Swap_Saturday =(double) m_Symbol.SwapRateSaturday();
-						oSymbolData.Swap_Sunday =(double) m_Symbol.SwapRateSunday();
+						oSymbolData.Swap_Friday = m_Symbol.SwapRateFriday();
+						oSymbolData.Swap_Monday = m_Symbol.SwapRateMonday();
+						oSymbolData.Swap_Tuesday = m_Symbol.SwapRateTuesday();
+						oSymbolData.Swap_Wednesday = m_Symbol.SwapRateWednesday();
+						oSymbolData.Swap_Thursday = m_Symbol.SwapRateThursday();
+						oSymbolData.Swap_Saturday = m_Symbol.SwapRateSaturday();
+						oSymbolData.Swap_Sunday = m_Symbol.SwapRateSunday();
 						oSymbolData.DayYear = (int)m_Symbol.SwapYearDays();
 						oSymbolData.TradeMode = m_Symbol.TradeMode();
 
@@ -231,11 +231,11 @@ namespace MT5ManagerAPI
 						m_Symbol.VolumeMin((ulong)Math.Round(om_Symbol.MinLot * 10000));
 						m_Symbol.VolumeMax((ulong)Math.Round(om_Symbol.MaxLot * 10000));
 						m_Symbol.VolumeStep((ulong)Math.Round(om_Symbol.StepLot * 10000));
-						m_Symbol.MarginStopLimit((double)om_Symbol.Limit_Stop);
+						m_Symbol.MarginStopLimit(om_Symbol.Limit_Stop);
 						m_Symbol.FreezeLevel(om_Symbol.Freeze);
-						m_Symbol.MarginInitial((double)om_Symbol.Margin_Initial);
-						m_Symbol.MarginHedged((double)om_Symbol.Margin_Hedged);
-						m_Symbol.MarginMaintenance((double)om_Symbol.Margin_Maintainence);
+						m_Symbol.MarginInitial(om_Symbol.Margin_Initial);
+						m_Symbol.MarginHedged(om_Symbol.Margin_Hedged);
+						m_Symbol.MarginMaintenance(om_Symbol.Margin_Maintainence);
 						m_Symbol.ColorBackground((uint)om_Symbol.Background);
 						m_Symbol.ChartMode((MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnChartMode)om_Symbol.ChrtMode);
 						m_Symbol.Sector(om_Symbol.Sector);
@@ -247,36 +247,36 @@ namespace MT5ManagerAPI
 					// The flag values are OR-ed, so a list that names ALL beside its single bits
 					// (as GET_MQ_ADM_SYMBOL gives it) writes the same mask back. A null list
 					// leaves the loaded flags unchanged. An empty list writes 0 and clears them.
-					int i = 0;
+					int intFillFlags = 0;
 					if (om_Symbol.fillFlag != null)
 					{
 						for (int k = 0; k < om_Symbol.fillFlag.Count; k++)
 						{
 							int p = (int)om_Symbol.fillFlag[k];
-							i = i | p;
+							intFillFlags = intFillFlags | p;
 						}
-						m_Symbol.FillFlags((MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags)i);
+						m_Symbol.FillFlags((MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnFillingFlags)intFillFlags);
 					}
-					int x = 0;
+					int intExpireFlags = 0;
 					if (om_Symbol.expireFlags!=null)
 					{
 						for (int k = 0; k < om_Symbol.expireFlags.Count; k++)
 						{
 							int p =(int)om_Symbol.expireFlags[k];
-							x = x | p;
+							intExpireFlags = intExpireFlags | p;
 						}
-						m_Symbol.ExpirFlags((MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags)x);
+						m_Symbol.ExpirFlags((MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnExpirationFlags)intExpireFlags);
 					}
 
-					int y = 0;
+					int intOrderFlags = 0;
 					if (om_Symbol.ordFlag!= null)
 					{
 						for (int k = 0; k < om_Symbol.ordFlag.Count; k++)
 						{
 							int p = (int)om_Symbol.ordFlag[k];
-							y = y | p;
+							intOrderFlags = intOrderFlags | p;
 						}
-						m_Symbol.OrderFlags((MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnOrderFlags)y);
+						m_Symbol.OrderFlags((MetaQuotes.MT5CommonAPI.CIMTConSymbol.EnOrderFlags)intOrderFlags);
 					}
 
 					// MT5 specific code that adds or modifies the trading instrument
@@ -416,10 +416,10 @@ namespace MT5ManagerAPI
 							MetaQuotes.MT5CommonAPI.MTRetCode RetCode = m_Manager.DealRequest((ulong)Account, Convert.ToInt64(FDt.TotalSeconds), Convert.ToInt64(TDt.TotalSeconds), m_DealArray);
 							if (RetCode == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
 							{
-								MetaQuotes.MT5CommonAPI.CIMTDeal[] mTradeArrayRetCode = m_DealArray.ToArray();
-								for (int rCode=0; rCode<mTradeArrayRetCode.Length; rCode++)
+								MetaQuotes.MT5CommonAPI.CIMTDeal[] mDeals = m_DealArray.ToArray();
+								for (int i=0; i<mDeals.Length; i++)
 									{
-										MetaQuotes.MT5CommonAPI.CIMTDeal mDeal = mTradeArrayRetCode[rCode];
+										MetaQuotes.MT5CommonAPI.CIMTDeal mDeal = mDeals[i];
 										StructNxLib.USER_DEAL mDetObj = new StructNxLib.USER_DEAL();
 										mDetObj.Account = Account;
 										mDetObj.Profit =mDeal.Profit();
@@ -479,18 +479,18 @@ namespace MT5ManagerAPI
 											// ENTRY_OUT deals are marked DEAL_OUT, so other entry
 											// kinds also show as DEAL_IN.
 											mDetObj.oINT = StructNxLib.DEAL_IN_OUT.DEAL_IN;
-											uint enttT = (uint)mDeal.Entry();
-											MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag entry = (MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag)(int)enttT;
+											uint entryValue = mDeal.Entry();
+											MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag entry = (MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag)(int)entryValue;
 											if (entry == MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag.ENTRY_OUT)
                                             { 
 											    mDetObj.oINT = StructNxLib.DEAL_IN_OUT.DEAL_OUT;
                                             }
 
-											uint actString =(uint) mDeal.Action();                                                
+											uint actionValue = mDeal.Action();                                                
 											// The deal action number is reused directly as
 											// BUY_SELL_I. This assumes the buy and sell values
 											// line up between the two enums.
-											mDetObj.Buy_Sell = (StructNxLib.BUY_SELL_I)(short)actString;
+											mDetObj.Buy_Sell = (StructNxLib.BUY_SELL_I)(short)actionValue;
 											mDetObj.OrderID = (long)mDeal.Order();
 											mDetObj.PositionID = (long)mDeal.PositionID();
 											mDetObj.DealID = (long)mDeal.Deal();
@@ -556,10 +556,10 @@ namespace MT5ManagerAPI
 							MetaQuotes.MT5CommonAPI.MTRetCode RetCode = m_Manager.DealRequest((ulong)Account, Convert.ToInt64(FDt.TotalSeconds), Convert.ToInt64(TDt.TotalSeconds), m_DealArray);
 							if (RetCode == MetaQuotes.MT5CommonAPI.MTRetCode.MT_RET_OK)
 							{
-								MetaQuotes.MT5CommonAPI.CIMTDeal[] mTradeArrayRetCode = m_DealArray.ToArray();
-								for (int rCode = 0; rCode < mTradeArrayRetCode.Length; rCode++)
+								MetaQuotes.MT5CommonAPI.CIMTDeal[] mDeals = m_DealArray.ToArray();
+								for (int i = 0; i < mDeals.Length; i++)
 								{
-									MetaQuotes.MT5CommonAPI.CIMTDeal mDeal = mTradeArrayRetCode[rCode];
+									MetaQuotes.MT5CommonAPI.CIMTDeal mDeal = mDeals[i];
 									StructNxLib.USER_DEAL mDetObj = new StructNxLib.USER_DEAL();
 									mDetObj.Account = Account;
 									mDetObj.Profit = mDeal.Profit();
@@ -619,16 +619,16 @@ namespace MT5ManagerAPI
 										// from balance and credit entries.
 										mDetObj.oSubType = StructNxLib.BALANCE_CREDIT.NONE;
 										mDetObj.oINT = StructNxLib.DEAL_IN_OUT.DEAL_IN;
-										uint enttT = (uint)mDeal.Entry();
-										MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag entry = (MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag)(int)enttT;
+										uint entryValue = mDeal.Entry();
+										MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag entry = (MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag)(int)entryValue;
 										// Deals that are not ENTRY_OUT are skipped entirely. Their
 										// commission and profit are therefore missing from the
 										// totals, and only closing deals count.
 										if (entry == MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag.ENTRY_OUT)
 										{
 											mDetObj.oINT = StructNxLib.DEAL_IN_OUT.DEAL_OUT;
-											uint actString = (uint)mDeal.Action();
-											mDetObj.Buy_Sell = (StructNxLib.BUY_SELL_I)(short)actString;
+											uint actionValue = mDeal.Action();
+											mDetObj.Buy_Sell = (StructNxLib.BUY_SELL_I)(short)actionValue;
 											mDetObj.OrderID = (long)mDeal.Order();
 											mDetObj.PositionID = (long)mDeal.PositionID();
 											mDetObj.DealID = (long)mDeal.Deal();
