@@ -47,7 +47,6 @@ namespace MT5ManagerAPI
                         Ret.Digit = (int)pSymbolInfo.Digits();
                         // The cast to int drops any fractional part of the contract size.
                         Ret.ContractSize = (int)pSymbolInfo.ContractSize();
-                        UInt32 t = pSymbolInfo.Spread();
                         Ret.Margin_Curr = pSymbolInfo.CurrencyMargin();
                         Ret.Profit_Curr = pSymbolInfo.CurrencyProfit();
                         CIMTConSymbol.EnCalcMode calcMode = pSymbolInfo.CalcMode();
@@ -151,15 +150,12 @@ namespace MT5ManagerAPI
                                 if (qStt == MTRetCode.MT_RET_OK)
                                 {
                                     MQ_SYMBOL_SESSION_INFO Info = new MQ_SYMBOL_SESSION_INFO();
-                                    uint open = session.Open();
-                                    uint close = session.Close();
                                     uint openhH = session.OpenHours();
                                     uint closehH = session.CloseHours();
                                     uint openmM = session.OpenMinutes();
                                     uint closemM = session.CloseMinutes();
 
-                                    // Only hours and minutes are copied. Open and Close are read
-                                    // but not stored.
+                                    // Only hours and minutes are copied.
                                     Info.STT_HH = (int)openhH;
                                     Info.STT_MM = (int)openmM;
                                     Info.END_HH = (int)closehH;
@@ -178,16 +174,14 @@ namespace MT5ManagerAPI
                             MQ_SYMBOL_SESSION_INFO_WK ss = new MQ_SYMBOL_SESSION_INFO_WK();
                             ss.WDay = day;
                             ss.lstSession = new List<MQ_SYMBOL_SESSION_INFO>();
-                            uint Q_Total = pSymbolInfo.SessionTradeTotal(wday);
-                            for (uint i = 0; i < Q_Total; i++)
+                            uint T_Total = pSymbolInfo.SessionTradeTotal(wday);
+                            for (uint i = 0; i < T_Total; i++)
                             {
                                 CIMTConSymbolSession session = m_Admin.SymbolSessionCreate();
-                                MTRetCode qStt = pSymbolInfo.SessionTradeNext(wday, i, session);
-                                if (qStt == MTRetCode.MT_RET_OK)
+                                MTRetCode tStt = pSymbolInfo.SessionTradeNext(wday, i, session);
+                                if (tStt == MTRetCode.MT_RET_OK)
                                 {
                                     MQ_SYMBOL_SESSION_INFO Info = new MQ_SYMBOL_SESSION_INFO();
-                                    uint open = session.Open();
-                                    uint close = session.Close();
                                     uint openhH = session.OpenHours();
                                     uint closehH = session.CloseHours();
                                     uint openmM = session.OpenMinutes();
@@ -303,9 +297,9 @@ namespace MT5ManagerAPI
                     sy.lstSecu = new List<MQ_ADM_SECU_INFO>();
                     for (int i = 0; i < ar.Count; i++)
                     {
-                        MQ_ADM_SYMBOL _s = (MQ_ADM_SYMBOL)ar[i];
+                        MQ_ADM_SYMBOL sInfo = (MQ_ADM_SYMBOL)ar[i];
                         MQ_ADM_SECU_INFO _s_info = new MQ_ADM_SECU_INFO();
-                        _s_info.Symbol = _s.sy;
+                        _s_info.Symbol = sInfo.sy;
                         sy.lstSecu.Add(_s_info);
                     }
                     Ret.Add(sy);
@@ -321,7 +315,7 @@ namespace MT5ManagerAPI
         public List<MQ_ADM_SECU> GET_MQ_SECURITIES()
         {
             List<MQ_ADM_SECU> Ret = new List<MQ_ADM_SECU>();
-            Hashtable lstTree = new Hashtable();
+            Hashtable htTree = new Hashtable();
             // level 01 group 
             try
             {
@@ -339,49 +333,49 @@ namespace MT5ManagerAPI
                         string _lev_1_key = keys[0];
                         // The first key seen for a level-1 name creates its entry. lstSecu holds
                         // the level-1 name first, followed by each distinct level-2 name.
-                        if (lstTree.Contains(_lev_1_key) == false)
+                        if (htTree.Contains(_lev_1_key) == false)
                         {
                             string _lev_2_key = keys[1];
                             MQ_ADM_SECU x = new MQ_ADM_SECU();
                             x.lstSecu = new List<string>();
                             x.lstSecu.Add(_lev_1_key);
                             x.lstSecu.Add(_lev_2_key);
-                            lstTree.Add(_lev_1_key, x);
+                            htTree.Add(_lev_1_key, x);
 
                         }
                         else
                         {
                             string _lev_2_key = keys[1];
-                            MQ_ADM_SECU x = (MQ_ADM_SECU)lstTree[_lev_1_key];
+                            MQ_ADM_SECU x = (MQ_ADM_SECU)htTree[_lev_1_key];
                             bool exist = false;
                             // Level-2 names are matched without regard to case, so "Majors" and
                             // "MAJORS" are stored once, under whichever spelling arrives first.
                             for (int i = 0; i < x.lstSecu.Count; i++)
                             {
-                                string _s = x.lstSecu[i];
-                                if (_s.ToUpper() == _lev_2_key.ToUpper()) exist = true;
+                                string _listed_key = x.lstSecu[i];
+                                if (_listed_key.ToUpper() == _lev_2_key.ToUpper()) exist = true;
                             }
                             if (exist == false)
                             {
                                 x.lstSecu.Add(_lev_2_key);
-                                lstTree[_lev_1_key] = x;
+                                htTree[_lev_1_key] = x;
                             }
                         }
                     }
                     else
                     {
                         // A single-level key becomes an entry whose lstSecu holds only that name.
-                        if (lstTree.Contains(Key) == false)
+                        if (htTree.Contains(Key) == false)
                         {
                             MQ_ADM_SECU x = new MQ_ADM_SECU();
                             x.lstSecu = new List<string>();
                             x.lstSecu.Add(Key);
-                            lstTree.Add(Key, x);
+                            htTree.Add(Key, x);
                         }
                     }
                 }
                 // OK collect all data from level 1 group and level 2 group 
-                foreach (DictionaryEntry p in lstTree)
+                foreach (DictionaryEntry p in htTree)
                 {
 
                     MQ_ADM_SECU v = (MQ_ADM_SECU)p.Value;
@@ -431,7 +425,6 @@ namespace MT5ManagerAPI
                 {
                     CIMTConSymbol q_symbol = m_Admin.SymbolCreate();
                     MTRetCode retCode = m_Admin.SymbolNext(i, q_symbol);
-                    String s = q_symbol.Symbol();
                     String path = q_symbol.Path();
                     // The last path segment is the symbol itself, and the segments before it name
                     // the group.
@@ -454,12 +447,12 @@ namespace MT5ManagerAPI
                     sInfo.SymbolPath = path;
 
                     // backup version 
-                    MQ_ADM_SYMBOL_v2 _s = new MQ_ADM_SYMBOL_v2();
-                    _s.sy = sInfo.sy;                  
-                    _s.Ex = sInfo.Execution;
-                    _s.Dc = sInfo.Desc;
-                    _s.Dts =sInfo.Digits;
-                    _s.Sh = path;
+                    MQ_ADM_SYMBOL_v2 sInfo_v2 = new MQ_ADM_SYMBOL_v2();
+                    sInfo_v2.sy = sInfo.sy;                  
+                    sInfo_v2.Ex = sInfo.Execution;
+                    sInfo_v2.Dc = sInfo.Desc;
+                    sInfo_v2.Dts =sInfo.Digits;
+                    sInfo_v2.Sh = path;
                     String key = "";
                     // Joins every segment except the last with '&'. For example,
                     // "Forex\Majors\EURUSD" gives the key "Forex&Majors".
@@ -492,13 +485,13 @@ namespace MT5ManagerAPI
                         if (ht_Secu_Symbol.Contains(key) == false)
                         {
                             ArrayList lstSymbols = new ArrayList();
-                            lstSymbols.Add(_s);
+                            lstSymbols.Add(sInfo_v2);
                             ht_Secu_Symbol.Add(key, lstSymbols);
                         }
                         else
                         {
                             ArrayList lstSymbols = (ArrayList)ht_Secu_Symbol[key];
-                            lstSymbols.Add(_s);
+                            lstSymbols.Add(sInfo_v2);
                             ht_Secu_Symbol[key] = lstSymbols;
                         }
                     }
@@ -506,31 +499,31 @@ namespace MT5ManagerAPI
                 // collect data from hashtable 
                 foreach (DictionaryEntry p in ht_Secu_Symbol_Full)
                 {
-                    String s = (String)p.Key;
-                    ArrayList a = (ArrayList)p.Value;
-                    string[] ss = s.Split('&');
-                    MQ_ADM_SECU_SYMBOL m = new MQ_ADM_SECU_SYMBOL();
-                    m.lstSecu = new List<string>();
-                    m.lstSymbols = new List<MQ_ADM_SYMBOL>();
+                    String strKey = (String)p.Key;
+                    ArrayList arrSymbols = (ArrayList)p.Value;
+                    string[] levels = strKey.Split('&');
+                    MQ_ADM_SECU_SYMBOL oGroup = new MQ_ADM_SECU_SYMBOL();
+                    oGroup.lstSecu = new List<string>();
+                    oGroup.lstSymbols = new List<MQ_ADM_SYMBOL>();
                     List<String> listSec = new List<string>();
-                    for (int n = 0; n < ss.Length; n++)
+                    for (int n = 0; n < levels.Length; n++)
                     {
-                        string _sec = ss[n];
+                        string _sec = levels[n];
                         listSec.Add(_sec);
                     }
                     // String.Split always returns at least one element, so every group gets its
                     // levels and symbols copied.
                     if(listSec.Count>0)
                     {
-                        m.lstSecu = listSec;
-                        for (int i = 0; i < a.Count; i++)
+                        oGroup.lstSecu = listSec;
+                        for (int i = 0; i < arrSymbols.Count; i++)
                         {
-                            MQ_ADM_SYMBOL sInfo = (MQ_ADM_SYMBOL)a[i];
-                            m.lstSymbols.Add(sInfo);
+                            MQ_ADM_SYMBOL sInfo = (MQ_ADM_SYMBOL)arrSymbols[i];
+                            oGroup.lstSymbols.Add(sInfo);
                         }
                     }
                   
-                    Ret.Add(m);
+                    Ret.Add(oGroup);
 
                 }
             }
@@ -648,7 +641,6 @@ namespace MT5ManagerAPI
                         Ret.Tick_Value = pSymbolInfo.TickValue();
                         Ret.Digit = (int)pSymbolInfo.Digits();
                         Ret.ContractSize = (int)pSymbolInfo.ContractSize();
-                        uint color = pSymbolInfo.ColorBackground();
                     }
                 }
             }
