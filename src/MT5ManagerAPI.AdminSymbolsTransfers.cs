@@ -328,13 +328,13 @@ namespace MT5ManagerAPI
 				oWithdraw.oDeal = StructNxLib.MT_DEAL.DEAL_BALANCE;
 				oWithdraw.Comment = oInternalTransfer.uComment;
 
-				StructNxLib.TRANS_RECEIPT oWithDrawal = MAKE_WITHDRAW(oWithdraw);
+				StructNxLib.TRANS_RECEIPT oWithdrawReceipt = MAKE_WITHDRAW(oWithdraw);
               
 				// A ticket above zero is the only sign that the withdrawal succeeded. The deposit
 				// is attempted only after that.
-				if (oWithDrawal.Ticket > 0)
+				if (oWithdrawReceipt.Ticket > 0)
 				{
-					oTransferResult.uSource_Ticket = oWithDrawal.Ticket;
+					oTransferResult.uSource_Ticket = oWithdrawReceipt.Ticket;
                   
 					// The same request object is reused with only the account switched, so the
 					// deposit mirrors the withdrawal.
@@ -345,7 +345,7 @@ namespace MT5ManagerAPI
 					// The withdrawal has already been booked at that point.
 					if (oDeposit.Ticket > 0)
 					{
-						oTransferResult.MSG_USER = " Internal Transfer is done succesfully #" + oWithDrawal.Ticket.ToString();
+						oTransferResult.MSG_USER = " Internal Transfer is done succesfully #" + oWithdrawReceipt.Ticket.ToString();
 						oTransferResult.uDest_Ticket = oDeposit.Ticket;
 						oTransferResult.Status = true;
 					}
@@ -355,7 +355,7 @@ namespace MT5ManagerAPI
 			                oTransferResult.Status = false;
 
 			                oWithdraw.Account = oInternalTransfer.uSource_Account;
-			                oWithdraw.Comment = "#Reversal - " + oWithDrawal.Ticket + " for " + oInternalTransfer.uAmount;
+			                oWithdraw.Comment = "#Reversal - " + oWithdrawReceipt.Ticket + " for " + oInternalTransfer.uAmount;
 			                MAKE_DEPOIST(oWithdraw);
 
 			                oTransferResult.MSG_USER = "Failed to make internal transfer";
