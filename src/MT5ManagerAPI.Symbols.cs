@@ -433,12 +433,9 @@ namespace MT5ManagerAPI
                     MQ_ADM_SYMBOL sInfo = new MQ_ADM_SYMBOL();
                     sInfo.sy = q_symbol.Symbol();
                  
-                    CIMTConSymbol.EnExecutionMode exMode = q_symbol.ExecMode();
-                    sInfo.Execution = exMode;
-                    CIMTConSymbol.EnCalcMode enCalc = q_symbol.CalcMode();
-                    sInfo.CalcType = enCalc;
-                    CIMTConSymbol.EnTradeMode enTradeMode = q_symbol.TradeMode();
-                    sInfo.Trade = enTradeMode;
+                    sInfo.Execution = q_symbol.ExecMode();
+                    sInfo.CalcType = q_symbol.CalcMode();
+                    sInfo.Trade = q_symbol.TradeMode();
                     sInfo.Digits = q_symbol.Digits();
                     sInfo.Contractsize = q_symbol.ContractSize();
                     sInfo.Ticksize = q_symbol.TickSize();
