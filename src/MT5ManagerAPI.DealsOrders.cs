@@ -41,13 +41,13 @@ namespace MT5ManagerAPI
                             // its time base. If either string fails to parse, the method returns
                             // an empty list with zero totals and logs nothing.
                             TimeSpan StartTSpan = StartTm - dtConstant;
-                            TimeSpan EnditSpan = EndTm - dtConstant;
+                            TimeSpan EndTSpan = EndTm - dtConstant;
 
                             //create buffer for deals
                             CIMTDealArray deals = managerApi.DealCreateArray();
 
                             //request deals by a login
-                            MTRetCode res = managerApi.DealRequest((UInt64)Account, Convert.ToInt64(StartTSpan.TotalSeconds), Convert.ToInt64(EnditSpan.TotalSeconds), deals);
+                            MTRetCode res = managerApi.DealRequest((UInt64)Account, Convert.ToInt64(StartTSpan.TotalSeconds), Convert.ToInt64(EndTSpan.TotalSeconds), deals);
                             // If the request does not return OK, the result is the empty list with
                             // zero totals, and no error is logged.
                             if (res == MTRetCode.MT_RET_OK)
@@ -114,16 +114,14 @@ namespace MT5ManagerAPI
                                     {
                                         oDoneDeal.oSubType = BALANCE_CREDIT.TRADE;
                                         oDoneDeal.oINT = DEAL_IN_OUT.IN;
-                                        uint _type = oDeal.Entry();
-                                        CIMTDeal.EnEntryFlag _Entry_Type = (CIMTDeal.EnEntryFlag)_type;
+                                        CIMTDeal.EnEntryFlag _Entry_Type = (CIMTDeal.EnEntryFlag)oDeal.Entry();
                                         if (_Entry_Type == CIMTDeal.EnEntryFlag.ENTRY_OUT)
                                             oDoneDeal.oINT = DEAL_IN_OUT.OUT;
 
-                                        uint _type1 = oDeal.Action();
                                         // The raw deal action is cast to BUY_SELL_I, so this
                                         // relies on that enum's values lining up with the server's
                                         // deal action codes.
-                                        oDoneDeal.Buy_Sell = (BUY_SELL_I)_type1;
+                                        oDoneDeal.Buy_Sell = (BUY_SELL_I)oDeal.Action();
 
                                         oDoneDeal.OrderID = (Int64)oDeal.Order();
                                         oDoneDeal.PositionID = (Int64)oDeal.PositionID();
@@ -354,8 +352,7 @@ namespace MT5ManagerAPI
 
                                     if ((CIMTDeal.EnDealAction.DEAL_BUY == type) || (CIMTDeal.EnDealAction.DEAL_SELL == type))
                                     {
-                                        uint _type = oDeal.Entry();
-                                        CIMTDeal.EnEntryFlag _Entry_Type = (CIMTDeal.EnEntryFlag)_type;
+                                        CIMTDeal.EnEntryFlag _Entry_Type = (CIMTDeal.EnEntryFlag)oDeal.Entry();
                                         // Only ENTRY_IN and ENTRY_OUT deals are kept. Other entry
                                         // kinds, and actions other than balance, credit, buy and
                                         // sell, are skipped. uTradeFlag is set only for OUT deals;
@@ -490,13 +487,13 @@ namespace MT5ManagerAPI
             {
                 if (htConnection_Object.ContainsKey(oOrderReq.ManagerIndex))
                 {
-                    CIMTDealerSink _CIMTDealerSink = new CIMTDealerSink();
-                    CIMTManagerAPI _Obj_CIMTManagerAPI = (CIMTManagerAPI)htConnection_Object[oOrderReq.ManagerIndex];
-                    CIMTConfirm DealerConfirm = _Obj_CIMTManagerAPI.DealerConfirmCreate();
-                    CIMTRequest DealerAnswer = _Obj_CIMTManagerAPI.RequestCreate();
-                    _CIMTDealerSink.OnDealerAnswer(DealerAnswer);
-                    _CIMTDealerSink.OnDealerResult(DealerConfirm);
-                    MTRetCode _MTRetCode = _CIMTDealerSink.RegisterSink();
+                    CIMTDealerSink oDealerSink = new CIMTDealerSink();
+                    CIMTManagerAPI managerApi = (CIMTManagerAPI)htConnection_Object[oOrderReq.ManagerIndex];
+                    CIMTConfirm DealerConfirm = managerApi.DealerConfirmCreate();
+                    CIMTRequest DealerAnswer = managerApi.RequestCreate();
+                    oDealerSink.OnDealerAnswer(DealerAnswer);
+                    oDealerSink.OnDealerResult(DealerConfirm);
+                    oDealerSink.RegisterSink();
 
                     DealerAnswer.Clear();
                     DealerAnswer.Login((ulong)oOrderReq.MT4Account);
@@ -573,7 +570,7 @@ namespace MT5ManagerAPI
 
                     UInt32 Result = 0;
 
-                    MTRetCode rc = _Obj_CIMTManagerAPI.DealerSend(DealerAnswer, _CIMTDealerSink, out Result);
+                    MTRetCode rc = managerApi.DealerSend(DealerAnswer, oDealerSink, out Result);
                     oLogMsg.logMsg("MAKE_TRADE_DEAL: " + rc.ToString() + "," + lots.ToString(), LogItemSeverity.Debug);
                     if (rc == MTRetCode.MT_RET_OK)
                     {
@@ -588,17 +585,16 @@ namespace MT5ManagerAPI
                             Thread.Sleep(2000);
                             oLogMsg.logMsg("MAKE_TRADE_DEAL: " + oOrderReq.OPEN_CLOSE.ToString(), LogItemSeverity.Debug);
 
-                            long MT4Accont = oOrderReq.MT4Account;
                             // The window runs from two days back to three days ahead of local
                             // time, and the deal list is searched for a comment equal to the
                             // request comment. The format uses "hh", a 12-hour clock with no AM/PM
                             // marker, so an afternoon time is read back twelve hours earlier. The
                             // two-day margin before now keeps the new deal inside the window
                             // anyway.
-                            CLOSED_ALL lst_CLOSED_ALL = GET_DEAL_ALL(MT4Accont, (DateTime.Now.AddDays(-2)).ToString("yyyy-MM-dd hh:mm:ss"), (DateTime.Now.AddDays(3)).ToString("yyyy-MM-dd hh:mm:ss"), oOrderReq.ManagerIndex);
-                            oLogMsg.logMsg("MAKE_TRADE_DEAL: " + lst_CLOSED_ALL.lstCLOSE.Count.ToString(), LogItemSeverity.Debug);
+                            CLOSED_ALL oCLOSED_ALL = GET_DEAL_ALL(oOrderReq.MT4Account, (DateTime.Now.AddDays(-2)).ToString("yyyy-MM-dd hh:mm:ss"), (DateTime.Now.AddDays(3)).ToString("yyyy-MM-dd hh:mm:ss"), oOrderReq.ManagerIndex);
+                            oLogMsg.logMsg("MAKE_TRADE_DEAL: " + oCLOSED_ALL.lstCLOSE.Count.ToString(), LogItemSeverity.Debug);
 
-                            foreach (CLOSED oCLOSED in lst_CLOSED_ALL.lstCLOSE)
+                            foreach (CLOSED oCLOSED in oCLOSED_ALL.lstCLOSE)
                             {
                                 // Open_Time holds the deal comment, not a time; see the mapping in
                                 // GET_DEAL_ALL. The deal must also be the one this request made, so
@@ -652,12 +648,12 @@ namespace MT5ManagerAPI
             {
                 if (htConnection_Object.ContainsKey(ManagerIndex))
                 {
-                    CIMTTickSink _CIMTTickSink = new CIMTTickSink();
+                    CIMTTickSink oTickSink = new CIMTTickSink();
                     CIMTManagerAPI mgr = (CIMTManagerAPI)htConnection_Object[ManagerIndex];
                     MTTickShort _MTTickShort = new MTTickShort();
-                    _CIMTTickSink.OnTick(Symbol, _MTTickShort);
-                    MTRetCode retcode = _CIMTTickSink.RegisterSink();
-                    mgr.TickSubscribe(_CIMTTickSink);
+                    oTickSink.OnTick(Symbol, _MTTickShort);
+                    oTickSink.RegisterSink();
+                    mgr.TickSubscribe(oTickSink);
 
                     UInt64 login = FeedLogin;
                     CIMTUser user = mgr.UserCreate();
@@ -681,7 +677,7 @@ namespace MT5ManagerAPI
                         ret.Bid = mTTickShort.bid;
                         ret.Sym = Symbol;
                     }
-                    mgr.TickUnsubscribe(_CIMTTickSink);
+                    mgr.TickUnsubscribe(oTickSink);
                 }
             }
             catch (Exception ex)
