@@ -200,13 +200,13 @@ namespace MT5ManagerAPI
                                     oUSER_ORD.OId = (Int64)oOrder.Order();
                                     oUSER_ORD.S = oOrder.Symbol();
                                     oUSER_ORD.Pr = oOrder.PriceOrder();
-                                    oUSER_ORD.TP = (double)oOrder.PriceTP();
-                                    oUSER_ORD.SL = (double)oOrder.PriceSL();
+                                    oUSER_ORD.TP = oOrder.PriceTP();
+                                    oUSER_ORD.SL = oOrder.PriceSL();
                                     oUSER_ORD.VF = oOrder.VolumeCurrent();
                                     oUSER_ORD.V = oOrder.VolumeInitial();
-                                    oUSER_ORD.St = (OrderState)(UInt32)oOrder.State();
-                                    oUSER_ORD.Pt = (PlacedType)(UInt32)oOrder.Reason();
-                                    oUSER_ORD.BS = (OrderType)(UInt32)oOrder.Type();
+                                    oUSER_ORD.St = (OrderState)oOrder.State();
+                                    oUSER_ORD.Pt = (PlacedType)oOrder.Reason();
+                                    oUSER_ORD.BS = (OrderType)oOrder.Type();
                                     oUSER_ORD.Tm = oOrder.TimeSetup();
 
                                     ret.lstOrd.Add(oUSER_ORD);
@@ -263,9 +263,9 @@ namespace MT5ManagerAPI
                                     oUSER_ORD.Account = Account;
                                     oUSER_ORD.PosID = (Int64)oOrder.PositionID();
                                     oUSER_ORD.OrderID = (Int64)oOrder.Order();
-                                    oUSER_ORD.Amount = (double)oOrder.PriceOrder();
-                                    oUSER_ORD.TP = (double)oOrder.PriceTP();
-                                    oUSER_ORD.SL = (double)oOrder.PriceSL();
+                                    oUSER_ORD.Amount = oOrder.PriceOrder();
+                                    oUSER_ORD.TP = oOrder.PriceTP();
+                                    oUSER_ORD.SL = oOrder.PriceSL();
                                     oUSER_ORD.Symbol = oOrder.Symbol();
                                     oUSER_ORD.VolumeFill = oOrder.VolumeCurrent();
                                     oUSER_ORD.Volume = oOrder.VolumeInitial();
@@ -415,11 +415,10 @@ namespace MT5ManagerAPI
                             }
                             else
                             {
-                                int result = (int)res;
                                 // Return code 13 is not counted as an error, so ERR_COUNT stays 0
                                 // and nothing is logged for it. Every other failure sets ERR_COUNT
                                 // to 1.
-                                if (result != 13)
+                                if (res != MTRetCode.MT_RET_ERR_NOTFOUND)
                                 {
                                     oCLOSED_ALL.ERR_COUNT = 1;
                                     oLogMsg.logMsg("GET_DEAL_ALL: Failed to fetch " + res.ToString(), LogItemSeverity.Error);
@@ -665,14 +664,14 @@ namespace MT5ManagerAPI
                         MTTickShort mTTickShort = new MTTickShort();
                         MTTickStat mTTickStat = new MTTickStat();
 
-                        MTRetCode res = mgr.TickLastRaw(Symbol, out mTTickShort);
-                        MTRetCode res1 = mgr.TickStat(Symbol, out mTTickStat);
-                        MTRetCode res2 = mgr.TickLast(Symbol, out mTTickShort);
+                        mgr.TickLastRaw(Symbol, out mTTickShort);
+                        mgr.TickStat(Symbol, out mTTickStat);
+                        mgr.TickLast(Symbol, out mTTickShort);
 
                         // This call uses the group's price, and its result overwrites mTTickShort
                         // after the earlier TickLastRaw and TickLast calls. Their return codes are
                         // not checked.
-                        MTRetCode res3 = mgr.TickLast(Symbol, GROUP, out mTTickShort);
+                        mgr.TickLast(Symbol, GROUP, out mTTickShort);
 
                         ret.Bid = mTTickShort.bid;
                         ret.Sym = Symbol;
