@@ -200,19 +200,19 @@ namespace MT5ManagerAPI
                             // on each side.
                             long lTimeFrom = (lTimeServer - (120));
                             long lTimeTo = (lTimeServer + (120));
-                            CIMTDealArray m_deals = oManager.DealCreateArray();
-                            result = oManager.DealRequest((ulong)oOrderReq.MT4Account, lTimeFrom, lTimeTo, m_deals);
+                            CIMTDealArray deals = oManager.DealCreateArray();
+                            result = oManager.DealRequest((ulong)oOrderReq.MT4Account, lTimeFrom, lTimeTo, deals);
                             if (result == MTRetCode.MT_RET_OK)
                             {
                                 Thread.Sleep(50);
-                                CIMTDeal[] lstDeals = m_deals.ToArray();
+                                CIMTDeal[] lstDeals = deals.ToArray();
                                 for (int i = 0; i < lstDeals.Length; i++)
                                 {
                                     CIMTDeal d = lstDeals[i];
-                                    CIMTDeal.EnDealAction dEA = (CIMTDeal.EnDealAction)d.Action();
+                                    CIMTDeal.EnDealAction action = (CIMTDeal.EnDealAction)d.Action();
                                     // Only buy and sell deals are considered. Balance and other
                                     // non-trade deals are skipped even if their comment matches.
-                                    if (dEA == CIMTDeal.EnDealAction.DEAL_BUY || CIMTDeal.EnDealAction.DEAL_SELL == dEA)
+                                    if (action == CIMTDeal.EnDealAction.DEAL_BUY || CIMTDeal.EnDealAction.DEAL_SELL == action)
                                     {
                                         uint iEntry = d.Entry();
                                         string sComment = d.Comment();
