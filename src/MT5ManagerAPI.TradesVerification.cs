@@ -3,7 +3,6 @@ using LoggerNxLib;
 using StructNxLib;
 using MetaQuotes.MT5ManagerAPI;
 using MetaQuotes.MT5CommonAPI;
-using System.Collections;
 using System.Threading;
 
 namespace MT5ManagerAPI
@@ -28,7 +27,7 @@ namespace MT5ManagerAPI
                     m_dealer.OnDealerAnswer(request);
                     m_dealer.OnDealerResult(confirm);
 
-                    MTRetCode ret = m_dealer.RegisterSink();
+                    m_dealer.RegisterSink();
 
                     // Clear wipes the request before any field is set, so every field below must
                     // be set after this call.
@@ -44,8 +43,6 @@ namespace MT5ManagerAPI
                     request.PriceOrder(oNewObj.Price);
                     request.PriceDeviation(20);
 
-                    ArrayList lst = new ArrayList();
-                    lst.Add(CIMTRequest.EnTradeActions.TA_PENDING);
                     request.PriceTrigger(oNewObj.Price);
 
                     // Every order from this method is a limit order on the side the caller asked
@@ -73,7 +70,7 @@ namespace MT5ManagerAPI
                             // Pauses 500 ms before reading the result deal and querying the
                             // account's deals.
                             Thread.Sleep(500);
-                            ulong dealID = (ulong)request.ResultDeal();
+                            ulong dealID = request.ResultDeal();
                             oLogMsg.logMsg("MAKE_NEW_ORDER: " + dealID.ToString(), LogItemSeverity.WARN);
 
                             long lgMT4Login = oNewObj.Login;
@@ -151,7 +148,7 @@ namespace MT5ManagerAPI
                     m_dealer.OnDealerAnswer(request);
                     m_dealer.OnDealerResult(confirm);
 
-                    MTRetCode ret = m_dealer.RegisterSink();
+                    m_dealer.RegisterSink();
 
                     request.Clear();
                     request.Login((ulong)oOrderReq.MT4Account);
@@ -214,7 +211,6 @@ namespace MT5ManagerAPI
                                     // non-trade deals are skipped even if their comment matches.
                                     if (action == CIMTDeal.EnDealAction.DEAL_BUY || CIMTDeal.EnDealAction.DEAL_SELL == action)
                                     {
-                                        uint iEntry = d.Entry();
                                         string sComment = d.Comment();
 
                                         // The deal must carry the caller's comment and be the one
@@ -294,7 +290,7 @@ namespace MT5ManagerAPI
                     m_dealer.OnDealerAnswer(request);
                     m_dealer.OnDealerResult(confirm);
 
-                    MTRetCode ret = m_dealer.RegisterSink();
+                    m_dealer.RegisterSink();
 
                     request.Clear();
                     request.Login((ulong)oOrderReq.MT4Account);
@@ -411,7 +407,7 @@ namespace MT5ManagerAPI
                         m_dealer.OnDealerAnswer(request);
                         m_dealer.OnDealerResult(confirm);
 
-                        MTRetCode ret = m_dealer.RegisterSink();
+                        m_dealer.RegisterSink();
 
                         request.Clear();
                         request.Login((ulong)oOrderReq.MT4Account);
@@ -601,14 +597,14 @@ namespace MT5ManagerAPI
                     {
                         oRet.MSG_USER = "Invalid credentials for admin ";
                         oRet.ERR_DEV = "Invalid credentials for admin  " ;
-                        oLogMsg.logMsg("VERIFY_ADMIN " + oRet.MSG_USER.ToString(), LogItemSeverity.ERROR);
+                        oLogMsg.logMsg("VERIFY_ADMIN " + oRet.MSG_USER, LogItemSeverity.ERROR);
                     }
                 }
                 else
                 {
                     oRet.MSG_USER = "Invalid password for admin ";
                     oRet.ERR_DEV = "Invalid password for admin " ;
-                    oLogMsg.logMsg("VERIFY_ADMIN " + oRet.MSG_USER.ToString(), LogItemSeverity.ERROR);
+                    oLogMsg.logMsg("VERIFY_ADMIN " + oRet.MSG_USER, LogItemSeverity.ERROR);
                 }
             }
             catch (Exception ex)
