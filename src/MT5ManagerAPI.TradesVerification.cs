@@ -65,7 +65,7 @@ namespace MT5ManagerAPI
                     if (result == MTRetCode.MT_RET_OK)
                     {
                         //open TRADE
-                        if (oNewObj.OPEN_CLOSE==0 || oNewObj.OPEN_CLOSE == 1)
+                        if (oNewObj.OPEN_CLOSE == (byte)OPEN_CLOSE.Open || oNewObj.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                         {
                             // Pauses 500 ms before reading the result deal and querying the
                             // account's deals.
@@ -164,7 +164,7 @@ namespace MT5ManagerAPI
 
                     // OPEN_CLOSE 1 names the existing position to close through CounterTicket.
                     // OPEN_CLOSE 0 opens a new one.
-                    if (oOrderReq.OPEN_CLOSE == 1)
+                    if (oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                     {
                         request.Position((ulong)oOrderReq.CounterTicket);
                     }
@@ -187,7 +187,7 @@ namespace MT5ManagerAPI
                     if (result == MTRetCode.MT_RET_OK)
                     {
                         //open TRADE
-                        if (oOrderReq.OPEN_CLOSE == 0 || oOrderReq.OPEN_CLOSE == 1)
+                        if (oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Open || oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                         {
                             // Pauses 100 ms before asking the server for deals.
                             Thread.Sleep(100);
@@ -300,7 +300,7 @@ namespace MT5ManagerAPI
                         request.Type(CIMTOrder.EnOrderType.OP_BUY);
                     if (oOrderReq.oBSFlag == 1)
                         request.Type(CIMTOrder.EnOrderType.OP_SELL);
-                    if (oOrderReq.OPEN_CLOSE == 1)
+                    if (oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                     {
                         request.Position((ulong)oOrderReq.CounterTicket);
                     }
@@ -320,7 +320,7 @@ namespace MT5ManagerAPI
                     if (result == MTRetCode.MT_RET_OK)
                     {
                         //open TRADE
-                        if (oOrderReq.OPEN_CLOSE == 0 || oOrderReq.OPEN_CLOSE == 1)
+                        if (oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Open || oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                         {
                             // Pauses 100 ms before the deal query.
                             Thread.Sleep(100);
@@ -417,7 +417,7 @@ namespace MT5ManagerAPI
                             request.Type(CIMTOrder.EnOrderType.OP_BUY);
                         if (oOrderReq.oBSFlag == 1)
                             request.Type(CIMTOrder.EnOrderType.OP_SELL);
-                        if (oOrderReq.OPEN_CLOSE == 1)
+                        if (oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                             request.Position((ulong)oOrderReq.CounterTicket);
 
                         double dblVol = oOrderReq.Volumne / 100;
@@ -439,7 +439,7 @@ namespace MT5ManagerAPI
                         {
                             //open TRADE
 
-                            if (oOrderReq.OPEN_CLOSE == 0 || oOrderReq.OPEN_CLOSE == 1)
+                            if (oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Open || oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                             {
 
                                 // Pauses 200 ms before looking up the deal.
