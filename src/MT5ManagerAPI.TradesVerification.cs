@@ -3,7 +3,6 @@ using LoggerNxLib;
 using StructNxLib;
 using MetaQuotes.MT5ManagerAPI;
 using MetaQuotes.MT5CommonAPI;
-using System.Collections;
 using System.Threading;
 
 namespace MT5ManagerAPI
@@ -28,7 +27,7 @@ namespace MT5ManagerAPI
                     m_dealer.OnDealerAnswer(request);
                     m_dealer.OnDealerResult(confirm);
 
-                    MTRetCode ret = m_dealer.RegisterSink();
+                    m_dealer.RegisterSink();
 
                     // Clear wipes the request before any field is set, so every field below must
                     // be set after this call.
@@ -44,8 +43,6 @@ namespace MT5ManagerAPI
                     request.PriceOrder(oNewObj.Price);
                     request.PriceDeviation(20);
 
-                    ArrayList lst = new ArrayList();
-                    lst.Add(CIMTRequest.EnTradeActions.TA_PENDING);
                     request.PriceTrigger(oNewObj.Price);
 
                     // Every order from this method is a limit order on the side the caller asked
@@ -68,12 +65,12 @@ namespace MT5ManagerAPI
                     if (result == MTRetCode.MT_RET_OK)
                     {
                         //open TRADE
-                        if (oNewObj.OPEN_CLOSE==0 || oNewObj.OPEN_CLOSE == 1)
+                        if (oNewObj.OPEN_CLOSE == (byte)OPEN_CLOSE.Open || oNewObj.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                         {
                             // Pauses 500 ms before reading the result deal and querying the
                             // account's deals.
                             Thread.Sleep(500);
-                            ulong dealID = (ulong)request.ResultDeal();
+                            ulong dealID = request.ResultDeal();
                             oLogMsg.logMsg("MAKE_NEW_ORDER: " + dealID.ToString(), LogItemSeverity.WARN);
 
                             long lgMT4Login = oNewObj.Login;
@@ -151,7 +148,7 @@ namespace MT5ManagerAPI
                     m_dealer.OnDealerAnswer(request);
                     m_dealer.OnDealerResult(confirm);
 
-                    MTRetCode ret = m_dealer.RegisterSink();
+                    m_dealer.RegisterSink();
 
                     request.Clear();
                     request.Login((ulong)oOrderReq.MT4Account);
@@ -167,7 +164,7 @@ namespace MT5ManagerAPI
 
                     // OPEN_CLOSE 1 names the existing position to close through CounterTicket.
                     // OPEN_CLOSE 0 opens a new one.
-                    if (oOrderReq.OPEN_CLOSE == 1)
+                    if (oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                     {
                         request.Position((ulong)oOrderReq.CounterTicket);
                     }
@@ -190,7 +187,7 @@ namespace MT5ManagerAPI
                     if (result == MTRetCode.MT_RET_OK)
                     {
                         //open TRADE
-                        if (oOrderReq.OPEN_CLOSE == 0 || oOrderReq.OPEN_CLOSE == 1)
+                        if (oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Open || oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                         {
                             // Pauses 100 ms before asking the server for deals.
                             Thread.Sleep(100);
@@ -200,21 +197,20 @@ namespace MT5ManagerAPI
                             // on each side.
                             long lTimeFrom = (lTimeServer - (120));
                             long lTimeTo = (lTimeServer + (120));
-                            CIMTDealArray m_deals = oManager.DealCreateArray();
-                            result = oManager.DealRequest((ulong)oOrderReq.MT4Account, lTimeFrom, lTimeTo, m_deals);
+                            CIMTDealArray deals = oManager.DealCreateArray();
+                            result = oManager.DealRequest((ulong)oOrderReq.MT4Account, lTimeFrom, lTimeTo, deals);
                             if (result == MTRetCode.MT_RET_OK)
                             {
                                 Thread.Sleep(50);
-                                CIMTDeal[] lstDeals = m_deals.ToArray();
+                                CIMTDeal[] lstDeals = deals.ToArray();
                                 for (int i = 0; i < lstDeals.Length; i++)
                                 {
                                     CIMTDeal d = lstDeals[i];
-                                    CIMTDeal.EnDealAction dEA = (CIMTDeal.EnDealAction)d.Action();
+                                    CIMTDeal.EnDealAction action = (CIMTDeal.EnDealAction)d.Action();
                                     // Only buy and sell deals are considered. Balance and other
                                     // non-trade deals are skipped even if their comment matches.
-                                    if (dEA == CIMTDeal.EnDealAction.DEAL_BUY || CIMTDeal.EnDealAction.DEAL_SELL == dEA)
+                                    if (action == CIMTDeal.EnDealAction.DEAL_BUY || CIMTDeal.EnDealAction.DEAL_SELL == action)
                                     {
-                                        uint iEntry = d.Entry();
                                         string sComment = d.Comment();
 
                                         // The deal must carry the caller's comment and be the one
@@ -294,7 +290,7 @@ namespace MT5ManagerAPI
                     m_dealer.OnDealerAnswer(request);
                     m_dealer.OnDealerResult(confirm);
 
-                    MTRetCode ret = m_dealer.RegisterSink();
+                    m_dealer.RegisterSink();
 
                     request.Clear();
                     request.Login((ulong)oOrderReq.MT4Account);
@@ -304,7 +300,7 @@ namespace MT5ManagerAPI
                         request.Type(CIMTOrder.EnOrderType.OP_BUY);
                     if (oOrderReq.oBSFlag == 1)
                         request.Type(CIMTOrder.EnOrderType.OP_SELL);
-                    if (oOrderReq.OPEN_CLOSE == 1)
+                    if (oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                     {
                         request.Position((ulong)oOrderReq.CounterTicket);
                     }
@@ -324,7 +320,7 @@ namespace MT5ManagerAPI
                     if (result == MTRetCode.MT_RET_OK)
                     {
                         //open TRADE
-                        if (oOrderReq.OPEN_CLOSE == 0 || oOrderReq.OPEN_CLOSE == 1)
+                        if (oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Open || oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                         {
                             // Pauses 100 ms before the deal query.
                             Thread.Sleep(100);
@@ -411,7 +407,7 @@ namespace MT5ManagerAPI
                         m_dealer.OnDealerAnswer(request);
                         m_dealer.OnDealerResult(confirm);
 
-                        MTRetCode ret = m_dealer.RegisterSink();
+                        m_dealer.RegisterSink();
 
                         request.Clear();
                         request.Login((ulong)oOrderReq.MT4Account);
@@ -421,7 +417,7 @@ namespace MT5ManagerAPI
                             request.Type(CIMTOrder.EnOrderType.OP_BUY);
                         if (oOrderReq.oBSFlag == 1)
                             request.Type(CIMTOrder.EnOrderType.OP_SELL);
-                        if (oOrderReq.OPEN_CLOSE == 1)
+                        if (oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                             request.Position((ulong)oOrderReq.CounterTicket);
 
                         double dblVol = oOrderReq.Volumne / 100;
@@ -443,7 +439,7 @@ namespace MT5ManagerAPI
                         {
                             //open TRADE
 
-                            if (oOrderReq.OPEN_CLOSE == 0 || oOrderReq.OPEN_CLOSE == 1)
+                            if (oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Open || oOrderReq.OPEN_CLOSE == (byte)OPEN_CLOSE.Close)
                             {
 
                                 // Pauses 200 ms before looking up the deal.
@@ -601,14 +597,14 @@ namespace MT5ManagerAPI
                     {
                         oRet.MSG_USER = "Invalid credentials for admin ";
                         oRet.ERR_DEV = "Invalid credentials for admin  " ;
-                        oLogMsg.logMsg("VERIFY_ADMIN " + oRet.MSG_USER.ToString(), LogItemSeverity.ERROR);
+                        oLogMsg.logMsg("VERIFY_ADMIN " + oRet.MSG_USER, LogItemSeverity.ERROR);
                     }
                 }
                 else
                 {
                     oRet.MSG_USER = "Invalid password for admin ";
                     oRet.ERR_DEV = "Invalid password for admin " ;
-                    oLogMsg.logMsg("VERIFY_ADMIN " + oRet.MSG_USER.ToString(), LogItemSeverity.ERROR);
+                    oLogMsg.logMsg("VERIFY_ADMIN " + oRet.MSG_USER, LogItemSeverity.ERROR);
                 }
             }
             catch (Exception ex)
