@@ -33,8 +33,8 @@ namespace MT5ManagerAPI
                     // it, in the units TimeServer returns. For example, a server time of
                     // 1000000000 gives a window of 913600000 to 1000600000. Only deals that fall
                     // inside this window can be matched against Ticket.
-                    MetaQuotes.MT5CommonAPI.MTRetCode _PositionRetCode = man.DealRequest((ulong)Account, Convert.ToInt64(serverday), Convert.ToInt64(serverdate), CIMTDealArrayObj);
-                    if (_PositionRetCode == 0)
+                    MetaQuotes.MT5CommonAPI.MTRetCode _DealRetCode = man.DealRequest((ulong)Account, Convert.ToInt64(serverday), Convert.ToInt64(serverdate), CIMTDealArrayObj);
+                    if (_DealRetCode == MTRetCode.MT_RET_OK)
                     {
                         CIMTDeal[] CIMTDeal_List = CIMTDealArrayObj.ToArray();
                         for (int i = 0; i < CIMTDeal_List.Length; i++)
@@ -52,7 +52,7 @@ namespace MT5ManagerAPI
                                 // server's deal times.
                                 objCIMTDeal.Time(TimeStamp_Sec);
                                 MTRetCode _retCode=man.DealUpdate(objCIMTDeal);
-                                if(_retCode == 0)
+                                if(_retCode == MTRetCode.MT_RET_OK)
                                 {//success
                                     _RetBOOL.MSG_USER = "Deal updated successfully ";
                                     _RetBOOL.Result = true;
@@ -88,8 +88,8 @@ namespace MT5ManagerAPI
                     double serverday = serverdate - 86400000.00;
                     serverdate += 600000.00;
                     MetaQuotes.MT5CommonAPI.CIMTDealArray CIMTDealArrayObj = man.DealCreateArray();
-                    MetaQuotes.MT5CommonAPI.MTRetCode _PositionRetCode = man.DealRequest((ulong)Account, Convert.ToInt64(serverday), Convert.ToInt64(serverdate), CIMTDealArrayObj);
-                    if (_PositionRetCode == 0)
+                    MetaQuotes.MT5CommonAPI.MTRetCode _DealRetCode = man.DealRequest((ulong)Account, Convert.ToInt64(serverday), Convert.ToInt64(serverdate), CIMTDealArrayObj);
+                    if (_DealRetCode == MTRetCode.MT_RET_OK)
                     {
                         CIMTDeal[] CIMTDeal_List = CIMTDealArrayObj.ToArray();
 
@@ -109,9 +109,9 @@ namespace MT5ManagerAPI
                                 MetaQuotes.MT5CommonAPI.CIMTOrder orderObj = man.OrderCreate();
                                 ulong[] Tickets = { Ticket };
 
-                                MTRetCode _DealRetCode = man.OrderRequest(Ticket, orderObj);
+                                MTRetCode _OrderRetCode = man.OrderRequest(Ticket, orderObj);
 
-                                if (_DealRetCode == 0)
+                                if (_OrderRetCode == MTRetCode.MT_RET_OK)
                                 {
                                     ulong _Login = orderObj.Login();
                                     long _TimeDone = orderObj.TimeDone();
@@ -138,7 +138,7 @@ namespace MT5ManagerAPI
                                         orderObj.TimeExpiration(DealTime);
 
                                         MTRetCode _retCode = man.OrderUpdate(orderObj);
-                                        if (_retCode == 0)
+                                        if (_retCode == MTRetCode.MT_RET_OK)
                                         {
                                             _RetBOOL.Result = true;
                                         }
@@ -175,17 +175,17 @@ namespace MT5ManagerAPI
                     // The master deal is fetched first, and the slave deal is requested only if
                     // that fetch succeeds. The two error messages tell which of the two lookups
                     // failed.
-                    MTRetCode _MasterDeal = man.DealRequest((ulong)MasterDealNo, objMasterDeal);
-                    if (_MasterDeal == 0)
+                    MTRetCode _MasterRetCode = man.DealRequest((ulong)MasterDealNo, objMasterDeal);
+                    if (_MasterRetCode == MTRetCode.MT_RET_OK)
                     {//success
-                        MTRetCode _SlaveDeal = man.DealRequest((ulong)SlaveDealNo, objSlaveDeal);
-                        if (_SlaveDeal == 0)
+                        MTRetCode _SlaveRetCode = man.DealRequest((ulong)SlaveDealNo, objSlaveDeal);
+                        if (_SlaveRetCode == MTRetCode.MT_RET_OK)
                         {//success
                             // Only the price is copied from the master deal to the slave. The
                             // slave's time, volume and other fields keep their own values.
                             objSlaveDeal.Price(objMasterDeal.Price());
                             MTRetCode _retCode = man.DealUpdate(objSlaveDeal);
-                            if (_retCode == 0)
+                            if (_retCode == MTRetCode.MT_RET_OK)
                             {//success
                                 _RetBOOL.MSG_USER = "Deal updated successfully ";
                                 _RetBOOL.Result = true;
@@ -199,14 +199,14 @@ namespace MT5ManagerAPI
                         else
                         {
                             _RetBOOL.ERR_DEV = "Failed to Fetch Slave deal ";
-                            _RetBOOL.MSG_USER = _RetBOOL.ERR_DEV + " " + _SlaveDeal.ToString();
+                            _RetBOOL.MSG_USER = _RetBOOL.ERR_DEV + " " + _SlaveRetCode.ToString();
                         }
 
                     }
                     else
                     {
                         _RetBOOL.ERR_DEV = "Failed to Fetch Master deal ";
-                        _RetBOOL.MSG_USER = _RetBOOL.ERR_DEV + " " + _MasterDeal.ToString();
+                        _RetBOOL.MSG_USER = _RetBOOL.ERR_DEV + " " + _MasterRetCode.ToString();
                     }
                 }
                 else
