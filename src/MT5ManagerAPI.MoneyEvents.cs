@@ -269,9 +269,9 @@ namespace MT5ManagerAPI
             }
             return serverTime;
         }
-        private void OnTRANS_Evt(MQ_TRANS1 closeObj)
+        private void OnTRANS_Evt(MQ_TRANS1 oTrans)
         {
-            MQTransArgs args = new MQTransArgs(closeObj);
+            MQTransArgs args = new MQTransArgs(oTrans);
             if (Evt_Handler != null)
                 Evt_Handler(new object(), args);
         }
@@ -725,11 +725,11 @@ namespace MT5ManagerAPI
                                             string _First = _MTUserInfo.First.ToUpper();
                                             // A null email is treated as an empty string before
                                             // upper-casing, so ToUpper cannot fail on it.
-                                            string _LowEmail = (CIMTUserObj.EMail() ?? string.Empty).ToUpper();
+                                            string _UpperEmail = (CIMTUserObj.EMail() ?? string.Empty).ToUpper();
                                             // Value is upper-cased like the stored fields, so the
                                             // match ignores case. An empty Value matches every
                                             // user, because IndexOf returns 0 for an empty string.
-                                            if (_First.IndexOf(Value.ToUpper()) > -1 || _LowEmail.IndexOf(Value.ToUpper()) > -1)
+                                            if (_First.IndexOf(Value.ToUpper()) > -1 || _UpperEmail.IndexOf(Value.ToUpper()) > -1)
                                             {
                                                 _MTUserInfo.EmailID = CIMTUserObj.EMail();
                                                 _MTUserInfo.Phone = CIMTUserObj.Phone();
