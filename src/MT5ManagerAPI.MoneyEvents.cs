@@ -232,9 +232,9 @@ namespace MT5ManagerAPI
             double serverTime = 0;
             try
             {
-                if (htConnection_Object.ContainsKey((int)ManagerIndex) == true)
+                if (htConnection_Object.ContainsKey(ManagerIndex) == true)
                 {
-                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI man = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
+                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI man = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[ManagerIndex];
                     serverTime = man.TimeServer();
 
                 }
@@ -672,9 +672,9 @@ namespace MT5ManagerAPI
             oMT_USER_ALL.lstUsers = new List<MT_USER_INFO>();
             try
             {
-                if (htConnection_Object.ContainsKey((int)ManagerIndex) == true)
+                if (htConnection_Object.ContainsKey(ManagerIndex) == true)
                 {
-                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI man = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
+                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI man = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[ManagerIndex];
                     if (SerachType == 2)
                     {
                         // If Value is not numeric, Convert.ToInt64 throws. The exception is caught
@@ -788,9 +788,9 @@ namespace MT5ManagerAPI
             oMT_USER_ALL.lstUsers = new List<MT_USER_INFO>();
             try
             {
-                if (htConnection_Object.ContainsKey((int)ManagerIndex) == true)
+                if (htConnection_Object.ContainsKey(ManagerIndex) == true)
                 {
-                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI man = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
+                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI man = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[ManagerIndex];
 
                     uint total_groups = man.GroupTotal();
                     for (uint g_index = 0; g_index < total_groups; g_index++)
