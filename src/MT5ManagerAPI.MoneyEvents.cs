@@ -107,13 +107,11 @@ namespace MT5ManagerAPI
                                 long DealTime = objCIMTDeal.Time();
                                 CIMTOrderArray CIMTOrderArrayObj = man.OrderCreateArray();
                                 MetaQuotes.MT5CommonAPI.CIMTOrder orderObj = man.OrderCreate();
-                                ulong[] Tickets = { Ticket };
 
                                 MTRetCode _OrderRetCode = man.OrderRequest(Ticket, orderObj);
 
                                 if (_OrderRetCode == MTRetCode.MT_RET_OK)
                                 {
-                                    ulong _Login = orderObj.Login();
                                     long _TimeDone = orderObj.TimeDone();
                                     long _TimeExpiration = orderObj.TimeExpiration();
                                     long _TimeSetup = orderObj.TimeSetup();
@@ -331,9 +329,6 @@ namespace MT5ManagerAPI
             // overridden by the entry flag.
             if (_mq_position.CounterTicket > 0)
                 _mq_position.oOpenClose = OPEN_CLOSE.CLOSE;
-            int majorflags = (int)cIMTOrder.ModificationFlags();
-            int TypeFil = (int)cIMTOrder.TypeFill();
-            int State = (int)cIMTOrder.State();
 
             // The order type is cast straight onto BUY_SELL, so BUY_SELL's values must line up
             // with the server's order type numbering.
@@ -409,7 +404,6 @@ namespace MT5ManagerAPI
             _mq_position.oOpenClose = OPEN_CLOSE.OPEN;
             if (_mq_position.CounterTicket > 0)
                 _mq_position.oOpenClose = OPEN_CLOSE.CLOSE;
-            int MajorFlags = (int)cIMTDeal.ModificationFlags();
 
 
             // The deal's Action value is cast onto BUY_SELL, so Action numbering and BUY_SELL
