@@ -66,12 +66,12 @@ namespace MT5ManagerAPI
                             // Casting Time() to int keeps this correct only while the seconds fit
                             // in Int32. A larger value wraps negative and gives a date before
                             // dtConstant.
-                            int t = (int)((CIMTDeal)oDealData).Time();
+                            int t = (int)oDealData.Time();
                             DateTime dt = this.dtConstant.AddSeconds((double)t);
                             oPosOi.TmO = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
-                            oPosOi.Pos = (long)((CIMTDeal)oDealData).PositionID();
-                            oPosOi.Ord = (long)((CIMTDeal)oDealData).Order();
-                            oPosOi.Del = (long)((CIMTDeal)oDealData).Deal();
+                            oPosOi.Pos = (long)oDealData.PositionID();
+                            oPosOi.Ord = (long)oDealData.Order();
+                            oPosOi.Del = (long)oDealData.Deal();
                             oPosOi.Com = oDealData.Commission();
                             oPosOi.Fe = oDealData.Fee();
                             // BS holds the raw deal action number. The totalling loops below read
@@ -113,7 +113,7 @@ namespace MT5ManagerAPI
                                 CIMTOrder pOrder = m_Admin.OrderCreate();
                                 m_Admin.OrderRequest((UInt64)oPosi.Ord, pOrder);
 
-                                uint flag = ((CIMTDeal)oDealData).Entry();
+                                uint flag = oDealData.Entry();
 
                                 // Position records first-seen position IDs so they can be sorted
                                 // later. The Contains check keeps each ID once.
@@ -133,7 +133,7 @@ namespace MT5ManagerAPI
 
                                     oPosi.Cm = oDealData.Comment();
                                     oPosi.P = oDealData.Price();
-                                    int t = (int)((CIMTDeal)oDealData).Time();
+                                    int t = (int)oDealData.Time();
                                     DateTime dt = this.dtConstant.AddSeconds((double)t);
                                     oPosi.TmO = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                 }
@@ -144,7 +144,7 @@ namespace MT5ManagerAPI
                                 {
                                     oPosi.Vc = oDealData.VolumeClosed();
                                     oPosi.PC = oDealData.Price();
-                                    int t = (int)((CIMTDeal)oDealData).Time();
+                                    int t = (int)oDealData.Time();
                                     DateTime dt = this.dtConstant.AddSeconds((double)t);
                                     oPosi.TmC = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                     oPosi.Pr = oDealData.Profit();
@@ -157,7 +157,7 @@ namespace MT5ManagerAPI
                                 // changed in place. Storing it back at the end does not change the
                                 // result.
                                 MQ_ADM_POS oPosi1 = (MQ_ADM_POS)HtPosition[Position_ID];
-                                uint flag1 = ((CIMTDeal)oDealData).Entry();
+                                uint flag1 = oDealData.Entry();
                                 CIMTDeal.EnEntryFlag OpenClose = (CIMTDeal.EnEntryFlag)flag1;
                                 if (OpenClose == CIMTDeal.EnEntryFlag.ENTRY_IN)
                                 {
@@ -167,7 +167,7 @@ namespace MT5ManagerAPI
                                     oPosi1.Com = oDealData.Commission();
                                     oPosi1.Cm = oDealData.Comment();
                                     oPosi1.P = oDealData.Price();
-                                    int t = (int)((CIMTDeal)oDealData).Time();
+                                    int t = (int)oDealData.Time();
                                     DateTime dt = this.dtConstant.AddSeconds((double)t);
                                     oPosi1.TmO = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                 }
@@ -175,7 +175,7 @@ namespace MT5ManagerAPI
                                 {
                                     oPosi1.Vc += oDealData.VolumeClosed();
                                     oPosi1.PC = oDealData.Price();
-                                    int t = (int)((CIMTDeal)oDealData).Time();
+                                    int t = (int)oDealData.Time();
                                     DateTime dt = this.dtConstant.AddSeconds((double)t);
                                     oPosi1.TmC = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                     oPosi1.Pr += oDealData.Profit();
@@ -324,12 +324,12 @@ namespace MT5ManagerAPI
                                 MQ_ADM_POS oPosOi = new MQ_ADM_POS();
                                 oPosOi.Cm = oDealData.Comment();
                                 oPosOi.Pr = oDealData.Profit();
-                                int t = (int)((CIMTDeal)oDealData).Time();
+                                int t = (int)oDealData.Time();
                                 DateTime dt = this.dtConstant.AddSeconds((double)t);
                                 oPosOi.TmO = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
-                                oPosOi.Pos = (long)((CIMTDeal)oDealData).PositionID();
-                                oPosOi.Ord = (long)((CIMTDeal)oDealData).Order();
-                                oPosOi.Del = (long)((CIMTDeal)oDealData).Deal();
+                                oPosOi.Pos = (long)oDealData.PositionID();
+                                oPosOi.Ord = (long)oDealData.Order();
+                                oPosOi.Del = (long)oDealData.Deal();
                                 // Commission and fee are not copied for balance and credit rows
                                 // in this variant.
                                 oPosOi.BS = ((int)oAction);
@@ -362,7 +362,7 @@ namespace MT5ManagerAPI
                                     // result is not used.
                                     m_ManagerAPI.OrderRequest((UInt64)oPosi.Ord, pOrder);
 
-                                    uint flag = ((CIMTDeal)oDealData).Entry();
+                                    uint flag = oDealData.Entry();
 
                                     if (!Position.Contains(Position_ID))
                                         Position.Add(Position_ID);
@@ -377,7 +377,7 @@ namespace MT5ManagerAPI
 
                                         oPosi.Cm = oDealData.Comment();
                                         oPosi.P = oDealData.Price();
-                                        int t = (int)((CIMTDeal)oDealData).Time();
+                                        int t = (int)oDealData.Time();
                                         DateTime dt = this.dtConstant.AddSeconds((double)t);
                                         oPosi.TmO = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                     }
@@ -385,7 +385,7 @@ namespace MT5ManagerAPI
                                     {
                                         oPosi.Vc = oDealData.VolumeClosed();
                                         oPosi.PC = oDealData.Price();
-                                        int t = (int)((CIMTDeal)oDealData).Time();
+                                        int t = (int)oDealData.Time();
                                         DateTime dt = this.dtConstant.AddSeconds((double)t);
                                         oPosi.TmC = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                         oPosi.Pr = oDealData.Profit();
@@ -395,7 +395,7 @@ namespace MT5ManagerAPI
                                 else
                                 {
                                     MQ_ADM_POS oPosi1 = (MQ_ADM_POS)HtPosition[Position_ID];
-                                    uint flag1 = ((CIMTDeal)oDealData).Entry();
+                                    uint flag1 = oDealData.Entry();
                                     CIMTDeal.EnEntryFlag OpenClose = (CIMTDeal.EnEntryFlag)flag1;
                                     if (OpenClose == CIMTDeal.EnEntryFlag.ENTRY_IN)
                                     {
@@ -405,7 +405,7 @@ namespace MT5ManagerAPI
                                         oPosi1.Com = oDealData.Commission();
                                         oPosi1.Cm = oDealData.Comment();
                                         oPosi1.P = oDealData.Price();
-                                        int t = (int)((CIMTDeal)oDealData).Time();
+                                        int t = (int)oDealData.Time();
                                         DateTime dt = this.dtConstant.AddSeconds((double)t);
                                         oPosi1.TmO = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                     }
@@ -413,7 +413,7 @@ namespace MT5ManagerAPI
                                     {
                                         oPosi1.Vc += oDealData.VolumeClosed();
                                         oPosi1.PC = oDealData.Price();
-                                        int t = (int)((CIMTDeal)oDealData).Time();
+                                        int t = (int)oDealData.Time();
                                         DateTime dt = this.dtConstant.AddSeconds((double)t);
                                         oPosi1.TmC = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                         oPosi1.Pr += oDealData.Profit();
@@ -556,8 +556,8 @@ namespace MT5ManagerAPI
                                 oDealInfo.In_Out = (int)oDealData.Entry();
                                 oDealInfo.V = (oDealData).Volume();
                                 oDealInfo.P = (oDealData).Price();
-                                oDealInfo.TP = (double)oDealData.PriceTP();
-                                oDealInfo.SL = (double)oDealData.PriceSL();
+                                oDealInfo.TP = oDealData.PriceTP();
+                                oDealInfo.SL = oDealData.PriceSL();
                                 oDealInfo.MA = oDealData.MarketAsk();
                                 oDealInfo.MB = oDealData.MarketBid();
                                 oDealInfo.ML = oDealData.MarketLast();
@@ -764,7 +764,7 @@ namespace MT5ManagerAPI
                             oChart.TV = tBar.tick_volume;
 
                             // The int cast wraps bar times past the Int32 seconds range.
-                            int t = (int)((MTChartBar)tBar).datetime;
+                            int t = (int)tBar.datetime;
                             DateTime dt = this.dtConstant.AddSeconds((double)t);
                             oChart.Tm = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                             oRetObj.Add(oChart);
@@ -815,7 +815,7 @@ namespace MT5ManagerAPI
                             oTick.V = tBar.volume;
                             // Tick time is read as whole seconds here. The .fff part of the output
                             // string is therefore always 000.
-                            int t = (int)((MTTickShort)tBar).datetime;
+                            int t = (int)tBar.datetime;
                             DateTime dt = this.dtConstant.AddSeconds((double)t);
                             oTick.dt = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                             oRetObj.Add(oTick);
