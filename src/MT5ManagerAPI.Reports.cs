@@ -58,7 +58,6 @@ namespace MT5ManagerAPI
                         // each one is kept as its own row, keyed by deal ticket.
                         if (oAction == CIMTDeal.EnDealAction.DEAL_BALANCE || oAction == CIMTDeal.EnDealAction.DEAL_CREDIT)
                         {
-                            UInt64 Position_ID = oDealData.PositionID();
                             UInt64 DealID = oDealData.Deal();
                             MQ_ADM_POS oPosOi = new MQ_ADM_POS();
                             oPosOi.Cm = oDealData.Comment();
@@ -319,7 +318,6 @@ namespace MT5ManagerAPI
                             CIMTDeal.EnDealAction oAction = (CIMTDeal.EnDealAction)oDealData.Action();
                             if (oAction == CIMTDeal.EnDealAction.DEAL_BALANCE || oAction == CIMTDeal.EnDealAction.DEAL_CREDIT)
                             {
-                                UInt64 Position_ID = oDealData.PositionID();
                                 UInt64 DealID = oDealData.Deal();
                                 MQ_ADM_POS oPosOi = new MQ_ADM_POS();
                                 oPosOi.Cm = oDealData.Comment();
@@ -737,7 +735,6 @@ namespace MT5ManagerAPI
             List<MQ_ADM_OHLC> oRetObj = new List<MQ_ADM_OHLC>();
             try
             {
-                string strSymbol = oParamObj.Sym;
                 bool Result = false;
                 DateTime dtFrom = GET_TIME_FORMET(oParamObj.St,ref Result); ;
                 if (Result)
@@ -790,7 +787,6 @@ namespace MT5ManagerAPI
             List<MQ_ADM_TICK> oRetObj = new List<MQ_ADM_TICK>();
             try
             {
-                string strSymbol = oParamObj.Sym;
                 bool Result = false;
 
                 DateTime dtFrom = GET_TIME_FORMET(oParamObj.St, ref Result); ;
