@@ -799,19 +799,19 @@ namespace MT5ManagerAPI
                         TimeSpan te = dtTo - this.dtConstant;
 
                         MTRetCode retCode = MTRetCode.MT_RET_OK;
-                        MTTickShort[] arBars = m_Admin.TickRequest(oParamObj.Sym, (Int64)ts.TotalSeconds, (Int64)te.TotalSeconds, out retCode);
+                        MTTickShort[] arTicks = m_Admin.TickRequest(oParamObj.Sym, (Int64)ts.TotalSeconds, (Int64)te.TotalSeconds, out retCode);
 
-                        for (int i = 0; i < arBars.Length; i++)
+                        for (int i = 0; i < arTicks.Length; i++)
                         {
-                            MTTickShort tBar = arBars[i];
+                            MTTickShort tTick = arTicks[i];
                             MQ_ADM_TICK oTick = new MQ_ADM_TICK();
-                            oTick.A = tBar.ask;
-                            oTick.B = tBar.bid;
-                            oTick.L = tBar.last;
-                            oTick.V = tBar.volume;
+                            oTick.A = tTick.ask;
+                            oTick.B = tTick.bid;
+                            oTick.L = tTick.last;
+                            oTick.V = tTick.volume;
                             // Tick time is read as whole seconds here. The .fff part of the output
                             // string is therefore always 000.
-                            int t = (int)tBar.datetime;
+                            int t = (int)tTick.datetime;
                             DateTime dt = this.dtConstant.AddSeconds((double)t);
                             oTick.dt = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                             oRetObj.Add(oTick);
