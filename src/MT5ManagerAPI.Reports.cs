@@ -199,13 +199,13 @@ namespace MT5ManagerAPI
                             // BS below 2 means a buy or sell row, and its profit goes into Profit.
                             // A position seen only through an ENTRY_OUT deal keeps BS at its
                             // default, so it is also counted here.
-                            if (oPosi.BS <= 1)
+                            if (oPosi.BS <= (int)CIMTDeal.EnDealAction.DEAL_SELL)
                                 oRetObj.oAccount.Profit += oPosi.Pr;
                             // Values 2 and 3 are only reached through balance and credit rows;
                             // trade rows stay at 0 or 1. Amounts of zero or less go into Withdraw,
                             // which therefore holds a negative sum. For example, rows of +100 and
                             // -40 give Deposit 100 and Withdraw -40.
-                            if (oPosi.BS == 2)
+                            if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_BALANCE)
                             {
                                 oRetObj.oAccount.Balance += oPosi.Pr;
                                 if (oPosi.Pr > 0)
@@ -213,7 +213,7 @@ namespace MT5ManagerAPI
                                 else
                                     oRetObj.oAccount.Withdraw += oPosi.Pr;
                             }
-                            if (oPosi.BS == 3)
+                            if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_CREDIT)
                             {
                                 oRetObj.oAccount.Credit += oPosi.Pr;
                                 if (oPosi.Pr > 0)
@@ -239,10 +239,10 @@ namespace MT5ManagerAPI
                             MQ_ADM_POS oPosi = (MQ_ADM_POS)HtDealPosition[nIndex];
                             // Uses the same BS rules as the position loop. Deal actions other than
                             // the compared values add nothing to any total but are still listed.
-                            if (oPosi.BS <= 1)
+                            if (oPosi.BS <= (int)CIMTDeal.EnDealAction.DEAL_SELL)
                                 oRetObj.oAccount.Profit += oPosi.Pr;
 
-                            if (oPosi.BS == 2)
+                            if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_BALANCE)
                             {
                                 oRetObj.oAccount.Balance += oPosi.Pr;
                                 if (oPosi.Pr > 0)
@@ -250,7 +250,7 @@ namespace MT5ManagerAPI
                                 else
                                     oRetObj.oAccount.Withdraw += oPosi.Pr;
                             }
-                            if (oPosi.BS == 3)
+                            if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_CREDIT)
                             {
                                 oRetObj.oAccount.Credit += oPosi.Pr;
                                 if (oPosi.Pr > 0)
@@ -433,9 +433,9 @@ namespace MT5ManagerAPI
                             if (HtPosition.Contains(nIndex))
                             {
                                 MQ_ADM_POS oPosi = (MQ_ADM_POS)HtPosition[nIndex];
-                                if (oPosi.BS <= 1)
+                                if (oPosi.BS <= (int)CIMTDeal.EnDealAction.DEAL_SELL)
                                     oRetObj.oAccount.Profit += oPosi.Pr;
-                                if (oPosi.BS == 2)
+                                if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_BALANCE)
                                 {
                                     oRetObj.oAccount.Balance += oPosi.Pr;
                                     if (oPosi.Pr > 0)
@@ -443,7 +443,7 @@ namespace MT5ManagerAPI
                                     else
                                         oRetObj.oAccount.Withdraw += oPosi.Pr;
                                 }
-                                if (oPosi.BS == 3)
+                                if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_CREDIT)
                                 {
                                     oRetObj.oAccount.Credit += oPosi.Pr;
                                     if (oPosi.Pr > 0)
@@ -465,10 +465,10 @@ namespace MT5ManagerAPI
                             if (HtDealPosition.Contains(nIndex))
                             {
                                 MQ_ADM_POS oPosi = (MQ_ADM_POS)HtDealPosition[nIndex];
-                                if (oPosi.BS <= 1)
+                                if (oPosi.BS <= (int)CIMTDeal.EnDealAction.DEAL_SELL)
                                     oRetObj.oAccount.Profit += oPosi.Pr;
 
-                                if (oPosi.BS == 2)
+                                if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_BALANCE)
                                 {
                                     oRetObj.oAccount.Balance += oPosi.Pr;
                                     if (oPosi.Pr > 0)
@@ -476,7 +476,7 @@ namespace MT5ManagerAPI
                                     else
                                         oRetObj.oAccount.Withdraw += oPosi.Pr;
                                 }
-                                if (oPosi.BS == 3)
+                                if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_CREDIT)
                                 {
                                     oRetObj.oAccount.Credit += oPosi.Pr;
                                     if (oPosi.Pr > 0)
