@@ -33,8 +33,8 @@ namespace MT5ManagerAPI
                     // it, in the units TimeServer returns. For example, a server time of
                     // 1000000000 gives a window of 913600000 to 1000600000. Only deals that fall
                     // inside this window can be matched against Ticket.
-                    MetaQuotes.MT5CommonAPI.MTRetCode _PositionRetCode = man.DealRequest((ulong)Account, Convert.ToInt64(serverday), Convert.ToInt64(serverdate), CIMTDealArrayObj);
-                    if (_PositionRetCode == 0)
+                    MetaQuotes.MT5CommonAPI.MTRetCode _DealRetCode = man.DealRequest((ulong)Account, Convert.ToInt64(serverday), Convert.ToInt64(serverdate), CIMTDealArrayObj);
+                    if (_DealRetCode == MTRetCode.MT_RET_OK)
                     {
                         CIMTDeal[] CIMTDeal_List = CIMTDealArrayObj.ToArray();
                         for (int i = 0; i < CIMTDeal_List.Length; i++)
@@ -52,7 +52,7 @@ namespace MT5ManagerAPI
                                 // server's deal times.
                                 objCIMTDeal.Time(TimeStamp_Sec);
                                 MTRetCode _retCode=man.DealUpdate(objCIMTDeal);
-                                if(_retCode == 0)
+                                if(_retCode == MTRetCode.MT_RET_OK)
                                 {//success
                                     _RetBOOL.MSG_USER = "Deal updated successfully ";
                                     _RetBOOL.Result = true;
@@ -88,8 +88,8 @@ namespace MT5ManagerAPI
                     double serverday = serverdate - 86400000.00;
                     serverdate += 600000.00;
                     MetaQuotes.MT5CommonAPI.CIMTDealArray CIMTDealArrayObj = man.DealCreateArray();
-                    MetaQuotes.MT5CommonAPI.MTRetCode _PositionRetCode = man.DealRequest((ulong)Account, Convert.ToInt64(serverday), Convert.ToInt64(serverdate), CIMTDealArrayObj);
-                    if (_PositionRetCode == 0)
+                    MetaQuotes.MT5CommonAPI.MTRetCode _DealRetCode = man.DealRequest((ulong)Account, Convert.ToInt64(serverday), Convert.ToInt64(serverdate), CIMTDealArrayObj);
+                    if (_DealRetCode == MTRetCode.MT_RET_OK)
                     {
                         CIMTDeal[] CIMTDeal_List = CIMTDealArrayObj.ToArray();
 
@@ -107,13 +107,11 @@ namespace MT5ManagerAPI
                                 long DealTime = objCIMTDeal.Time();
                                 CIMTOrderArray CIMTOrderArrayObj = man.OrderCreateArray();
                                 MetaQuotes.MT5CommonAPI.CIMTOrder orderObj = man.OrderCreate();
-                                ulong[] Tickets = { Ticket };
 
-                                MTRetCode _DealRetCode = man.OrderRequest(Ticket, orderObj);
+                                MTRetCode _OrderRetCode = man.OrderRequest(Ticket, orderObj);
 
-                                if (_DealRetCode == 0)
+                                if (_OrderRetCode == MTRetCode.MT_RET_OK)
                                 {
-                                    ulong _Login = orderObj.Login();
                                     long _TimeDone = orderObj.TimeDone();
                                     long _TimeExpiration = orderObj.TimeExpiration();
                                     long _TimeSetup = orderObj.TimeSetup();
@@ -138,7 +136,7 @@ namespace MT5ManagerAPI
                                         orderObj.TimeExpiration(DealTime);
 
                                         MTRetCode _retCode = man.OrderUpdate(orderObj);
-                                        if (_retCode == 0)
+                                        if (_retCode == MTRetCode.MT_RET_OK)
                                         {
                                             _RetBOOL.Result = true;
                                         }
@@ -175,17 +173,17 @@ namespace MT5ManagerAPI
                     // The master deal is fetched first, and the slave deal is requested only if
                     // that fetch succeeds. The two error messages tell which of the two lookups
                     // failed.
-                    MTRetCode _MasterDeal = man.DealRequest((ulong)MasterDealNo, objMasterDeal);
-                    if (_MasterDeal == 0)
+                    MTRetCode _MasterRetCode = man.DealRequest((ulong)MasterDealNo, objMasterDeal);
+                    if (_MasterRetCode == MTRetCode.MT_RET_OK)
                     {//success
-                        MTRetCode _SlaveDeal = man.DealRequest((ulong)SlaveDealNo, objSlaveDeal);
-                        if (_SlaveDeal == 0)
+                        MTRetCode _SlaveRetCode = man.DealRequest((ulong)SlaveDealNo, objSlaveDeal);
+                        if (_SlaveRetCode == MTRetCode.MT_RET_OK)
                         {//success
                             // Only the price is copied from the master deal to the slave. The
                             // slave's time, volume and other fields keep their own values.
                             objSlaveDeal.Price(objMasterDeal.Price());
                             MTRetCode _retCode = man.DealUpdate(objSlaveDeal);
-                            if (_retCode == 0)
+                            if (_retCode == MTRetCode.MT_RET_OK)
                             {//success
                                 _RetBOOL.MSG_USER = "Deal updated successfully ";
                                 _RetBOOL.Result = true;
@@ -199,14 +197,14 @@ namespace MT5ManagerAPI
                         else
                         {
                             _RetBOOL.ERR_DEV = "Failed to Fetch Slave deal ";
-                            _RetBOOL.MSG_USER = _RetBOOL.ERR_DEV + " " + _SlaveDeal.ToString();
+                            _RetBOOL.MSG_USER = _RetBOOL.ERR_DEV + " " + _SlaveRetCode.ToString();
                         }
 
                     }
                     else
                     {
                         _RetBOOL.ERR_DEV = "Failed to Fetch Master deal ";
-                        _RetBOOL.MSG_USER = _RetBOOL.ERR_DEV + " " + _MasterDeal.ToString();
+                        _RetBOOL.MSG_USER = _RetBOOL.ERR_DEV + " " + _MasterRetCode.ToString();
                     }
                 }
                 else
@@ -232,9 +230,9 @@ namespace MT5ManagerAPI
             double serverTime = 0;
             try
             {
-                if (htConnection_Object.ContainsKey((int)ManagerIndex) == true)
+                if (htConnection_Object.ContainsKey(ManagerIndex) == true)
                 {
-                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI man = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
+                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI man = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[ManagerIndex];
                     serverTime = man.TimeServer();
 
                 }
@@ -269,9 +267,9 @@ namespace MT5ManagerAPI
             }
             return serverTime;
         }
-        private void OnTRANS_Evt(MQ_TRANS1 closeObj)
+        private void OnTRANS_Evt(MQ_TRANS1 oTrans)
         {
-            MQTransArgs args = new MQTransArgs(closeObj);
+            MQTransArgs args = new MQTransArgs(oTrans);
             if (Evt_Handler != null)
                 Evt_Handler(new object(), args);
         }
@@ -331,9 +329,6 @@ namespace MT5ManagerAPI
             // overridden by the entry flag.
             if (_mq_position.CounterTicket > 0)
                 _mq_position.oOpenClose = OPEN_CLOSE.CLOSE;
-            int majorflags = (int)cIMTOrder.ModificationFlags();
-            int TypeFil = (int)cIMTOrder.TypeFill();
-            int State = (int)cIMTOrder.State();
 
             // The order type is cast straight onto BUY_SELL, so BUY_SELL's values must line up
             // with the server's order type numbering.
@@ -409,7 +404,6 @@ namespace MT5ManagerAPI
             _mq_position.oOpenClose = OPEN_CLOSE.OPEN;
             if (_mq_position.CounterTicket > 0)
                 _mq_position.oOpenClose = OPEN_CLOSE.CLOSE;
-            int MajorFlags = (int)cIMTDeal.ModificationFlags();
 
 
             // The deal's Action value is cast onto BUY_SELL, so Action numbering and BUY_SELL
@@ -672,9 +666,9 @@ namespace MT5ManagerAPI
             oMT_USER_ALL.lstUsers = new List<MT_USER_INFO>();
             try
             {
-                if (htConnection_Object.ContainsKey((int)ManagerIndex) == true)
+                if (htConnection_Object.ContainsKey(ManagerIndex) == true)
                 {
-                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI man = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
+                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI man = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[ManagerIndex];
                     if (SerachType == 2)
                     {
                         // If Value is not numeric, Convert.ToInt64 throws. The exception is caught
@@ -725,11 +719,11 @@ namespace MT5ManagerAPI
                                             string _First = _MTUserInfo.First.ToUpper();
                                             // A null email is treated as an empty string before
                                             // upper-casing, so ToUpper cannot fail on it.
-                                            string _LowEmail = (CIMTUserObj.EMail() ?? string.Empty).ToUpper();
+                                            string _UpperEmail = (CIMTUserObj.EMail() ?? string.Empty).ToUpper();
                                             // Value is upper-cased like the stored fields, so the
                                             // match ignores case. An empty Value matches every
                                             // user, because IndexOf returns 0 for an empty string.
-                                            if (_First.IndexOf(Value.ToUpper()) > -1 || _LowEmail.IndexOf(Value.ToUpper()) > -1)
+                                            if (_First.IndexOf(Value.ToUpper()) > -1 || _UpperEmail.IndexOf(Value.ToUpper()) > -1)
                                             {
                                                 _MTUserInfo.EmailID = CIMTUserObj.EMail();
                                                 _MTUserInfo.Phone = CIMTUserObj.Phone();
@@ -788,9 +782,9 @@ namespace MT5ManagerAPI
             oMT_USER_ALL.lstUsers = new List<MT_USER_INFO>();
             try
             {
-                if (htConnection_Object.ContainsKey((int)ManagerIndex) == true)
+                if (htConnection_Object.ContainsKey(ManagerIndex) == true)
                 {
-                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI man = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[(int)ManagerIndex];
+                    MetaQuotes.MT5ManagerAPI.CIMTManagerAPI man = (MetaQuotes.MT5ManagerAPI.CIMTManagerAPI)htConnection_Object[ManagerIndex];
 
                     uint total_groups = man.GroupTotal();
                     for (uint g_index = 0; g_index < total_groups; g_index++)

@@ -58,7 +58,6 @@ namespace MT5ManagerAPI
                         // each one is kept as its own row, keyed by deal ticket.
                         if (oAction == CIMTDeal.EnDealAction.DEAL_BALANCE || oAction == CIMTDeal.EnDealAction.DEAL_CREDIT)
                         {
-                            UInt64 Position_ID = oDealData.PositionID();
                             UInt64 DealID = oDealData.Deal();
                             MQ_ADM_POS oPosOi = new MQ_ADM_POS();
                             oPosOi.Cm = oDealData.Comment();
@@ -66,12 +65,12 @@ namespace MT5ManagerAPI
                             // Casting Time() to int keeps this correct only while the seconds fit
                             // in Int32. A larger value wraps negative and gives a date before
                             // dtConstant.
-                            int t = (int)((CIMTDeal)oDealData).Time();
+                            int t = (int)oDealData.Time();
                             DateTime dt = this.dtConstant.AddSeconds((double)t);
                             oPosOi.TmO = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
-                            oPosOi.Pos = (long)((CIMTDeal)oDealData).PositionID();
-                            oPosOi.Ord = (long)((CIMTDeal)oDealData).Order();
-                            oPosOi.Del = (long)((CIMTDeal)oDealData).Deal();
+                            oPosOi.Pos = (long)oDealData.PositionID();
+                            oPosOi.Ord = (long)oDealData.Order();
+                            oPosOi.Del = (long)oDealData.Deal();
                             oPosOi.Com = oDealData.Commission();
                             oPosOi.Fe = oDealData.Fee();
                             // BS holds the raw deal action number. The totalling loops below read
@@ -113,7 +112,7 @@ namespace MT5ManagerAPI
                                 CIMTOrder pOrder = m_Admin.OrderCreate();
                                 m_Admin.OrderRequest((UInt64)oPosi.Ord, pOrder);
 
-                                uint flag = ((CIMTDeal)oDealData).Entry();
+                                uint flag = oDealData.Entry();
 
                                 // Position records first-seen position IDs so they can be sorted
                                 // later. The Contains check keeps each ID once.
@@ -133,7 +132,7 @@ namespace MT5ManagerAPI
 
                                     oPosi.Cm = oDealData.Comment();
                                     oPosi.P = oDealData.Price();
-                                    int t = (int)((CIMTDeal)oDealData).Time();
+                                    int t = (int)oDealData.Time();
                                     DateTime dt = this.dtConstant.AddSeconds((double)t);
                                     oPosi.TmO = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                 }
@@ -144,7 +143,7 @@ namespace MT5ManagerAPI
                                 {
                                     oPosi.Vc = oDealData.VolumeClosed();
                                     oPosi.PC = oDealData.Price();
-                                    int t = (int)((CIMTDeal)oDealData).Time();
+                                    int t = (int)oDealData.Time();
                                     DateTime dt = this.dtConstant.AddSeconds((double)t);
                                     oPosi.TmC = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                     oPosi.Pr = oDealData.Profit();
@@ -157,7 +156,7 @@ namespace MT5ManagerAPI
                                 // changed in place. Storing it back at the end does not change the
                                 // result.
                                 MQ_ADM_POS oPosi1 = (MQ_ADM_POS)HtPosition[Position_ID];
-                                uint flag1 = ((CIMTDeal)oDealData).Entry();
+                                uint flag1 = oDealData.Entry();
                                 CIMTDeal.EnEntryFlag OpenClose = (CIMTDeal.EnEntryFlag)flag1;
                                 if (OpenClose == CIMTDeal.EnEntryFlag.ENTRY_IN)
                                 {
@@ -167,7 +166,7 @@ namespace MT5ManagerAPI
                                     oPosi1.Com = oDealData.Commission();
                                     oPosi1.Cm = oDealData.Comment();
                                     oPosi1.P = oDealData.Price();
-                                    int t = (int)((CIMTDeal)oDealData).Time();
+                                    int t = (int)oDealData.Time();
                                     DateTime dt = this.dtConstant.AddSeconds((double)t);
                                     oPosi1.TmO = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                 }
@@ -175,7 +174,7 @@ namespace MT5ManagerAPI
                                 {
                                     oPosi1.Vc += oDealData.VolumeClosed();
                                     oPosi1.PC = oDealData.Price();
-                                    int t = (int)((CIMTDeal)oDealData).Time();
+                                    int t = (int)oDealData.Time();
                                     DateTime dt = this.dtConstant.AddSeconds((double)t);
                                     oPosi1.TmC = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                     oPosi1.Pr += oDealData.Profit();
@@ -200,13 +199,13 @@ namespace MT5ManagerAPI
                             // BS below 2 means a buy or sell row, and its profit goes into Profit.
                             // A position seen only through an ENTRY_OUT deal keeps BS at its
                             // default, so it is also counted here.
-                            if (oPosi.BS <= 1)
+                            if (oPosi.BS <= (int)CIMTDeal.EnDealAction.DEAL_SELL)
                                 oRetObj.oAccount.Profit += oPosi.Pr;
                             // Values 2 and 3 are only reached through balance and credit rows;
                             // trade rows stay at 0 or 1. Amounts of zero or less go into Withdraw,
                             // which therefore holds a negative sum. For example, rows of +100 and
                             // -40 give Deposit 100 and Withdraw -40.
-                            if (oPosi.BS == 2)
+                            if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_BALANCE)
                             {
                                 oRetObj.oAccount.Balance += oPosi.Pr;
                                 if (oPosi.Pr > 0)
@@ -214,7 +213,7 @@ namespace MT5ManagerAPI
                                 else
                                     oRetObj.oAccount.Withdraw += oPosi.Pr;
                             }
-                            if (oPosi.BS == 3)
+                            if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_CREDIT)
                             {
                                 oRetObj.oAccount.Credit += oPosi.Pr;
                                 if (oPosi.Pr > 0)
@@ -240,10 +239,10 @@ namespace MT5ManagerAPI
                             MQ_ADM_POS oPosi = (MQ_ADM_POS)HtDealPosition[nIndex];
                             // Uses the same BS rules as the position loop. Deal actions other than
                             // the compared values add nothing to any total but are still listed.
-                            if (oPosi.BS <= 1)
+                            if (oPosi.BS <= (int)CIMTDeal.EnDealAction.DEAL_SELL)
                                 oRetObj.oAccount.Profit += oPosi.Pr;
 
-                            if (oPosi.BS == 2)
+                            if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_BALANCE)
                             {
                                 oRetObj.oAccount.Balance += oPosi.Pr;
                                 if (oPosi.Pr > 0)
@@ -251,7 +250,7 @@ namespace MT5ManagerAPI
                                 else
                                     oRetObj.oAccount.Withdraw += oPosi.Pr;
                             }
-                            if (oPosi.BS == 3)
+                            if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_CREDIT)
                             {
                                 oRetObj.oAccount.Credit += oPosi.Pr;
                                 if (oPosi.Pr > 0)
@@ -319,17 +318,16 @@ namespace MT5ManagerAPI
                             CIMTDeal.EnDealAction oAction = (CIMTDeal.EnDealAction)oDealData.Action();
                             if (oAction == CIMTDeal.EnDealAction.DEAL_BALANCE || oAction == CIMTDeal.EnDealAction.DEAL_CREDIT)
                             {
-                                UInt64 Position_ID = oDealData.PositionID();
                                 UInt64 DealID = oDealData.Deal();
                                 MQ_ADM_POS oPosOi = new MQ_ADM_POS();
                                 oPosOi.Cm = oDealData.Comment();
                                 oPosOi.Pr = oDealData.Profit();
-                                int t = (int)((CIMTDeal)oDealData).Time();
+                                int t = (int)oDealData.Time();
                                 DateTime dt = this.dtConstant.AddSeconds((double)t);
                                 oPosOi.TmO = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
-                                oPosOi.Pos = (long)((CIMTDeal)oDealData).PositionID();
-                                oPosOi.Ord = (long)((CIMTDeal)oDealData).Order();
-                                oPosOi.Del = (long)((CIMTDeal)oDealData).Deal();
+                                oPosOi.Pos = (long)oDealData.PositionID();
+                                oPosOi.Ord = (long)oDealData.Order();
+                                oPosOi.Del = (long)oDealData.Deal();
                                 // Commission and fee are not copied for balance and credit rows
                                 // in this variant.
                                 oPosOi.BS = ((int)oAction);
@@ -362,7 +360,7 @@ namespace MT5ManagerAPI
                                     // result is not used.
                                     m_ManagerAPI.OrderRequest((UInt64)oPosi.Ord, pOrder);
 
-                                    uint flag = ((CIMTDeal)oDealData).Entry();
+                                    uint flag = oDealData.Entry();
 
                                     if (!Position.Contains(Position_ID))
                                         Position.Add(Position_ID);
@@ -377,7 +375,7 @@ namespace MT5ManagerAPI
 
                                         oPosi.Cm = oDealData.Comment();
                                         oPosi.P = oDealData.Price();
-                                        int t = (int)((CIMTDeal)oDealData).Time();
+                                        int t = (int)oDealData.Time();
                                         DateTime dt = this.dtConstant.AddSeconds((double)t);
                                         oPosi.TmO = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                     }
@@ -385,7 +383,7 @@ namespace MT5ManagerAPI
                                     {
                                         oPosi.Vc = oDealData.VolumeClosed();
                                         oPosi.PC = oDealData.Price();
-                                        int t = (int)((CIMTDeal)oDealData).Time();
+                                        int t = (int)oDealData.Time();
                                         DateTime dt = this.dtConstant.AddSeconds((double)t);
                                         oPosi.TmC = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                         oPosi.Pr = oDealData.Profit();
@@ -395,7 +393,7 @@ namespace MT5ManagerAPI
                                 else
                                 {
                                     MQ_ADM_POS oPosi1 = (MQ_ADM_POS)HtPosition[Position_ID];
-                                    uint flag1 = ((CIMTDeal)oDealData).Entry();
+                                    uint flag1 = oDealData.Entry();
                                     CIMTDeal.EnEntryFlag OpenClose = (CIMTDeal.EnEntryFlag)flag1;
                                     if (OpenClose == CIMTDeal.EnEntryFlag.ENTRY_IN)
                                     {
@@ -405,7 +403,7 @@ namespace MT5ManagerAPI
                                         oPosi1.Com = oDealData.Commission();
                                         oPosi1.Cm = oDealData.Comment();
                                         oPosi1.P = oDealData.Price();
-                                        int t = (int)((CIMTDeal)oDealData).Time();
+                                        int t = (int)oDealData.Time();
                                         DateTime dt = this.dtConstant.AddSeconds((double)t);
                                         oPosi1.TmO = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                     }
@@ -413,7 +411,7 @@ namespace MT5ManagerAPI
                                     {
                                         oPosi1.Vc += oDealData.VolumeClosed();
                                         oPosi1.PC = oDealData.Price();
-                                        int t = (int)((CIMTDeal)oDealData).Time();
+                                        int t = (int)oDealData.Time();
                                         DateTime dt = this.dtConstant.AddSeconds((double)t);
                                         oPosi1.TmC = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                                         oPosi1.Pr += oDealData.Profit();
@@ -435,9 +433,9 @@ namespace MT5ManagerAPI
                             if (HtPosition.Contains(nIndex))
                             {
                                 MQ_ADM_POS oPosi = (MQ_ADM_POS)HtPosition[nIndex];
-                                if (oPosi.BS <= 1)
+                                if (oPosi.BS <= (int)CIMTDeal.EnDealAction.DEAL_SELL)
                                     oRetObj.oAccount.Profit += oPosi.Pr;
-                                if (oPosi.BS == 2)
+                                if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_BALANCE)
                                 {
                                     oRetObj.oAccount.Balance += oPosi.Pr;
                                     if (oPosi.Pr > 0)
@@ -445,7 +443,7 @@ namespace MT5ManagerAPI
                                     else
                                         oRetObj.oAccount.Withdraw += oPosi.Pr;
                                 }
-                                if (oPosi.BS == 3)
+                                if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_CREDIT)
                                 {
                                     oRetObj.oAccount.Credit += oPosi.Pr;
                                     if (oPosi.Pr > 0)
@@ -467,10 +465,10 @@ namespace MT5ManagerAPI
                             if (HtDealPosition.Contains(nIndex))
                             {
                                 MQ_ADM_POS oPosi = (MQ_ADM_POS)HtDealPosition[nIndex];
-                                if (oPosi.BS <= 1)
+                                if (oPosi.BS <= (int)CIMTDeal.EnDealAction.DEAL_SELL)
                                     oRetObj.oAccount.Profit += oPosi.Pr;
 
-                                if (oPosi.BS == 2)
+                                if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_BALANCE)
                                 {
                                     oRetObj.oAccount.Balance += oPosi.Pr;
                                     if (oPosi.Pr > 0)
@@ -478,7 +476,7 @@ namespace MT5ManagerAPI
                                     else
                                         oRetObj.oAccount.Withdraw += oPosi.Pr;
                                 }
-                                if (oPosi.BS == 3)
+                                if (oPosi.BS == (int)CIMTDeal.EnDealAction.DEAL_CREDIT)
                                 {
                                     oRetObj.oAccount.Credit += oPosi.Pr;
                                     if (oPosi.Pr > 0)
@@ -556,8 +554,8 @@ namespace MT5ManagerAPI
                                 oDealInfo.In_Out = (int)oDealData.Entry();
                                 oDealInfo.V = (oDealData).Volume();
                                 oDealInfo.P = (oDealData).Price();
-                                oDealInfo.TP = (double)oDealData.PriceTP();
-                                oDealInfo.SL = (double)oDealData.PriceSL();
+                                oDealInfo.TP = oDealData.PriceTP();
+                                oDealInfo.SL = oDealData.PriceSL();
                                 oDealInfo.MA = oDealData.MarketAsk();
                                 oDealInfo.MB = oDealData.MarketBid();
                                 oDealInfo.ML = oDealData.MarketLast();
@@ -737,7 +735,6 @@ namespace MT5ManagerAPI
             List<MQ_ADM_OHLC> oRetObj = new List<MQ_ADM_OHLC>();
             try
             {
-                string strSymbol = oParamObj.Sym;
                 bool Result = false;
                 DateTime dtFrom = GET_TIME_FORMET(oParamObj.St,ref Result); ;
                 if (Result)
@@ -764,7 +761,7 @@ namespace MT5ManagerAPI
                             oChart.TV = tBar.tick_volume;
 
                             // The int cast wraps bar times past the Int32 seconds range.
-                            int t = (int)((MTChartBar)tBar).datetime;
+                            int t = (int)tBar.datetime;
                             DateTime dt = this.dtConstant.AddSeconds((double)t);
                             oChart.Tm = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                             oRetObj.Add(oChart);
@@ -790,7 +787,6 @@ namespace MT5ManagerAPI
             List<MQ_ADM_TICK> oRetObj = new List<MQ_ADM_TICK>();
             try
             {
-                string strSymbol = oParamObj.Sym;
                 bool Result = false;
 
                 DateTime dtFrom = GET_TIME_FORMET(oParamObj.St, ref Result); ;
@@ -803,19 +799,19 @@ namespace MT5ManagerAPI
                         TimeSpan te = dtTo - this.dtConstant;
 
                         MTRetCode retCode = MTRetCode.MT_RET_OK;
-                        MTTickShort[] arBars = m_Admin.TickRequest(oParamObj.Sym, (Int64)ts.TotalSeconds, (Int64)te.TotalSeconds, out retCode);
+                        MTTickShort[] arTicks = m_Admin.TickRequest(oParamObj.Sym, (Int64)ts.TotalSeconds, (Int64)te.TotalSeconds, out retCode);
 
-                        for (int i = 0; i < arBars.Length; i++)
+                        for (int i = 0; i < arTicks.Length; i++)
                         {
-                            MTTickShort tBar = arBars[i];
+                            MTTickShort tTick = arTicks[i];
                             MQ_ADM_TICK oTick = new MQ_ADM_TICK();
-                            oTick.A = tBar.ask;
-                            oTick.B = tBar.bid;
-                            oTick.L = tBar.last;
-                            oTick.V = tBar.volume;
+                            oTick.A = tTick.ask;
+                            oTick.B = tTick.bid;
+                            oTick.L = tTick.last;
+                            oTick.V = tTick.volume;
                             // Tick time is read as whole seconds here. The .fff part of the output
                             // string is therefore always 000.
-                            int t = (int)((MTTickShort)tBar).datetime;
+                            int t = (int)tTick.datetime;
                             DateTime dt = this.dtConstant.AddSeconds((double)t);
                             oTick.dt = dt.ToString("yyyy.MM.dd HH:mm:ss.fff");
                             oRetObj.Add(oTick);
