@@ -95,9 +95,9 @@ namespace MT5ManagerAPI
                             uint l = cgrp.SymbolTotal();
                             for (uint i = 0; i < l; i++)
                             {
-                                CIMTConGroupSymbol od = m_Admin.GroupSymbolCreate();
-                                cgrp.SymbolNext(i, od);
-                                string Sym = od.Path();
+                                CIMTConGroupSymbol oGrpSymbol = m_Admin.GroupSymbolCreate();
+                                cgrp.SymbolNext(i, oGrpSymbol);
+                                string Sym = oGrpSymbol.Path();
                                 oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS:  Added 2 " + Sym, LogItemSeverity.Standard);
                                 // Any entry already in the group whose path is not among the
                                 // requested symbols is queued for removal. After this call the
@@ -128,9 +128,9 @@ namespace MT5ManagerAPI
                             l = cgrp.SymbolTotal();
                             for (uint i = 0; i < l; i++)
                             {
-                                CIMTConGroupSymbol od = m_Admin.GroupSymbolCreate();
-                                cgrp.SymbolNext(i, od);
-                                string Sym = od.Path();
+                                CIMTConGroupSymbol oGrpSymbol = m_Admin.GroupSymbolCreate();
+                                cgrp.SymbolNext(i, oGrpSymbol);
+                                string Sym = oGrpSymbol.Path();
                                 if (!htSymbolIndex.Contains(Sym))
                                     htSymbolIndex.Add(Sym, i);
                             }
@@ -142,17 +142,17 @@ namespace MT5ManagerAPI
                             {
                                 uint ind = 0;
                                 string Sym = (string)d.Key;
-                                MTM_GRP_SYMBOL_INFO in1 = (MTM_GRP_SYMBOL_INFO)d.Value;
-                                CIMTConGroupSymbol od = m_Admin.GroupSymbolCreate();
+                                MTM_GRP_SYMBOL_INFO oInf = (MTM_GRP_SYMBOL_INFO)d.Value;
+                                CIMTConGroupSymbol oGrpSymbol = m_Admin.GroupSymbolCreate();
                                 bool IsUpdate = false;
-                                MTRetCode r = cgrp.SymbolGet(Sym, od);
+                                MTRetCode r = cgrp.SymbolGet(Sym, oGrpSymbol);
                                 // A non-zero code from SymbolGet means the symbol is not yet
                                 // configured in the group. In that case a fresh entry is built and
                                 // its path is set here. The index stays 0, but it is only used for
                                 // updates.
                                 if (r != MTRetCode.MT_RET_OK)
                                 {
-                                    od.Path(Sym);
+                                    oGrpSymbol.Path(Sym);
                                     oLogMsg.logMsg("ADD_EDIT_ADM_GROUP_SYMBOLS: Add " + Sym + " @ " + ind.ToString(), LogItemSeverity.Standard);
                                 }
                                 else
@@ -168,43 +168,43 @@ namespace MT5ManagerAPI
 
 
 
-                                od.BookDepthLimit(5);
-                                od.ExecMode(in1.ExecMode);
-                                od.MarginRateInitial(0, in1.MarginRateInitial);
-                                od.MarginRateLiquidity(in1.MarginRateLiquidity);
-                                od.MarginHedged(in1.MarginHedged);
-                                od.MarginInitial(in1.MarginInitial);
-                                od.MarginMaintenance(in1.MarginMaintenance);
-                                od.MarginRateCurrency(in1.MarginRateCurrency);
-                                od.MarginRateInitial(0, in1.MarginRateInitial);
-                                od.FreezeLevel(in1.FreezeLevel);
-                                od.SpreadDiff(in1.SpreadDiff);
-                                od.SpreadDiffBalance(in1.SpreadDiffBal);
-                                od.TradeMode(in1.TradeMode);
+                                oGrpSymbol.BookDepthLimit(5);
+                                oGrpSymbol.ExecMode(oInf.ExecMode);
+                                oGrpSymbol.MarginRateInitial(0, oInf.MarginRateInitial);
+                                oGrpSymbol.MarginRateLiquidity(oInf.MarginRateLiquidity);
+                                oGrpSymbol.MarginHedged(oInf.MarginHedged);
+                                oGrpSymbol.MarginInitial(oInf.MarginInitial);
+                                oGrpSymbol.MarginMaintenance(oInf.MarginMaintenance);
+                                oGrpSymbol.MarginRateCurrency(oInf.MarginRateCurrency);
+                                oGrpSymbol.MarginRateInitial(0, oInf.MarginRateInitial);
+                                oGrpSymbol.FreezeLevel(oInf.FreezeLevel);
+                                oGrpSymbol.SpreadDiff(oInf.SpreadDiff);
+                                oGrpSymbol.SpreadDiffBalance(oInf.SpreadDiffBal);
+                                oGrpSymbol.TradeMode(oInf.TradeMode);
 
-                                od.MarginLimit(in1.MarginLmt);
-                                od.VolumeLimit((ulong)in1.VolLimit);
-                                od.VolumeMax((ulong)in1.VolMax);
-                                od.VolumeMin((ulong)in1.VolMin);
-                                od.VolumeStep((ulong)in1.VolStep);
-                                od.SwapMode(in1.SwapMode);
-                                od.SwapLong(in1.Swap_Long);
-                                od.SwapShort(in1.Swap_Short);
-                                od.SwapRateMonday(in1.Swap_Monday);
-                                od.SwapRateTuesday(in1.Swap_Tuesday);
-                                od.SwapRateWednesday(in1.Swap_Wednesday);
-                                od.SwapRateThursday(in1.Swap_Thursday);
-                                od.SwapRateFriday(in1.Swap_Friday);
-                                od.SwapRateSunday(in1.Swap_Sunday);
-                                od.SwapRateSaturday(in1.Swap_Saturday);
+                                oGrpSymbol.MarginLimit(oInf.MarginLmt);
+                                oGrpSymbol.VolumeLimit((ulong)oInf.VolLimit);
+                                oGrpSymbol.VolumeMax((ulong)oInf.VolMax);
+                                oGrpSymbol.VolumeMin((ulong)oInf.VolMin);
+                                oGrpSymbol.VolumeStep((ulong)oInf.VolStep);
+                                oGrpSymbol.SwapMode(oInf.SwapMode);
+                                oGrpSymbol.SwapLong(oInf.Swap_Long);
+                                oGrpSymbol.SwapShort(oInf.Swap_Short);
+                                oGrpSymbol.SwapRateMonday(oInf.Swap_Monday);
+                                oGrpSymbol.SwapRateTuesday(oInf.Swap_Tuesday);
+                                oGrpSymbol.SwapRateWednesday(oInf.Swap_Wednesday);
+                                oGrpSymbol.SwapRateThursday(oInf.Swap_Thursday);
+                                oGrpSymbol.SwapRateFriday(oInf.Swap_Friday);
+                                oGrpSymbol.SwapRateSunday(oInf.Swap_Sunday);
+                                oGrpSymbol.SwapRateSaturday(oInf.Swap_Saturday);
 
-                                od.StopsLevel(in1.StopsLevel);
+                                oGrpSymbol.StopsLevel(oInf.StopsLevel);
 
-                                od.PermissionsFlags();
-                                od.REFlagsDefault();
-                                od.RETimeoutDefault();
-                                od.Swap3DayDefault();
-                                od.SwapYearDaysDefault();
+                                oGrpSymbol.PermissionsFlags();
+                                oGrpSymbol.REFlagsDefault();
+                                oGrpSymbol.RETimeoutDefault();
+                                oGrpSymbol.Swap3DayDefault();
+                                oGrpSymbol.SwapYearDaysDefault();
 
 
 
@@ -214,65 +214,65 @@ namespace MT5ManagerAPI
                                 // but listing 2 twice gives 4, which is a different flag.
                                 int iFlags = 0;
 
-                                for (int i = 0; i < in1.fillFlag.Count; i++)
+                                for (int i = 0; i < oInf.fillFlag.Count; i++)
                                 {
-                                    int fill = (int)in1.fillFlag[i];
+                                    int fill = (int)oInf.fillFlag[i];
                                     iFlags = iFlags + fill;
 
                                 }
 
 
-                                od.FillFlags((CIMTConSymbol.EnFillingFlags)iFlags);
+                                oGrpSymbol.FillFlags((CIMTConSymbol.EnFillingFlags)iFlags);
 
                                 iFlags = 0;
 
-                                for (int i = 0; i < in1.expireFlags.Count; i++)
+                                for (int i = 0; i < oInf.expireFlags.Count; i++)
                                 {
-                                    int exp1 = (int)in1.expireFlags[i];
+                                    int exp1 = (int)oInf.expireFlags[i];
                                     iFlags = iFlags + exp1;
 
                                 }
 
 
 
-                                od.ExpirFlags((CIMTConSymbol.EnExpirationFlags)iFlags);
+                                oGrpSymbol.ExpirFlags((CIMTConSymbol.EnExpirationFlags)iFlags);
 
                                 iFlags = 0;
-                                for (int i = 0; i < in1.ordFlag.Count; i++)
+                                for (int i = 0; i < oInf.ordFlag.Count; i++)
                                 {
-                                    int ord = (int)in1.ordFlag[i];
+                                    int ord = (int)oInf.ordFlag[i];
                                     iFlags = iFlags + ord;
 
                                 }
 
-                                od.OrderFlags((CIMTConSymbol.EnOrderFlags)iFlags);
+                                oGrpSymbol.OrderFlags((CIMTConSymbol.EnOrderFlags)iFlags);
 
                                 // The eight initial margin rates are written by index in a fixed
                                 // order: market buy and sell, limit, stop (ST), then stop-limit (SL).
                                 // These values replace the single rate written to index 0 earlier.
-                                od.MarginRateInitial(0, in1.INITIAL_MK_B);
-                                od.MarginRateInitial(1, in1.INITIAL_MK_S);
-                                od.MarginRateInitial(2, in1.INITIAL_LM_B);
-                                od.MarginRateInitial(3, in1.INITIAL_LM_S);
-                                od.MarginRateInitial(6, in1.INITIAL_SL_B);
-                                od.MarginRateInitial(7, in1.INITIAL_SL_S);
-                                od.MarginRateInitial(4, in1.INITIAL_ST_B);
-                                od.MarginRateInitial(5, in1.INITIAL_ST_S);
+                                oGrpSymbol.MarginRateInitial(0, oInf.INITIAL_MK_B);
+                                oGrpSymbol.MarginRateInitial(1, oInf.INITIAL_MK_S);
+                                oGrpSymbol.MarginRateInitial(2, oInf.INITIAL_LM_B);
+                                oGrpSymbol.MarginRateInitial(3, oInf.INITIAL_LM_S);
+                                oGrpSymbol.MarginRateInitial(6, oInf.INITIAL_SL_B);
+                                oGrpSymbol.MarginRateInitial(7, oInf.INITIAL_SL_S);
+                                oGrpSymbol.MarginRateInitial(4, oInf.INITIAL_ST_B);
+                                oGrpSymbol.MarginRateInitial(5, oInf.INITIAL_ST_S);
 
-                                od.MarginRateMaintenance(0, in1.MAINTAIN_MK_B);
-                                od.MarginRateMaintenance(1, in1.MAINTAIN_MK_S);
-                                od.MarginRateMaintenance(2, in1.MAINTAIN_LM_B);
-                                od.MarginRateMaintenance(3, in1.MAINTAIN_LM_S);
-                                od.MarginRateMaintenance(6, in1.MAINTAIN_SL_B);
-                                od.MarginRateMaintenance(7, in1.MAINTAIN_SL_S);
-                                od.MarginRateMaintenance(4, in1.MAINTAIN_ST_B);
-                                od.MarginRateMaintenance(5, in1.MAINTAIN_ST_S);
+                                oGrpSymbol.MarginRateMaintenance(0, oInf.MAINTAIN_MK_B);
+                                oGrpSymbol.MarginRateMaintenance(1, oInf.MAINTAIN_MK_S);
+                                oGrpSymbol.MarginRateMaintenance(2, oInf.MAINTAIN_LM_B);
+                                oGrpSymbol.MarginRateMaintenance(3, oInf.MAINTAIN_LM_S);
+                                oGrpSymbol.MarginRateMaintenance(6, oInf.MAINTAIN_SL_B);
+                                oGrpSymbol.MarginRateMaintenance(7, oInf.MAINTAIN_SL_S);
+                                oGrpSymbol.MarginRateMaintenance(4, oInf.MAINTAIN_ST_B);
+                                oGrpSymbol.MarginRateMaintenance(5, oInf.MAINTAIN_ST_S);
 
                                 // Liquidity and currency rates are written a second time from
                                 // separate fields. These later values override the ones set
                                 // further up.
-                                od.MarginRateLiquidity(in1.Liquidity_M);
-                                od.MarginRateCurrency(in1.Currency_M);
+                                oGrpSymbol.MarginRateLiquidity(oInf.Liquidity_M);
+                                oGrpSymbol.MarginRateCurrency(oInf.Currency_M);
 
 
 
@@ -283,9 +283,9 @@ namespace MT5ManagerAPI
                                 MTRetCode oret = MTRetCode.MT_RET_OK;
 
                                 if (IsUpdate == false)
-                                    oret = cgrp.SymbolAdd(od);
+                                    oret = cgrp.SymbolAdd(oGrpSymbol);
                                 else
-                                    oret = cgrp.SymbolUpdate(ind, od);
+                                    oret = cgrp.SymbolUpdate(ind, oGrpSymbol);
 
                                 // A symbol the server refuses ends the call with false before the
                                 // group update, so nothing of the request is saved.
