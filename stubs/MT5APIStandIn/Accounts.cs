@@ -508,17 +508,6 @@ namespace MetaQuotes.MT5ManagerAPI
             return StandInServer.CopyAt(StandInServer.Mails, pos, mail);
         }
 
-        public MTRetCode MailDelete(uint pos)
-        {
-            lock (StandInServer.Sync)
-            {
-                if (pos >= StandInServer.Mails.Count)
-                    return MTRetCode.MT_RET_ERR_NOTFOUND;
-                StandInServer.Mails.RemoveAt((int)pos);
-                return MTRetCode.MT_RET_OK;
-            }
-        }
-
         public MTRetCode MailDeleteId(ulong id)
         {
             lock (StandInServer.Sync)

@@ -184,24 +184,14 @@ namespace MetaQuotes.MT5CommonAPI
             GATEWAY_MODE_ENABLED = 1
         }
 
-        /// <summary>Gateway flags: read by the callers but never tested.</summary>
-        [Flags]
-        public enum EnGatewayFlags : uint
-        {
-        }
-
         public string Name() => Get<string>();
         public MTRetCode Name(string value) => Set(value);
         public string Module() => Get<string>();
         public MTRetCode Module(string value) => Set(value);
         public ulong ID() => Get<ulong>();
         public MTRetCode ID(ulong value) => Set(value);
-        public string Gateway() => Get<string>();
-        public MTRetCode Gateway(string value) => Set(value);
         public EnGatewayMode Mode() => Get<EnGatewayMode>();
         public MTRetCode Mode(EnGatewayMode value) => Set(value);
-        public EnGatewayFlags Flags() => Get<EnGatewayFlags>();
-        public MTRetCode Flags(EnGatewayFlags value) => Set(value);
         public ulong TradingLogin() => Get<ulong>();
         public MTRetCode TradingLogin(ulong value) => Set(value);
         public string TradingPassword() => Get<string>();

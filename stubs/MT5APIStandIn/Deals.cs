@@ -34,7 +34,6 @@ namespace MetaQuotes.MT5CommonAPI
         /// <summary>An EnEntryFlag number.</summary>
         public uint Entry() => Get<uint>();
         public uint Reason() => Get<uint>();
-        public uint ModificationFlags() => Get<uint>();
         public string Symbol() => Get<string>();
         public string Comment() => Get<string>();
         /// <summary>Seconds since 1970.</summary>

@@ -127,10 +127,6 @@ namespace MetaQuotes.MT5CommonAPI
     /// <summary>A group's rule for one symbol path.</summary>
     public class CIMTConGroupSymbol : MTHolder
     {
-        public enum EnREFlags : uint
-        {
-        }
-
         public string Path() => Get<string>();
         public MTRetCode Path(string value) => Set(value);
         public CIMTConSymbol.EnTradeMode TradeMode() => Get<CIMTConSymbol.EnTradeMode>();
@@ -202,12 +198,6 @@ namespace MetaQuotes.MT5CommonAPI
         public MTRetCode SwapRateSaturday(double value) => Set(value);
         public int SwapYearDays() => Get<int>();
         public MTRetCode SwapYearDays(int value) => Set(value);
-
-        public EnREFlags REFlags() => Get<EnREFlags>();
-        public uint IECheckMode() => Get<uint>();
-        public uint IETimeout() => Get<uint>();
-        public uint IESlipProfit() => Get<uint>();
-        public uint IESlipLosing() => Get<uint>();
 
         // The XxxDefault calls put a setting back to its default: the value is dropped and reads as unset.
         public MTRetCode REFlagsDefault() => V("REFlags", null);
@@ -285,7 +275,6 @@ namespace MetaQuotes.MT5CommonAPI
 
         public ulong Login() => Get<ulong>();
         public MTRetCode Login(ulong value) => Set(value);
-        public ulong Server() => Get<ulong>();
 
         /// <summary>A right's flag; a right never set reads as 0 (not granted).</summary>
         public EnManagerRightFlags Right(EnManagerRights right) => GetAt<EnManagerRightFlags>((uint)right);

@@ -38,7 +38,6 @@ namespace MetaQuotes.MT5CommonAPI
         public uint Type() => Get<uint>();
         public uint State() => Get<uint>();
         public uint Reason() => Get<uint>();
-        public EnOrderFilling TypeFill() => Get<EnOrderFilling>();
         public ulong PositionID() => Get<ulong>();
         public ulong VolumeInitial() => Get<ulong>();
         public ulong VolumeCurrent() => Get<ulong>();
@@ -49,7 +48,6 @@ namespace MetaQuotes.MT5CommonAPI
         public double PriceTP() => Get<double>();
         public double PriceTrigger() => Get<double>();
         public double ActivationPrice() => Get<double>();
-        public uint ModificationFlags() => Get<uint>();
         public long TimeSetup() => Get<long>();
         public MTRetCode TimeSetup(long value) => Set(value);
         public long TimeDone() => Get<long>();
