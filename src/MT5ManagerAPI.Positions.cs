@@ -240,31 +240,31 @@ namespace MT5ManagerAPI
               if (oResult == MTRetCode.MT_RET_OK)
               {
 
-                CIMTDeal[] positions = arr.ToArray();
-                for (int i = 0; i < positions.Length; i++)
+                CIMTDeal[] deals = arr.ToArray();
+                for (int i = 0; i < deals.Length; i++)
                 {
-                  CIMTDeal oPosition = positions[i];
+                  CIMTDeal deal = deals[i];
 
-                  CIMTDeal.EnDealAction en_ac = (CIMTDeal.EnDealAction)oPosition.Action();
+                  CIMTDeal.EnDealAction en_ac = (CIMTDeal.EnDealAction)deal.Action();
 
                   if (en_ac == CIMTDeal.EnDealAction.DEAL_BUY || CIMTDeal.EnDealAction.DEAL_SELL == en_ac)
                   {
-                    uint Entry = oPosition.Entry();
+                    uint Entry = deal.Entry();
                     CIMTDeal.EnEntryFlag entryFlag = (CIMTDeal.EnEntryFlag)Entry;
-                    long PositionID = (long)oPosition.PositionID();
+                    long PositionID = (long)deal.PositionID();
 
                     // Only the opening (IN) deal of the given position is taken. If more than one
                     // matches, the last one in the array wins.
                     if (entryFlag == CIMTDeal.EnEntryFlag.DEAL_ENTRY_IN && PositionID == PosId)
                     {
                       oClose_Deal.Account = Account;
-                      oClose_Deal.Price = oPosition.Price();
-                      oClose_Deal.Deal = (long)oPosition.Deal();
+                      oClose_Deal.Price = deal.Price();
+                      oClose_Deal.Deal = (long)deal.Deal();
                       // Position here holds the deal's order number, not the position ID.
                       // GET_CLOSE_DEAL_INFO stores PosId instead.
-                      oClose_Deal.Position = (long)oPosition.Order();
-                      oClose_Deal.Qty = (long)oPosition.Volume();
-                      oClose_Deal.Timestamp = oPosition.Time();
+                      oClose_Deal.Position = (long)deal.Order();
+                      oClose_Deal.Qty = (long)deal.Volume();
+                      oClose_Deal.Timestamp = deal.Time();
                     }
                   }
                 }
@@ -301,29 +301,29 @@ namespace MT5ManagerAPI
           MTRetCode oResult = oMan.DealRequest((ulong)Account, Convert.ToInt64(Opentime), Convert.ToInt64(ts1.TotalSeconds), arr);
           if (oResult == MTRetCode.MT_RET_OK)
           {
-            CIMTDeal[] positions = arr.ToArray();
-            for (int i = 0; i < positions.Length; i++)
+            CIMTDeal[] deals = arr.ToArray();
+            for (int i = 0; i < deals.Length; i++)
             {
-              CIMTDeal oPosition = positions[i];
+              CIMTDeal deal = deals[i];
 
-              CIMTDeal.EnDealAction en_ac = (CIMTDeal.EnDealAction)oPosition.Action();
+              CIMTDeal.EnDealAction en_ac = (CIMTDeal.EnDealAction)deal.Action();
 
               if (en_ac == CIMTDeal.EnDealAction.DEAL_BUY || CIMTDeal.EnDealAction.DEAL_SELL == en_ac)
               {
-                uint Entry = oPosition.Entry();
+                uint Entry = deal.Entry();
                 CIMTDeal.EnEntryFlag entryFlag = (CIMTDeal.EnEntryFlag)Entry;
-                long PositionID = (long)oPosition.PositionID();
+                long PositionID = (long)deal.PositionID();
 
                 // Only closing (OUT) deals of the position are taken, and the last match wins, so
                 // a partial close earlier in the range is overwritten by a later one.
                 if (CIMTDeal.EnEntryFlag.DEAL_ENTRY_OUT == entryFlag && PositionID == PosId)
                 {
                   oClose_Deal.Account = Account;
-                  oClose_Deal.Price = oPosition.Price();
-                  oClose_Deal.Deal = (long)oPosition.Deal();
+                  oClose_Deal.Price = deal.Price();
+                  oClose_Deal.Deal = (long)deal.Deal();
                   oClose_Deal.Position = PosId;
-                  oClose_Deal.Qty = (long)oPosition.VolumeClosed();
-                  oClose_Deal.Timestamp = oPosition.Time();
+                  oClose_Deal.Qty = (long)deal.VolumeClosed();
+                  oClose_Deal.Timestamp = deal.Time();
                 }
               }
             }
@@ -369,15 +369,15 @@ namespace MT5ManagerAPI
 
               if (oResult == MTRetCode.MT_RET_OK)
               {
-                CIMTDeal[] positions = arr.ToArray();
-                for (int i = 0; i < positions.Length; i++)
+                CIMTDeal[] deals = arr.ToArray();
+                for (int i = 0; i < deals.Length; i++)
                 {
-                  CIMTDeal oPosition = positions[i];
+                  CIMTDeal deal = deals[i];
                   USER_DEAL oDeal = new USER_DEAL();
                   oDeal.Account = Account;
-                  oDeal.Profit = oPosition.Profit();
+                  oDeal.Profit = deal.Profit();
                   oDeal.Symbol = "";
-                  CIMTDeal.EnDealAction oAction = (CIMTDeal.EnDealAction)oPosition.Action();
+                  CIMTDeal.EnDealAction oAction = (CIMTDeal.EnDealAction)deal.Action();
 
 
                   // Balance and credit deals count toward the deposit and withdrawal totals,
@@ -417,11 +417,11 @@ namespace MT5ManagerAPI
                         oUsrHist.De += oDeal.Profit;
                     }
 
-                    oDeal.OrderID = (long)oPosition.Order();
-                    oDeal.PositionID = (long)oPosition.PositionID();
-                    oDeal.DealID = (long)oPosition.Deal();
-                    oDeal.Comment = oPosition.Comment();
-                    double daconvTime = Convert.ToDouble(oPosition.Time());
+                    oDeal.OrderID = (long)deal.Order();
+                    oDeal.PositionID = (long)deal.PositionID();
+                    oDeal.DealID = (long)deal.Deal();
+                    oDeal.Comment = deal.Comment();
+                    double daconvTime = Convert.ToDouble(deal.Time());
                     DateTime oDT = dtConstant.AddSeconds(daconvTime);
                     oDeal.Timestamp = oDT.ToString("yyyy-MM-dd HH:mm:ss");
 
@@ -430,36 +430,36 @@ namespace MT5ManagerAPI
                   {
                     oDeal.oSubType = BALANCE_CREDIT.NONE;
                     oDeal.oINT = DEAL_IN_OUT.NONE;
-                    uint Entry = oPosition.Entry();
+                    uint Entry = deal.Entry();
                     CIMTDeal.EnEntryFlag entryFlag = (CIMTDeal.EnEntryFlag)Entry;
-                    oDeal.PositionID = (long)oPosition.PositionID();
-                    uint Action = oPosition.Action();
+                    oDeal.PositionID = (long)deal.PositionID();
+                    uint Action = deal.Action();
                     oDeal.Buy_Sell = (BUY_SELL_I)(short)Action;
 
-                    oDeal.OrderID = (long)oPosition.Order();
-                    oDeal.DealID = (long)oPosition.Deal();
-                    oDeal.Comment = oPosition.Comment();
+                    oDeal.OrderID = (long)deal.Order();
+                    oDeal.DealID = (long)deal.Deal();
+                    oDeal.Comment = deal.Comment();
 
                     // Raw volume is divided by 10000 to get lots, so 25000 becomes 2.5. The cast
                     // to int runs before the division.
-                    Double volume = Convert.ToDouble((int)oPosition.Volume()) / 10000;
+                    Double volume = Convert.ToDouble((int)deal.Volume()) / 10000;
                     double volume_round = Math.Round(volume, 2);
-                    double fee = oPosition.Fee();
+                    double fee = deal.Fee();
 
-                    oDeal.Commission = oPosition.Commission();
+                    oDeal.Commission = deal.Commission();
                     oUsrHist.Com = oUsrHist.Com + oDeal.Commission;
 
-                    oDeal.Price = Convert.ToDouble(oPosition.Price());
+                    oDeal.Price = Convert.ToDouble(deal.Price());
 
-                    oDeal.Symbol = oPosition.Symbol();
-                    oDeal.Volume = oPosition.Volume();
-                    double daconvTime = Convert.ToDouble(oPosition.Time());
+                    oDeal.Symbol = deal.Symbol();
+                    oDeal.Volume = deal.Volume();
+                    double daconvTime = Convert.ToDouble(deal.Time());
                     DateTime oDT = dtConstant.AddSeconds(daconvTime);
                     oDeal.Timestamp = oDT.ToString("yyyy-MM-dd HH:mm:ss");
 
-                    oDeal.Commission = oPosition.Commission();
-                    oDeal.SL = oPosition.PriceSL();
-                    oDeal.TP = oPosition.PriceTP();
+                    oDeal.Commission = deal.Commission();
+                    oDeal.SL = deal.PriceSL();
+                    oDeal.TP = deal.PriceTP();
 
 
                     oUsrHist.Sw = oUsrHist.Sw + 0;
