@@ -43,41 +43,41 @@ namespace MT5ManagerAPI
                             {
                                 MetaQuotes.MT5CommonAPI.CIMTOrder order = ali_Orders[j];
 
-                                StructNxLib.MQ_OPEN_POS x = new StructNxLib.MQ_OPEN_POS();
+                                StructNxLib.MQ_OPEN_POS oPending = new StructNxLib.MQ_OPEN_POS();
 
-                                x.Acc = (long)order.Login();
-                                x.Cm = order.Comment();
-                                x.Cr_P = order.PriceCurrent();
-                                x.dtOp = new StructNxLib.TIMESTAMP_INFO();
+                                oPending.Acc = (long)order.Login();
+                                oPending.Cm = order.Comment();
+                                oPending.Cr_P = order.PriceCurrent();
+                                oPending.dtOp = new StructNxLib.TIMESTAMP_INFO();
 
                                 // TimeSetup is a count of seconds from dtConstant. The string is
                                 // built from that base with no time zone shift, so it shows
                                 // whatever clock the server uses.
                                 double _dblTimeSpan = Convert.ToDouble(order.TimeSetup());
                                 DateTime _dt = dtConstant.AddSeconds(_dblTimeSpan);
-                                x.dtOp.Tm_Str = _dt.ToString("yyyy-MM-dd HH:mm:ss");
+                                oPending.dtOp.Tm_Str = _dt.ToString("yyyy-MM-dd HH:mm:ss");
 
 
                                 // Raw volume is scaled by 10000 to give lots. For example, 12500
                                 // becomes 1.25, and 1000 becomes 0.1 before rounding to two
                                 // places.
                                 double _Lt = Convert.ToDouble((Int32)order.VolumeInitial()) / 10000.0;
-                                x.Lt = Math.Round(_Lt, 2);
+                                oPending.Lt = Math.Round(_Lt, 2);
 
                                 // The raw order type is cast straight into BUY_SELL, so that enum
                                 // must keep the same numbering as the platform's order types.
-                                x.oBS = (StructNxLib.BUY_SELL)(Int16)order.Type();
-                                x.Op_P = order.PriceOrder();
-                                x.SL_P = order.PriceSL();
-                                x.TP_P = order.PriceTP();
-                                x.Sy = order.Symbol();
-                                x.Tkt = (long)order.Order();
+                                oPending.oBS = (StructNxLib.BUY_SELL)(Int16)order.Type();
+                                oPending.Op_P = order.PriceOrder();
+                                oPending.SL_P = order.PriceSL();
+                                oPending.TP_P = order.PriceTP();
+                                oPending.Sy = order.Symbol();
+                                oPending.Tkt = (long)order.Order();
 
-                                x.Cr_P = order.PriceCurrent();
+                                oPending.Cr_P = order.PriceCurrent();
 
                                 // Pending orders carry no profit, so Pr is fixed at zero.
-                                x.Pr = 0;
-                                lst.Add(x);
+                                oPending.Pr = 0;
+                                lst.Add(oPending);
 
                             }
 
@@ -150,13 +150,13 @@ namespace MT5ManagerAPI
                                     {
                                         MetaQuotes.MT5CommonAPI.CIMTDeal dl = ali_Deals[j];
 
-                                        StructNxLib.USER_DEAL y = new StructNxLib.USER_DEAL();
+                                        StructNxLib.USER_DEAL oDeal = new StructNxLib.USER_DEAL();
 
-                                        y.Account = (long)dl.Login();
-                                        y.Profit = dl.Profit();
+                                        oDeal.Account = (long)dl.Login();
+                                        oDeal.Profit = dl.Profit();
                                         // Balance and credit rows never get a symbol, so Symbol
                                         // stays empty for them rather than null.
-                                        y.Symbol = "";
+                                        oDeal.Symbol = "";
                                         MetaQuotes.MT5CommonAPI.CIMTDeal.EnDealAction _DAction = (MetaQuotes.MT5CommonAPI.CIMTDeal.EnDealAction)((int)dl.Action());
 
 
@@ -164,86 +164,86 @@ namespace MT5ManagerAPI
                                         {
                                             if (MetaQuotes.MT5CommonAPI.CIMTDeal.EnDealAction.DEAL_BALANCE == _DAction)
                                             {
-                                                y.oSubType = StructNxLib.BALANCE_CREDIT.BAL;
+                                                oDeal.oSubType = StructNxLib.BALANCE_CREDIT.BAL;
                                                 // A zero amount leaves oTransType at its default
                                                 // value. Such a row is neither a deposit nor a
                                                 // withdrawal.
-                                                if (y.Profit != 0.0)
+                                                if (oDeal.Profit != 0.0)
                                                 {
                                                     // The sign alone decides the direction. A positive
                                                     // amount is a deposit, and a negative amount is a
                                                     // withdrawal.
-                                                    if (y.Profit > 0)
-                                                        y.oTransType = StructNxLib.DEPOIST_WITDRAW.DEP;
+                                                    if (oDeal.Profit > 0)
+                                                        oDeal.oTransType = StructNxLib.DEPOIST_WITDRAW.DEP;
                                                     else
-                                                        y.oTransType = StructNxLib.DEPOIST_WITDRAW.WITHD;
+                                                        oDeal.oTransType = StructNxLib.DEPOIST_WITDRAW.WITHD;
                                                 }
                                             }
                                             if (MetaQuotes.MT5CommonAPI.CIMTDeal.EnDealAction.DEAL_CREDIT == _DAction)
                                             {
-                                                y.oSubType = StructNxLib.BALANCE_CREDIT.CREDIT;
-                                                if (y.Profit != 0.0)
+                                                oDeal.oSubType = StructNxLib.BALANCE_CREDIT.CREDIT;
+                                                if (oDeal.Profit != 0.0)
                                                 {
-                                                    if (y.Profit > 0)
-                                                        y.oTransType = StructNxLib.DEPOIST_WITDRAW.DEP;
+                                                    if (oDeal.Profit > 0)
+                                                        oDeal.oTransType = StructNxLib.DEPOIST_WITDRAW.DEP;
                                                     else
-                                                        y.oTransType = StructNxLib.DEPOIST_WITDRAW.WITHD;
+                                                        oDeal.oTransType = StructNxLib.DEPOIST_WITDRAW.WITHD;
                                                 }
                                             }
                                             // Order, position and deal ids are copied the same way
                                             // in both branches. A consumer can therefore join
                                             // balance rows and trade rows on DealID.
-                                            y.OrderID = (long)dl.Order();
-                                            y.PositionID = (long)dl.PositionID();
-                                            y.DealID = (long)dl.Deal();
-                                            y.Comment = dl.Comment();
+                                            oDeal.OrderID = (long)dl.Order();
+                                            oDeal.PositionID = (long)dl.PositionID();
+                                            oDeal.DealID = (long)dl.Deal();
+                                            oDeal.Comment = dl.Comment();
                                             double _dblTimeSpan = Convert.ToDouble(dl.Time());
                                             DateTime _dt = dtConstant.AddSeconds(_dblTimeSpan);
-                                            y.Timestamp = _dt.ToString("yyyy-MM-dd HH:mm:ss");
+                                            oDeal.Timestamp = _dt.ToString("yyyy-MM-dd HH:mm:ss");
 
 
                                         }
                                         else
                                         {
-                                            y.oSubType = StructNxLib.BALANCE_CREDIT.NA;
+                                            oDeal.oSubType = StructNxLib.BALANCE_CREDIT.NA;
                                             // IN is the default. Only ENTRY_OUT turns it into OUT,
                                             // so every other entry flag is reported as IN.
-                                            y.oINT = StructNxLib.DEAL_IN_OUT.IN;
+                                            oDeal.oINT = StructNxLib.DEAL_IN_OUT.IN;
                                             UInt32 _Entry = dl.Entry();
                                             MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag _enF = (MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag)((int)_Entry);
                                             if (_enF == MetaQuotes.MT5CommonAPI.CIMTDeal.EnEntryFlag.ENTRY_OUT)
-                                                y.oINT = StructNxLib.DEAL_IN_OUT.OUT;
+                                                oDeal.oINT = StructNxLib.DEAL_IN_OUT.OUT;
 
                                             UInt32 _ACT = dl.Action();
                                             // Buy_Sell takes the raw action value. For the trade
                                             // deals that reach this branch, BUY_SELL_I must
                                             // therefore number buy and sell the same way the
                                             // platform does.
-                                            y.Buy_Sell = (StructNxLib.BUY_SELL_I)((Int16)_ACT);
+                                            oDeal.Buy_Sell = (StructNxLib.BUY_SELL_I)((Int16)_ACT);
 
-                                            y.OrderID = (long)dl.Order();
-                                            y.PositionID = (long)dl.PositionID();
-                                            y.DealID = (long)dl.Deal();
-                                            y.Comment = dl.Comment();
+                                            oDeal.OrderID = (long)dl.Order();
+                                            oDeal.PositionID = (long)dl.PositionID();
+                                            oDeal.DealID = (long)dl.Deal();
+                                            oDeal.Comment = dl.Comment();
 
 
-                                            y.Commission = dl.Commission();
-                                            y.Price = Convert.ToDouble(dl.Price());
-                                            y.Symbol = dl.Symbol();
+                                            oDeal.Commission = dl.Commission();
+                                            oDeal.Price = Convert.ToDouble(dl.Price());
+                                            oDeal.Symbol = dl.Symbol();
                                             // Volume is stored unscaled, unlike the lot figures
                                             // elsewhere in this class, so the consumer has to
                                             // divide by 10000 itself.
-                                            y.Volume = dl.Volume();
+                                            oDeal.Volume = dl.Volume();
                                             double _dblTimeSpan = Convert.ToDouble(dl.Time());
                                             DateTime _dt = dtConstant.AddSeconds(_dblTimeSpan);
-                                            y.Timestamp = _dt.ToString("yyyy-MM-dd HH:mm:ss");
-                                            y.Commission = dl.Commission();
-                                            y.SL = dl.PriceSL();
-                                            y.TP = dl.PriceTP();
+                                            oDeal.Timestamp = _dt.ToString("yyyy-MM-dd HH:mm:ss");
+                                            oDeal.Commission = dl.Commission();
+                                            oDeal.SL = dl.PriceSL();
+                                            oDeal.TP = dl.PriceTP();
 
                                         }
 
-                                        lst.Add(y);
+                                        lst.Add(oDeal);
                                     }
                                 }
                             }
