@@ -523,18 +523,18 @@ namespace MT5ManagerAPI
                     Ret_BOOL oValidate = VALIDATE_MANAGER_RIGHT(Account);
                     if (oValidate.Result)
                     {
-                        MT_MANAGER_INFO oManager = new MT_MANAGER_INFO();
-                        oManager.ManagerID = (int)Account;
+                        MT_MANAGER_INFO oMgrInfo = new MT_MANAGER_INFO();
+                        oMgrInfo.ManagerID = (int)Account;
                         // The manager is always registered with index 0, enabled and created by
                         // 100, with the current server address as its config.
-                        oManager.Manager_Index = 0;
-                        oManager.ServerCODE = "tetsing";
-                        oManager.oStatus = ENABLE_DISABLE.ENABLE;
-                        oManager.CreatedBy = 100;
-                        oManager.Password = Password;
-                        oManager.ServerConfig = _ServerIP;
+                        oMgrInfo.Manager_Index = 0;
+                        oMgrInfo.ServerCODE = "tetsing";
+                        oMgrInfo.oStatus = ENABLE_DISABLE.ENABLE;
+                        oMgrInfo.CreatedBy = 100;
+                        oMgrInfo.Password = Password;
+                        oMgrInfo.ServerConfig = _ServerIP;
                         oLogMsg.logMsg("Server " + _ServerIP, LogItemSeverity.ERROR);
-                        Ret_INT oCreate = INITIAL_ADD_MANAGER(oManager);
+                        Ret_INT oCreate = INITIAL_ADD_MANAGER(oMgrInfo);
                        
 
                         // A password and rights that both pass, followed by a registration that
