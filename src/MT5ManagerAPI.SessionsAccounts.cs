@@ -160,17 +160,6 @@ namespace MT5ManagerAPI
                 return stringChars;
             }
         }
-        private string GENERATE_PWD()
-        {
-            string chars = "TAOAIPWS2345s@12";
-            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
-            {
-                // This builds 8 characters the same way as GENERATE_PWD_MST, each drawn from the
-                // full alphabet through the uniform index helper.
-                var stringChars = new string(Enumerable.Repeat(chars, 8).Select(s => s[GENERATE_SECURE_INDEX(rng, s.Length)]).ToArray());
-                return stringChars;
-            }
-        }
         /// <summary>
         /// Picks a uniform index in [0, max) from cryptographic random bytes, using rejection
         /// sampling instead of a plain modulo, which would favour low indexes.
