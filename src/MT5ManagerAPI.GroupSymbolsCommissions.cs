@@ -321,7 +321,7 @@ namespace MT5ManagerAPI
 
                 }
                 else
-                    oLogMsg.logMsg("Failed to get group #" + symbolAdd.Group, LogItemSeverity.Error);
+                    oLogMsg.logMsg("Failed to get group #" + symbolAdd.Group.ToString(), LogItemSeverity.Error);
 
             }
             catch (Exception ex)
